@@ -1,0 +1,47 @@
+using System;
+
+namespace QUAMERA
+{
+    static public class QUAMERACompare
+    {
+        /// <summary>
+        /// teste si l'objet se trouve dans la liste
+        /// </summary>
+        /// <param name="o"></param>
+        /// <param name="ensemble"></param>
+        /// <returns></returns>
+        public static bool In(Object o, Object[] ensemble)
+        {
+            foreach (object obj in ensemble)
+            {
+                try
+                {
+                    if (obj.Equals(o)) return true;
+                }
+                catch { }
+            }
+            return false;
+
+        }
+        /// <summary>
+        /// teste si l'objet se trouve dans la liste
+        /// </summary>
+        /// <param name="intVal"></param>
+        /// <param name="ensemble"></param>
+        /// <returns></returns>
+        public static bool In(int intVal, int[] ensemble)
+        {
+            foreach (int val in ensemble)
+            {
+                try
+                {
+                    if (val == intVal) return true;
+                }
+                catch { }
+            }
+            return false;
+
+        }
+
+    }
+}

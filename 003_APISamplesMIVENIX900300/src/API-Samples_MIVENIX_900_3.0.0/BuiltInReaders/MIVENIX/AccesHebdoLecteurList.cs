@@ -1,0 +1,57 @@
+using System;
+using System.Collections.Generic;
+namespace MIVENIX
+{
+	public class AccesHebdoLecteurList
+	{
+        public List<AccesHebdoLecteur> list = new List<AccesHebdoLecteur>();
+        public AccesHebdoLecteurList()
+		{
+		}
+		public AccesHebdoLecteurList(string s)
+		{
+			this.parse(s);
+		}
+		public bool jourHeureOpenOnLecteur(DateTime jourheure, int lecteur)
+		{
+			foreach (AccesHebdoLecteur current in this.list)
+			{
+				if (current.idlecteur == lecteur)
+				{
+					return current.OK(jourheure);
+				}
+			}
+			return false;
+		}
+		public void parse(string s)
+		{
+			string[] array = s.Split(new char[]
+			{
+				'['
+			});
+			for (int i = 0; i < array.Length; i++)
+			{
+				string text = array[i];
+				if (text != string.Empty)
+				{
+					AccesHebdoLecteur item = new AccesHebdoLecteur(text);
+					this.list.Add(item);
+				}
+			}
+		}
+
+		public override string ToString()
+		{
+			string text = "";
+			for (int i = 0; i < this.list.Count; i++)
+			{
+				if (this.list[i] != null)
+				{
+					text += this.list[i].ToString();
+					text += "[";
+				}
+			}
+			return text;
+		}
+	}
+}

@@ -1,0 +1,13 @@
+namespace MIVENIX
+{
+    public interface CompteurQUAMERADisplayInterface
+    {
+        bool displayCount(int value);
+
+        bool start();
+
+        void stop();
+
+        bool test();
+    }
+}

@@ -1,0 +1,4 @@
+namespace MIVENIX
+{
+    public delegate void CountChangeEventDelegate(object sender, CountChangeEventArgs e);
+}

@@ -1,0 +1,12 @@
+using MIVENIX;
+using QUAMERA;
+
+namespace TouchPanel
+{
+    public class ManageLocalClient
+    {
+        public ManageLocalClient()
+        {
+        }
+    }
+}
