@@ -336,7 +336,7 @@ namespace QUAMERA
         /// <param name="width"></param>
         /// <param name="c"></param>
         /// <returns></returns>
-        public static string padLeftOrTrunc(string val, int width, char c)
+        public static string padLeftOrTrunc(this string val, int width, char c)
         {
             if (val.Length > width)
                 return val.Substring(0, width);
@@ -417,7 +417,7 @@ namespace QUAMERA
         /// <returns></returns>
         public static string SubString(string value, int startIndex, int length)
         {
-            return value.Substring(0, length > value.Length ? value.Length : length);
+            return value.Substring(startIndex, length > value.Length - startIndex ? value.Length - startIndex : length);
         }
 
 

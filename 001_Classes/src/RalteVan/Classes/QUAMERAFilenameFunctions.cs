@@ -40,7 +40,7 @@ namespace QUAMERA
         }
         public static string AddToApplicationPath(string filename)
         {
-            return GetApplicationPath() + "\\" + filename;
+            return System.IO.Path.Combine(GetApplicationPath(), filename.Replace('\\', System.IO.Path.DirectorySeparatorChar));
         }
         public static string AddToApplicationStartupPath(string filename)
         {
