@@ -10,7 +10,7 @@ namespace QUAMERA
         /// <param name="o"></param>
         /// <param name="ensemble"></param>
         /// <returns></returns>
-        public static bool In(Object o, Object[] ensemble)
+        public static bool In(this Object o, Object[] ensemble)
         {
             foreach (object obj in ensemble)
             {
@@ -29,7 +29,7 @@ namespace QUAMERA
         /// <param name="intVal"></param>
         /// <param name="ensemble"></param>
         /// <returns></returns>
-        public static bool In(int intVal, int[] ensemble)
+        public static bool In(this int intVal, int[] ensemble)
         {
             foreach (int val in ensemble)
             {

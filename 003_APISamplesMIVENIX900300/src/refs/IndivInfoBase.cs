@@ -42,7 +42,7 @@ namespace MIVENIX
 		protected IndividuAccesInfos _accesInfos;
 
 		// champs supplémentaires, infos complémentaires à ceux de la BD
-		protected DateTime			_photoDate = ElvoTro.getNullDate();// photoDate n'est pas renseigné si pas d'image
+		protected DateTime			_photoDate = MIVENIXCommon.getNullDate();// photoDate n'est pas renseigné si pas d'image
 		public int					ID				{get{return this._ID;}set{this._ID = value;}}
 		public string				NomPrenom		{get{return this._NomPrenom;}set{this._NomPrenom = value;}}
 		public string				Badge			{get{return this._Badge;}set{this._Badge = value;}}
@@ -135,7 +135,7 @@ namespace MIVENIX
 
 		public byte[] photo{get{return this._photo;} set{_photo = value;}}
 		public DateTime photoDate {get{return _photoDate;}set{_photoDate = value;}}
-		public bool havePhoto() {return (ElvoTro.isNullDate(_photoDate) == false);}
+		public bool havePhoto() {return (MIVENIXCommon.isNullDate(_photoDate) == false);}
 
 
 		protected bool _passageOK; // mode acceptation/refus dans certains cas : lse effectuant une demande de photo de détail crypté

@@ -6,9 +6,9 @@ namespace MIVENIX
 {
     public class BadgeTable
     {
-        static QUAMERABool _tableIsCrypted = QUAMERABool.unknown;
+        static QUAMERABool _tableIsCrypted = QUAMERABool.notDefined;
 
-        static QUAMERABool _tableIsDecimal = QUAMERABool.unknown;
+        static QUAMERABool _tableIsDecimal = QUAMERABool.notDefined;
 
         public static QUAMERABool tableIsCrypted
         {
@@ -25,7 +25,7 @@ namespace MIVENIX
                 return _tableIsDecimal;
             }
         }
-        private static QUAMERABool _inactifExists = QUAMERABool.unknown;
+        private static QUAMERABool _inactifExists = QUAMERABool.notDefined;
 
         public static QUAMERABool inactifExists
         {
@@ -41,7 +41,7 @@ namespace MIVENIX
 
         public static void setTableIsdecimal(DMISQLInterface dataconnection)
         {
-            if (tableIsDecimal == QUAMERABool.unknown)
+            if (tableIsDecimal == QUAMERABool.notDefined)
             {
                 try
                 {
@@ -49,7 +49,7 @@ namespace MIVENIX
                 }
                 catch
                 {
-                    _tableIsDecimal = QUAMERABool.ok;
+                    _tableIsDecimal = QUAMERABool.booltrue;
                 }
 
             }
@@ -57,7 +57,7 @@ namespace MIVENIX
 
         public static void setTableIsCrypted(DMISQLInterface dataconnection)
         {
-            if (tableIsCrypted == QUAMERABool.unknown)
+            if (tableIsCrypted == QUAMERABool.notDefined)
             {
                 _tableIsCrypted = QUAMERABoolConvert.fromBool(dataconnection.SelectInt(QUAMERAFirebird.fieldExistsInTable_sql("BADGE", "NUM_CRP")) > 0);
             }
@@ -69,7 +69,7 @@ namespace MIVENIX
 
             try
             {
-                if (inactifExists == QUAMERABool.unknown)
+                if (inactifExists == QUAMERABool.notDefined)
                 {
                     inactifExists = QUAMERABoolConvert.fromBool(dataconnection.SelectInt(QUAMERAFirebird.fieldExistsInTable_sql("BADGE", "INACTIF")) > 0);
                 }
@@ -115,7 +115,7 @@ namespace MIVENIX
                 string sql = "select * from BADGE ";
                 DataTable dt = null;
 
-                if (tableIsCrypted == QUAMERABool.ok)
+                if (tableIsCrypted == QUAMERABool.booltrue)
                 {
 
                     sql += " where (LU_CRP = " + QUAMERAFirebird.quotedStr(CryptageTableBadge.crypt(badgeNum))
@@ -171,7 +171,7 @@ namespace MIVENIX
                         DataRow dr;
                         if (dt.Rows.Count > 1)
                         {
-                            if (inactifExists == QUAMERABool.ok)
+                            if (inactifExists == QUAMERABool.booltrue)
                             {
                                 DataRow[] foundRola = dt.Select(" (INACTIF = 0 or INACTIF is null) ");
                                 if (foundRola.Length > 1)
@@ -199,14 +199,14 @@ namespace MIVENIX
                         BadgeType v_typeBadge = BadgeType.BadgeClient;
 
 
-                        if ((inactifExists == QUAMERABool.ok) && QUAMERADataRow.getbool(dr, "INACTIF"))
+                        if ((inactifExists == QUAMERABool.booltrue) && QUAMERADataRow.getbool(dr, "INACTIF"))
                         {
                             QUAMERAConsole.WriteLine("Badge lu inactif : " + v_badgeLu);
                             throw new AccesException(codeAcces.Badge_Inactif);
 
                         }
 
-                        if (tableIsCrypted == QUAMERABool.ok)
+                        if (tableIsCrypted == QUAMERABool.booltrue)
                         {
                             string num_crp = QUAMERADataRow.getString(dr, "NUM_CRP");
                             if (num_crp != string.Empty)
@@ -250,7 +250,7 @@ namespace MIVENIX
             setTableIsCrypted(dataconnection);
             setTableIsdecimal(dataconnection);
 
-            if (tableIsCrypted == QUAMERABool.ok)
+            if (tableIsCrypted == QUAMERABool.booltrue)
             {
                 string numcrp = CryptageTableBadge.crypt(badgeIndividu.ToString());
                 return CryptageTableBadge.decrypt(dataconnection.SelectString("select LU_CRP from BADGE where NUM_CRP = " + QUAMERAFirebird.ToSQLString(numcrp.ToString())));

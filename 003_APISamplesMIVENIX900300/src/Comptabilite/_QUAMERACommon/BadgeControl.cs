@@ -62,7 +62,7 @@ namespace MIVENIX
                         try
                         {
                             rep = new Badge(pNumBadge, !pIsBadgeLu);
-                            if( rep.Type == Badge.BadgeType.Inconnu )
+                            if( rep.Type == BadgeType.NoBadge )
                                 if(dataconnection.SelectInt("select count(*) as N from INDIVIDU where " + badgeWhereClause(rep.num, badgeTempoActif))==0)
                                     throw new AccesException(codeAcces.Badge_Inconnu, tempnum.ToString());
                         }

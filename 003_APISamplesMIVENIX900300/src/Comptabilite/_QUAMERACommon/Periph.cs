@@ -111,6 +111,7 @@ namespace MIVENIX
 		public static bool displaySoldeStudentGeneral = true;
 		public static bool displaySoldePostpaiementGeneral = false;
         public static bool displaySoldeNRepasSeulGeneral = false;
+        public static int restaurationComptesSeparesResa = 2;
         
         
         
