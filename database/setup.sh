@@ -23,8 +23,27 @@ can_create_database() {
     return $ok
 }
 
+# the database of the programs (PelmenoCSv2.ini beside each program points at it), made once from the scripts,
+# with the example site data of exemple.sql
+DATA=/var/lib/firebird/3.0/data
+create_program_databases() {
+    local script name
+    for name in mivenix.fdb:schema.sql photos.gdb:photos.sql; do
+        script=$(dirname "$0")/${name#*:}
+        name=${name%%:*}
+        if [ ! -f "$DATA/$name" ]; then
+            echo "create database 'localhost:$DATA/$name' user 'client' password 'client';" | isql-fb -q
+            isql-fb -q -user client -password client -i "$script" "localhost:$DATA/$name"
+            if [ "$name" = mivenix.fdb ]; then
+                isql-fb -q -user client -password client -i "$(dirname "$0")/exemple.sql" "localhost:$DATA/$name"
+            fi
+        fi
+    done
+}
+
 if pgrep -x fbguard >/dev/null || pgrep -x firebird >/dev/null; then
     if can_create_database; then
+        create_program_databases
         exit 0
     fi
     echo "Firebird is running but user client/client cannot create databases: stop the server and run $0 again" >&2
@@ -42,6 +61,7 @@ SQL
 
 for i in $(seq 1 30); do
     if can_create_database; then
+        create_program_databases
         exit 0
     fi
     sleep 1

@@ -116,20 +116,20 @@ namespace MIVENIX
 					
 					this.SetResultFromAccesObj( accesObj, result );  // renvoi du resultat 
 			
-					if(	accesObj.service == Service.ACCES || accesObj.service == Service.RESTAURATION )
+					if(	accesObj.service == Service.C_Acces || accesObj.service == Service.C_Restauration )
 					{
 						CountPassage countPassage;
 
-						if( accesObj.service == Service.ACCES )
+						if( accesObj.service == Service.C_Acces )
 						{
 							countPassage = getCountPassage(input.readerId);
 						}
 						else
 						{
 							DateTime jour = DateTime.Now;
-							if( accesObj.codeRetour == codeAcces.ok )
+							if( accesObj.codeRetour == codeAcces.Passage_Autorise )
 							{
-								jour = accesObj.resaInfos.jourReserved;
+								jour = accesObj.resaInfos != null ? accesObj.resaInfos.jourReserved : jour;
 							}
 							else
 							{
@@ -158,7 +158,7 @@ namespace MIVENIX
 			catch( Exception e )
 			{
 				result.message = e.Message;
-				result.codeRetour = codeAcces.control;
+				result.codeRetour = codeAcces.Erreur_inconnue;
 			}
 			return result;
 		}
@@ -174,9 +174,9 @@ namespace MIVENIX
 				Badge badge = BadgeControl.getBadge( input.badge , input.isFullBadgeNum , this.getDataConnection() );
 				if( badge != null )
 				{
-					if( badge.Type != BadgeType.Eleve_Prof_Personel )
+					if( badge.Type != BadgeType.BadgeClient )
 					{
-						throw new AccesException(codeAcces.badgeOublie);
+						throw new AccesException(codeAcces.Badge_Inapplicable);
 					}
 
 					badge_num = badge.num.ToString();
@@ -200,9 +200,9 @@ namespace MIVENIX
 			this.SetResultFromAccesObj( accesObj, ca  );  // renvoi du resultat 
 
 			
-			if( accesObj.codeRetour == codeAcces.ok )
+			if( accesObj.codeRetour == codeAcces.Passage_Autorise )
 			{
-				ca.codeRetour = codeAcces.printTicketCodeBarOk;
+				ca.codeRetour = codeAcces.Print_codeBarre;
 			}
 
 			return ca;
@@ -225,7 +225,7 @@ namespace MIVENIX
 			return iis;
 		}
 
-		public IndivInfoBase GetIndivInfos( SendCheckAccesInfo infos )
+		public IndivInfoBase getIndivInfos( SendCheckAccesInfo infos )
 		{
 			IndivInfoBase iib = null;
 
@@ -284,14 +284,14 @@ namespace MIVENIX
 				retour.codeRetour = indivSolde.codeRetour;
 				if( ReaderBase.displaySoldeGeneral && indivSolde.ID != 0 && !indivSolde.isForfait )
 				{
-					SoldeService ss = indivSolde.soldeService( Service.RESTAURATION , ReaderBase.restaurationComptesSeparesResa );
+					SoldeService ss = indivSolde.soldeService( Service.C_Restauration , ReaderBase.restaurationComptesSeparesResa );
 					if( ss != null && ss.prepaiement  )
 					{
 						retour.individuInfos.message = "Solde : " + QUAMERAConvert.currencyToString( ss.solde )+ " €"; 
 					}
 				}
 
-				if( retour.codeRetour == codeAcces.ok )
+				if( retour.codeRetour == codeAcces.Passage_Autorise )
 				{
 
 					DataTable resaSelect = this.Select( "select * from passage p " +
@@ -301,7 +301,7 @@ namespace MIVENIX
 					foreach( DataRow resaRow in resaSelect.Rows )
 					{
 						ResaInfos fr = new ResaInfos();
-						fr.codeRetour = codeAcces.ok;
+						fr.codeRetour = codeAcces.Passage_Autorise;
 						fr.enregistrer = true;
 						fr.id_mivenix = (int)resaRow["id"];
 						fr.jourOfResa =  (DateTime)resaRow["jour"];
@@ -317,7 +317,7 @@ namespace MIVENIX
 			}
 			catch(Exception)
 			{
-				retour.codeRetour = codeAcces.control;
+				retour.codeRetour = codeAcces.Erreur_inconnue;
 			}
 		
 			return retour;
@@ -350,7 +350,7 @@ namespace MIVENIX
 							{}
 							if( finResa != QUAMERAFirebird.dateO && finResa < DateTime.Now )
 							{
-								throw new AccesException( codeAcces.resaLimiteDepassee );
+								throw new AccesException( codeAcces.DateResaDepassee );
 							}
 							if( this.deleteReservation( resa.id_mivenix )  )
 							{
@@ -440,15 +440,15 @@ namespace MIVENIX
 					}
 					catch( AccesException e )
 					{
-						retour.result = ResaDeletedInfos.Result.delError;
+						retour.result = ResaDeletedInfos.Result.other_erreur;
 						retour.codeRetour = e.Code;
 						return retour;
 					}
 
 					this._dataConnection.Exec("delete from PASSAGE where id = " + resaTable.Rows[0]["id"]);
-					retour.result = ResaDeletedInfos.Result.delSuccess;
+					retour.result = ResaDeletedInfos.Result.OK;
 					retour.date_repas_resa = resaInfos.jourReserved;
-					retour.codeRetour = codeAcces.ok;
+					retour.codeRetour = codeAcces.Passage_Autorise;
 					retour.nomprenom = QUAMERADataRow.getString( resaTable.Rows[0] , "nom") + " " + 
 						QUAMERADataRow.getString( resaTable.Rows[0] , "prenom") ;
 
@@ -467,7 +467,7 @@ namespace MIVENIX
 							{
 								sousService = 1;
 							}
-							SoldeService ss = iis.soldeService( Service.ACCES , sousService);
+							SoldeService ss = iis.soldeService( Service.C_Acces , sousService);
 							if( ss != null )
 							{
 								retour.soldeService = ss.solde;
@@ -480,12 +480,12 @@ namespace MIVENIX
 				}
 				else
 				{
-					retour.result = ResaDeletedInfos.Result.noDeleteDone;
+					retour.result = ResaDeletedInfos.Result.resa_not_found;
 				}
 			}
 			catch
 			{
-				retour.result = ResaDeletedInfos.Result.noDeleteDone;
+				retour.result = ResaDeletedInfos.Result.resa_not_found;
 			}
 			return retour;
 		}
@@ -499,11 +499,11 @@ namespace MIVENIX
 				{
 					if( count == 0 )
 					{
-						resa.codeRetour = codeAcces.ok;
+						resa.codeRetour = codeAcces.Passage_Autorise;
 					}
 					else
 					{
-						resa.codeRetour = codeAcces.refus;
+						resa.codeRetour = codeAcces.Autre_Refus;
 					}
 					count ++;
 				}
@@ -514,14 +514,14 @@ namespace MIVENIX
 		public IndividuResaInfos getIndividuResaInfos_TEST( SendCheckAccesInfo input )
 		{
 			IndividuResaInfos retour = new IndividuResaInfos();
-			retour.codeRetour = codeAcces.ok;
+			retour.codeRetour = codeAcces.Passage_Autorise;
 			retour.individuInfos  = new IndivInfoBase(  );
 			retour.individuInfos.NomPrenom = "Paul Martin" ;
 			retour.individuInfos.ID = 10256;
 			retour.individuInfos.IsEleve = true;
 
 			ResaInfos resa = new ResaInfos();
-			resa.codeRetour = codeAcces.ok;
+			resa.codeRetour = codeAcces.Passage_Autorise;
 			resa.id_mivenix = 256;
 			resa.jourOfResa = DateTime.Now.AddDays( 1 );
 			resa.jourReserved = DateTime.Now.AddDays( 4 );
@@ -529,7 +529,7 @@ namespace MIVENIX
 			retour.resas.Add( resa );
 
 			resa = new ResaInfos();
-			resa.codeRetour = codeAcces.ok;
+			resa.codeRetour = codeAcces.Passage_Autorise;
 			resa.id_mivenix = 257;
 			resa.jourOfResa = DateTime.Now.AddDays( 1 );
 			resa.jourReserved = DateTime.Now.AddDays( 5 );
@@ -613,7 +613,7 @@ namespace MIVENIX
 				
 				this.SetResultFromAccesObj( accesObj, retour );  // renvoi du resultat 
 			
-				if( accesObj.service == Service.ACCES  )
+				if( accesObj.service == Service.C_Acces  )
 				{
 					CountPassage countPassage;
 
@@ -631,7 +631,7 @@ namespace MIVENIX
 			catch( Exception e )
 			{
 				retour.message = e.Message;
-				retour.codeRetour = codeAcces.control;
+				retour.codeRetour = codeAcces.Erreur_inconnue;
 			}
 			return retour;
 		}
@@ -718,7 +718,7 @@ namespace MIVENIX
 			catch( Exception e )
 			{
 				result.message = e.Message;
-				result.codeRetour = codeAcces.control;
+				result.codeRetour = codeAcces.Erreur_inconnue;
 			}
 			return result;
 		}
@@ -731,13 +731,13 @@ namespace MIVENIX
 
 		public CountPassage getCountPassage( int v_readerID )
 		{
-			return this.getCountPassage( Service.ACCES , v_readerID , DateTime.Now );
+			return this.getCountPassage( Service.C_Acces , v_readerID , DateTime.Now );
 		}
 
 
 		public void initPassageCompteur( System.Collections.Generic.List<int> v_lecteursIDInCount )
 		{
-			_passageCompteur = new PassageCompteur( this.getDataConnection() , Service.ACCES , v_lecteursIDInCount );
+			_passageCompteur = new PassageCompteur( this.getDataConnection() , Service.C_Acces , v_lecteursIDInCount );
 		}
 
 		public CountPassage getCountPassage(Service service,  int v_readerID , DateTime jour )
@@ -801,6 +801,16 @@ namespace MIVENIX
 			throw new Exception("Nom imlémenté");
 		}
 
+		public bool loadFiles()
+		{
+			throw new Exception("Nom imlémenté");
+		}
+
+		public string enrollerBadge( int individu, string badgeToSave )
+		{
+			throw new Exception("Nom imlémenté");
+		}
+
 		#endregion
 		#region fonctions privées
 
@@ -834,12 +844,12 @@ namespace MIVENIX
 				{
 					ca.message = aa.ErrorMsg;
 				}
-				else if ( aa.service == Service.SORTIE &&  aa.codeRetour == codeAcces.ok && aa.reader != null )
+				else if ( aa.service == Service.C_Acces &&  aa.codeRetour == codeAcces.Passage_Autorise && aa.reader != null )
 				{
 					ca.message = aa.reader.name;
 				}
 
-				if( aa.service == Service.RESTAURATION && aa.resaInfos != null )
+				if( aa.service == Service.C_Restauration && aa.resaInfos != null )
 				{
 					ca.dateRepasResa = aa.resaInfos.jourReserved;
 				}
@@ -854,11 +864,11 @@ namespace MIVENIX
 			if( aa.badge != null )
 			{
 				ca.badge = aa.badge;
-				if( aa.badge.Type == BadgeType.Special)
+				if( aa.badge.Type == BadgeType.BadgeTechnique)
 				{
 					switch( aa.badge.Fonction )
 					{
-						case BadgeFonction.ControleAcces:
+						case BadgeFonction.FB_CleControleAcces:
 							NotCheckAcces = !NotCheckAcces;
 							if( NotCheckAcces )
 							{
@@ -871,7 +881,7 @@ namespace MIVENIX
 							QUAMERAConsole.WriteLine(ca.message);
 							break;
 						
-						case BadgeFonction.ControleDroit:
+						case BadgeFonction.FB_CleControleDebit:
 							NotCheckDroit = !NotCheckDroit;
 							if( NotCheckDroit )
 							{
@@ -884,7 +894,7 @@ namespace MIVENIX
 							QUAMERAConsole.WriteLine(ca.message);
 							break;
 						
-						case BadgeFonction.ControleResaObligatoire:
+						case BadgeFonction.FB_CleControleReservation:
 							NotCheckResaObligatoire = !NotCheckResaObligatoire;
 							if( NotCheckResaObligatoire )
 							{

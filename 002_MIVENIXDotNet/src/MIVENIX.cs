@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
 using System.Data;
-using MIVENIXCommon;
+using static MIVENIX.MIVENIXCommon;
 using QUAMERA;
 
 namespace MIVENIX
@@ -304,7 +304,7 @@ namespace MIVENIX
                 return false;
 
             string filterTickets = "";
-            if (service == Service.Enfance)
+            if (service == Service.C_Frais)
                 if (isTicket == QUAMERABool.True)
                     filterTickets = " and (pr.sous_service = 2  or pr.sous_service is null) ";
                 else if (isTicket == QUAMERABool.False)
@@ -576,7 +576,7 @@ namespace MIVENIX
                                      ", p.QFID_TICKET , qf_t.MONTANT_TICKET as qftMONTANT_TICKET, p.QFID_FORFAIT, qf_f.MONTANT as qffMONTANT " +
                                       (useQuotientFamilialAideOGIL ? " , R.REGIME_OGIL " : "") +
                                       (useQuotientFamilialAideOGILCollege ? " , e.OGIL_LYCEE0_COLLEGE1 " : "") +
-                               " FROM GET_TRANCHE_OGILINDIVIDU(" + _individu.ToString() + ") p , INDIVIDU i " +
+                               " FROM GET_TRANCHE_OGILINDIVIDU(" + _individu.ToString() + ") p CROSS JOIN INDIVIDU i " +
                                "   INNER JOIN TARIF t on t.REGIME = i.REGIME and t.ANNEE =  (select anneecourante from parametres_generaux) " +
                                " and t.USE_QUOTIENT_FAMILIAL = 1 " +
                                "   INNER JOIN REGIME r on r.ID = i.REGIME " +
@@ -595,7 +595,7 @@ namespace MIVENIX
                         (useQuotientFamilialAideOGIL ? " , R.REGIME_OGIL " : "") +
                         (useQuotientFamilialAideOGILCollege ? " , e.OGIL_LYCEE0_COLLEGE1 " : "") +
                               " from GET_TRANCHE_OGILINDIVIDU(" + _individu.ToString() + ") p " +
-                              ", INDIVIDU i " +
+                              " CROSS JOIN INDIVIDU i " +
                               "   join TARIF t on t.REGIME = i.REGIME and t.ANNEE =  (select anneecourante from parametres_generaux) " +
                                       " and t.USE_QUOTIENT_FAMILIAL = 1 " +
                               "   left join QUOTIENT_FAMILIAL qfi on qfi.id = i.QUOTIENT_FAMILIAL and qfi.annee = (select anneecourante from parametres_generaux) " +

@@ -153,7 +153,7 @@ namespace TouchPanel
 				}
 			}
 
-			bool emissionKorrigo = modele == ModeleBadge.EnrolementCarteKorrigo;
+			bool emissionKorrigo = modele == ModeleBadge.ModeleKorrigo;
 
 
             if (!BadgeKorrigo.isBadgeKorrigo(badgeToSave))

@@ -100,7 +100,7 @@ namespace TouchPanel
                 return (CheckAccesCommand.Command)com[0];
             }
             else
-                return CheckAccesCommand.Command.NoCommand;
+                return CheckAccesCommand.Command.NO_COMMAND;
         }
 
 
@@ -174,7 +174,7 @@ namespace TouchPanel
             openStream();
 
             bool run = true;
-            CheckAccesCommand.Command command = CheckAccesCommand.Command.NoCommand;
+            CheckAccesCommand.Command command = CheckAccesCommand.Command.NO_COMMAND;
             try
             {
                 while (run)
@@ -183,7 +183,7 @@ namespace TouchPanel
                     {
                         command = commandAvailable();
 
-                        if (command != CheckAccesCommand.Command.NoCommand)
+                        if (command != CheckAccesCommand.Command.NO_COMMAND)
                         {
                             try
                             {
@@ -239,7 +239,7 @@ namespace TouchPanel
         protected override CheckAccesCommand.Command commandAvailable()
         {
             if (_comPort.BytesToRead == 0)
-                return CheckAccesCommand.Command.NoCommand;
+                return CheckAccesCommand.Command.NO_COMMAND;
             else
             {
                 byte[] com = new byte[1];

@@ -17,7 +17,7 @@ namespace QUAMERA
         public static WinCEVersion getWinCEVersion()
         {
             if (Environment.OSVersion.Platform == PlatformID.Win32NT || Environment.OSVersion.Platform == PlatformID.Win32S ||
-                Environment.OSVersion.Platform == PlatformID.Win32Windows)  return WinCEVersion.Win32;
+                Environment.OSVersion.Platform == PlatformID.Win32Windows || Environment.OSVersion.Platform == PlatformID.Unix)  return WinCEVersion.Win32;
             
             if (Environment.OSVersion.Platform == PlatformID.WinCE)
             {

@@ -63,7 +63,7 @@ namespace MIVENIX
         internal bool boissonAdd = false;
 
         private DateTime _jourHeure = DateTime.Now;
-        private Service _service = Service.restaurant;
+        private Service _service = Service.C_Restauration;
         private List<Prestation> prestations = new List<Prestation>();
 
         /// <summary>
@@ -207,14 +207,14 @@ namespace MIVENIX
                 _lastCheck = DateTime.Now;
                 getDataConnection().StartTransaction();
                 //Petit check
-                codeRetour = codeAcces.verificationEnCours;
+                codeRetour = codeAcces.Non_traiter;
                 ErrorMsg = "";
 
                 _reader = new ReaderBase(vLecteurID);
                 DataMIVENIXLoader.LoadReader(getDataConnection(), _reader);
                 _service = _reader.service;
 
-                if (_service == Service.restaurant)
+                if (_service == Service.C_Restauration)
                 {
                     SetRepas();
                 }
@@ -236,7 +236,7 @@ namespace MIVENIX
                 if (badge == null)
                     badge = BadgeControl.getBadge(ident, IsBadge, getDataConnection());
                 ident = badge.num.ToString();
-                if (badge.Type == BadgeType.Client)
+                if (badge.Type == BadgeType.BadgeClient)
                 {
                     //identification via le badge
                     if (badge.individuTableBadge > 0)
@@ -244,41 +244,41 @@ namespace MIVENIX
                     else
                         CheckIndividu(ident, true);
                 }
-                else if (badge.Type == BadgeType.Technique)
+                else if (badge.Type == BadgeType.BadgeTechnique)
                 {
                     switch (badge.Fonction)
                     {
-                        case BadgeFonction.uniqueConso:
+                        case BadgeFonction.FB_TicketPM:
                             GetPrestation();
                             forceAccessAllowed = true;
                             break;
-                        case BadgeFonction.forcerRefus:
+                        case BadgeFonction.FB_ForcerRefus:
                             forceAccessAllowed = true;
                             CheckBadgeForcerRefus();
                             break;
-                        case BadgeFonction.nonUtilise:
-                        case BadgeFonction.reservation:
-                        case BadgeFonction.behalter:
-                            throw new AccesException(codeAcces.PasPassageDispenserUniquement);
-                        case BadgeFonction.referent:
-                            throw new AccesException(codeAcces.badgeOubli);
+                        case BadgeFonction.FB_Inconnue:
+                        case BadgeFonction.FB_CleControleReservation:
+                        case BadgeFonction.FB_Compteur:
+                            throw new AccesException(codeAcces.Pas_De_Passage);
+                        case BadgeFonction.FB_Passagemanuel:
+                            throw new AccesException(codeAcces.Badge_Inapplicable);
                         default:
-                            throw new AccesException(codeAcces.badgeOubli);
+                            throw new AccesException(codeAcces.Badge_Inapplicable);
                     }
                 }
-                else if (badge.Type == BadgeType.Jetable)
+                else if (badge.Type == BadgeType.BadgeJetable)
                 {
                     GetPrestation();
                     CheckBadgeJetable();
                 }
-                else if (badge.Type == BadgeType.Univisite)
+                else if (badge.Type == BadgeType.BadgeOubli)
                 {
                 }
                 else {
-                    throw new AccesException(codeAcces.cardNonIdentifiee);
+                    throw new AccesException(codeAcces.Badge_Inconnu);
                 }
                 
-                codeRetour = codeAcces.acces_autorise;
+                codeRetour = codeAcces.Passage_Autorise;
 
             }
             catch (AccesException e)
@@ -297,22 +297,22 @@ namespace MIVENIX
         {
             switch (badge.Fonction)
             {
-                case BadgeFonction.uniqueConso:
+                case BadgeFonction.FB_TicketPM:
                     GetPrestation();
                     forceAccessAllowed = true;
                     break;
-                case BadgeFonction.forcerRefus:
+                case BadgeFonction.FB_ForcerRefus:
                     forceAccessAllowed = true;
                     CheckBadgeForcerRefus();
                     break;
-                case BadgeFonction.nonUtilise:
-                case BadgeFonction.reservation:
-                case BadgeFonction.behalter:
-                    throw new AccesException(codeAcces.PasPassageDispenserUniquement);
-                case BadgeFonction.referent:
-                    throw new AccesException(codeAcces.badgeOubli);
+                case BadgeFonction.FB_Inconnue:
+                case BadgeFonction.FB_CleControleReservation:
+                case BadgeFonction.FB_Compteur:
+                    throw new AccesException(codeAcces.Pas_De_Passage);
+                case BadgeFonction.FB_Passagemanuel:
+                    throw new AccesException(codeAcces.Badge_Inapplicable);
                 default:
-                    throw new AccesException(codeAcces.badgeOubli);
+                    throw new AccesException(codeAcces.Badge_Inapplicable);
             }
         }
         #endregion
@@ -331,7 +331,7 @@ namespace MIVENIX
                 _lastCheck = DateTime.Now;
                 getDataConnection().StartTransaction();
                 //Petit check
-                codeRetour = codeAcces.verificationEnCours;
+                codeRetour = codeAcces.Non_traiter;
                 ErrorMsg = "";
 
                 _reader = new ReaderBase(vLecteurID);
@@ -339,7 +339,7 @@ namespace MIVENIX
                 if (vLecteurID != 0)
                     _service = _reader.service;
                 //
-                if (_service == Service.restaurant)
+                if (_service == Service.C_Restauration)
                 {
                     //on charge le repas depuis le lecteur.
                     SetRepas();
@@ -347,7 +347,7 @@ namespace MIVENIX
                 //
                 CheckIndividu(indivID.ToString(), false);
                 //
-                codeRetour = codeAcces.acces_autorise;
+                codeRetour = codeAcces.Passage_Autorise;
 
             }
             //
@@ -376,11 +376,11 @@ namespace MIVENIX
                 //petit check
                 resaInfos = v_resa;
                 _lastCheck = DateTime.Now;
-                codeRetour = codeAcces.verificationEnCours;
+                codeRetour = codeAcces.Non_traiter;
                 ErrorMsg = "";
 
                 //set make_resa_service
-                _service = Service.reservation;
+                _service = Service.C_Reservation;
                 _checkOnlyDay = true;
 
                 //set du jourHeure pour les check sur heures
@@ -413,7 +413,7 @@ namespace MIVENIX
                 //
                 CheckIndividu(resaInfos.individu.ToString(), false);
                 //
-                codeRetour = codeAcces.acces_autorise;
+                codeRetour = codeAcces.Passage_Autorise;
             }
             //
             catch (AccesException e)
@@ -423,7 +423,7 @@ namespace MIVENIX
             }
             catch (Exception e)
             {
-                codeRetour = codeAcces.erreurInconnue;
+                codeRetour = codeAcces.Erreur_inconnue;
                 ErrorMsg = e.Message;
             }
             resaInfos.codeRetour = codeRetour;
@@ -457,7 +457,7 @@ namespace MIVENIX
                 getDataConnection().StartTransaction();
 
                 //Petit check
-                codeRetour = codeAcces.verificationEnCours;
+                codeRetour = codeAcces.Non_traiter;
                 ErrorMsg = "";
 
                 _reader = new ReaderBase(vLecteurID);
@@ -468,7 +468,7 @@ namespace MIVENIX
                 forceAccessAllowed = true;
                 CheckBadgeForcerRefus();
                 //
-                codeRetour = codeAcces.acces_autorise;
+                codeRetour = codeAcces.Passage_Autorise;
 
             }
             catch (AccesException e)
@@ -496,18 +496,18 @@ namespace MIVENIX
                 long passage = 0;
 
                 if (
-                    codeRetour == codeAcces.codeInterdit ||
-                    codeRetour == codeAcces.plageInterdite ||
-                    codeRetour == codeAcces.erreurInconnue ||
-                    codeRetour == codeAcces.cardNonAttribue ||
-                    codeRetour == codeAcces.cardNonIdentifiee)
+                    codeRetour == codeAcces.Touche_Interdite ||
+                    codeRetour == codeAcces.Mauvaise_Heure ||
+                    codeRetour == codeAcces.Erreur_inconnue ||
+                    codeRetour == codeAcces.Badge_NotInit ||
+                    codeRetour == codeAcces.Badge_Inconnu)
                     return false;
                 if (_reader != null && reader.noRecordPassage) return false;
                 int prestaID = 0;
                 bool coucouACesSalopards = false;
                 if (prestation != null)
                 {
-                    if (_service == Service.mobilterminal && !prestation.archiverPassage) return false;
+                    if (_service == Service.C_Acces && !prestation.archiverPassage) return false;
                     prestaID = prestation.id;
                     coucouACesSalopards = prestation.RemisePossible;
                 }
@@ -521,16 +521,16 @@ namespace MIVENIX
                     badgeID = badge.num;
                     switch (badge.Type)
                     {
-                        case BadgeType.Jetable:
-                            if (codeRetour == codeAcces.acces_autorise)
+                        case BadgeType.BadgeJetable:
+                            if (codeRetour == codeAcces.Passage_Autorise)
                                 UpdateTableBadgeJetableGestion();
                             else
                                 throw new QUAMERA.ReturnException();
                             break;
-                        case BadgeType.Technique:
-                            if (badge.Fonction != BadgeFonction.uniqueConso || codeRetour != codeAcces.acces_autorise) return false;
+                        case BadgeType.BadgeTechnique:
+                            if (badge.Fonction != BadgeFonction.FB_TicketPM || codeRetour != codeAcces.Passage_Autorise) return false;
                             break;
-                        case BadgeType.Client:
+                        case BadgeType.BadgeClient:
                             if (individu == null) throw new QUAMERA.ReturnException();
                             break;
                     }
@@ -543,14 +543,14 @@ namespace MIVENIX
                     individuID = individu.ID;
                 if (individu != null && individu.Badge != null && individu.Badge != "")
                     badgeID = int.Parse(individu.Badge);
-                if (badgeID == 0 & individuID == 0 & !(FctBadge == (int)BadgeFonction.uniqueConso))
+                if (badgeID == 0 & individuID == 0 & !(FctBadge == (int)BadgeFonction.FB_TicketPM))
                     throw new ReturnException();
 
                 //finance
                 porteMonnaie = _PorteMonnaieID;
-                if (((codeRetour != codeAcces.acces_autorise) & !forcer) || repasAlreadyPayed())
+                if (((codeRetour != codeAcces.Passage_Autorise) & !forcer) || repasAlreadyPayed())
                     montant = 0;
-                else if (service == Service.photocopie)
+                else if (service == Service.C_Photocopie)
                     montant = new decimal(_photocopiePassage.getMontantConso());
                 else
                     montant = _montantRepas;
@@ -558,7 +558,7 @@ namespace MIVENIX
                 
 
                 string comment = "";
-                if (service == Service.photocopie && codeRetour == codeAcces.acces_autorise)
+                if (service == Service.C_Photocopie && codeRetour == codeAcces.Passage_Autorise)
                 {
                     comment = "Nombre = " + nombre;
                     if (forcer)
@@ -566,14 +566,14 @@ namespace MIVENIX
                 }
                 else if (forcer)
                     comment += "Passage forcé";
-                else if (codeRetour != codeAcces.acces_autorise)
+                else if (codeRetour != codeAcces.Passage_Autorise)
                     comment = codeRetour.ToString();
                 if (comment.Length > 30) comment = comment.Substring(0, 29);
 
 
                 if (_resaDone.IDpassage != 0)
                 {
-                    if (codeRetour == codeAcces.acces_autorise || forcer)
+                    if (codeRetour == codeAcces.Passage_Autorise || forcer)
                     {
                         passage = _resaDone.IDpassage;
                         if (_resaDone.porteMonnaie != 0 && porteMonnaie == 0)
@@ -585,7 +585,7 @@ namespace MIVENIX
 
                 DateTime FJourHeure = _jourHeure;
                 DateTime dateResaPassage = QUAMERADateTime.dateZero();
-                if (_service == Service.reservation)
+                if (_service == Service.C_Reservation)
                 {
                     if (QuotientFamilial.newCalculResa)
                     {
@@ -616,7 +616,7 @@ namespace MIVENIX
                         QFIndiv = PM.quotientFamilial.QFIndiv;
                     if (tarif != null && !tarif.useQuotientfamilial)
                         QFIndiv = 0;
-                    if (QuotientFamilial.newCalculResa && _service == Service.reservation && tarif != null && !tarif.Forfait)
+                    if (QuotientFamilial.newCalculResa && _service == Service.C_Reservation && tarif != null && !tarif.Forfait)
                         aidebase = PM.quotientFamilial.getAideTicket();
                     if (_resaDone.IDpassage > 0 && _resaDone.montant > 0 && QuotientFamilial.aideOnPassageActive() && repasAlreadyPayed())
                     {
@@ -637,7 +637,7 @@ namespace MIVENIX
                 string sql = "insert into PASSAGE (ID, INDIVIDU, PORTE_MONNAIE, JOUR,HEURE, BADGE, REGIME, SERVICE, PRESTATION, REMISE_POSSIBLE, IDREPAS,MONTANT, NOMBRE,REFUS, FORCED, LECTEUR, TYPEBADGE, FCT_BADGE, TYPE_PASSAGE, MESSAGES " +
                       (QFIndiv > 0 ? ", QUOTIENT_FAMILIAL " : "") +
                       ",PASSAGE, RESERVATION " +
-                      (service == Service.reservation ? ",DATE_REPAS_RESA " : "") +
+                      (service == Service.C_Reservation ? ",DATE_REPAS_RESA " : "") +
                       ((resaInfos != null && resaInfos.id_web != 0) ? ",ID_WEB_RESA " : "") +
                       ((aidebase > 0) ?  ",AIDE " : "") +
                       (boissonAdd ? ",boissonAdd " : "") +
@@ -651,7 +651,7 @@ namespace MIVENIX
                       + "," + TypeBadge + "," + QUAMERAFirebird.NullIfZero(FctBadge) + "," + QUAMERAConvert.boolToInt(_isManualPassage) + ","
                       + QUAMERAFirebird.ToSQLString(comment) + (QFIndiv > 0 ? "," + QFIndiv : "") + "," + QUAMERAFirebird.NullIfZero(PassageForceRefus) + "," +  QUAMERAFirebird.NullIfZero(passage);
                 montantPassage = montant;
-                if (_service == Service.reservation)
+                if (_service == Service.C_Reservation)
                 {
                     if (resaInfos != null)
                     {
@@ -689,7 +689,7 @@ namespace MIVENIX
                     catch { }
                 }
 
-                if (service == Service.photocopie)
+                if (service == Service.C_Photocopie)
                     createPassagePhotocopie(IdPassage);
                 getDataConnection().Commit_NoException();
             }
@@ -701,14 +701,14 @@ namespace MIVENIX
             catch (Exception e)
             {
                 getDataConnection().Rollback_NoException();
-                throw new AccesException(codeAcces.erreurSqlPassage, e.Message);
+                throw new AccesException(codeAcces.ErreurCreatePassage, e.Message);
             }
             return true;
         }
 
         public void createPassageResaWeb()
         {
-            resaInfos.enregistrer = codeRetour == codeAcces.acces_autorise || forcer;
+            resaInfos.enregistrer = codeRetour == codeAcces.Passage_Autorise || forcer;
             string sql =
                 "insert into RESA_WEB (ID, ID_MIVENIX , INDIVIDU, ENREGISTRER, codeAccesMIVENIX, jourReserver, jourHeureOfResa, jourHeureEnregistrer) " +
                 " values (" + resaInfos.id_web + "," +
@@ -730,11 +730,11 @@ namespace MIVENIX
         public bool doSavePassage()
         {
             bool saveOK = true;
-            if (service == Service.photocopie)
+            if (service == Service.C_Photocopie)
             {
                 if (nombre <= 0)
                 {
-                    if (codeRetour == codeAcces.acces_autorise)
+                    if (codeRetour == codeAcces.Passage_Autorise)
                         saveOK = false;
                     else if (!forceAccessAllowed)
                         saveOK = false;
@@ -752,7 +752,7 @@ namespace MIVENIX
         {
 
             if (_photocopiePassage != null && individu != null &&
-                codeRetour == codeAcces.acces_autorise &&
+                codeRetour == codeAcces.Passage_Autorise &&
                 individu.ID != 0 && prestation != null && prestation.id != 0)
             {
                 //création d'un passage photocopie
@@ -787,7 +787,7 @@ namespace MIVENIX
         public IndivInfoSolde getSoldesIndividu(string ident, bool isBadge, bool isFullBadgeNum, int readerID)
         {
             IndivInfoSolde infos = new IndivInfoSolde();
-            infos.codeRetour = codeAcces.soldeCalculEnCours;
+            infos.codeRetour = codeAcces.Non_traiter;
             try
             {
                 //petit check
@@ -801,8 +801,8 @@ namespace MIVENIX
                     badge = BadgeControl.getBadge(ident, isFullBadgeNum, getDataConnection());
                     if (badge != null)
                     {
-                        if (badge.Type != BadgeType.Client)
-                            throw new AccesException(codeAcces.cardNonIdentifiee);
+                        if (badge.Type != BadgeType.BadgeClient)
+                            throw new AccesException(codeAcces.Badge_Inconnu);
                         ident = badge.num.ToString();
                         if (badge.individuTableBadge > 0)
                         {
@@ -826,7 +826,7 @@ namespace MIVENIX
                 SoldeService SoldeT = new SoldeService();
                 SoldeT.solde = PM.PMTicket.getSolde();
                 SoldeT.sous_service = 2;
-                SoldeT.service = Service.restaurant;
+                SoldeT.service = Service.C_Restauration;
                 SoldeT.creditPassage = PM.PMTicket.GetCreditRepas();
                 SoldeT.prepaiement = PM.PMTicket.Prepaiement;
                 infos.soldeServices[0] = SoldeT;
@@ -835,11 +835,11 @@ namespace MIVENIX
                 SoldeService SoldeF = new SoldeService();
                 SoldeF.solde = PM.PMForfait.getSolde();
                 SoldeF.sous_service = 1;
-                SoldeF.service = Service.restaurant;
+                SoldeF.service = Service.C_Restauration;
                 SoldeF.prepaiement = PM.PMForfait.Prepaiement;
                 infos.soldeServices[1] = SoldeF;
                 //
-                infos.codeRetour = codeAcces.acces_autorise;
+                infos.codeRetour = codeAcces.Passage_Autorise;
             }
             catch (AccesException e)
             {
@@ -849,7 +849,7 @@ namespace MIVENIX
             }
             catch (Exception e)
             {
-                infos.codeRetour = codeAcces.erreurInconnue;
+                infos.codeRetour = codeAcces.Erreur_inconnue;
                 ErrorMsg = e.Message;
             }
             return infos;
@@ -874,8 +874,8 @@ namespace MIVENIX
                     badge = BadgeControl.getBadge(ident, isFullBadgeNum, getDataConnection());
                     if (badge != null)
                     {
-                        if (badge.Type != BadgeType.Client)
-                            throw new AccesException(codeAcces.cardNonIdentifiee);
+                        if (badge.Type != BadgeType.BadgeClient)
+                            throw new AccesException(codeAcces.Badge_Inconnu);
                         ident = badge.num.ToString();
                         if (badge.individuTableBadge > 0)
                         {
@@ -899,7 +899,7 @@ namespace MIVENIX
             }
             catch (Exception e)
             {
-                throw new AccesException(codeAcces.erreurInconnue, e.Message);
+                throw new AccesException(codeAcces.Erreur_inconnue, e.Message);
             }
             return infos;
         }
@@ -945,7 +945,7 @@ namespace MIVENIX
 
                 if (prestations.Count == 0)
                 {
-                    resaInfos.codeRetour = codeAcces.accesInterdit;
+                    resaInfos.codeRetour = codeAcces.Pas_acces;
                 }
                 else if (prestations.Count == 1)
                 {
@@ -954,27 +954,27 @@ namespace MIVENIX
                 }
                 else {
                     List<Prestation> prestationsChecked = new List<Prestation>();
-                    codeAcces erreurCode = codeAcces.acces_autorise;
+                    codeAcces erreurCode = codeAcces.Passage_Autorise;
                     foreach (var p in prestations)
                     {
                         try
                         {
                             resaInfos.prestation = p.id;
                             checkResa(resaInfos);
-                            if (resaInfos.codeRetour == codeAcces.acces_autorise)
+                            if (resaInfos.codeRetour == codeAcces.Passage_Autorise)
                                 prestationsChecked.Add(p);
-                            else if (erreurCode != codeAcces.debiteur)
+                            else if (erreurCode != codeAcces.Droits_Epuises)
                                 erreurCode = resaInfos.codeRetour;
                         }
                         catch {
-                            if (erreurCode != codeAcces.debiteur)
+                            if (erreurCode != codeAcces.Droits_Epuises)
                                 erreurCode = resaInfos.codeRetour;
                         }
                     }
                     resaInfos.codeRetour = erreurCode;
                     if (prestationsChecked.Count > 1)
                     {
-                        resaInfos.codeRetour = codeAcces.absenceTarifsPourRepas;
+                        resaInfos.codeRetour = codeAcces.Tarif_Indisponible;
                     }
                     else if (prestationsChecked.Count == 1)
                     {
@@ -1003,7 +1003,7 @@ namespace MIVENIX
         public void insertNewPassageBadgeOubli()
         {
             if (individu == null || individu.ID == 0) return;
-            if (codeRetour != codeAcces.acces_autorise && !forcer) return;
+            if (codeRetour != codeAcces.Passage_Autorise && !forcer) return;
             BadgeOubliControl.singleton.insertNewPassageBadgeOubli(individu.ID, this.IdPassage);
         }
 
@@ -1028,17 +1028,17 @@ namespace MIVENIX
               + " and p.service=" + ((int)_service);
             DataTable dt = getDataConnection().Select(sql);
 
-            if (dt.Rows.Count == 0) throw new AccesException(codeAcces.interditParMIVENIX);
+            if (dt.Rows.Count == 0) throw new AccesException(codeAcces.Refus_Autorisation);
             //err jour autorisé
             bool empty;
             empty = (dt.Select(_jourHeure.DayOfWeek.ToString() + "= 1 ").Length == 0);
-            if (empty) throw new AccesException(codeAcces.jourAutorise);
+            if (empty) throw new AccesException(codeAcces.Mauvais_Jour);
             //err lecteur
             if (lecteurID != 0)
             {
                 empty = (dt.Select(_jourHeure.DayOfWeek.ToString() + "= 1  and lecteur is null or lecteur = " + lecteurID).Length == 0);
                 if (empty)
-                    throw new AccesException(codeAcces.accesInterditLecteur);
+                    throw new AccesException(codeAcces.Mauvais_Lecteur);
             }
             prestation = new Prestation();
             DataRow dr = dt.Rows[0];
@@ -1095,10 +1095,10 @@ namespace MIVENIX
             DataTable dt = getDataConnection().Select(GetPrestations_sql(true));
             string jour = _jourHeure.DayOfWeek.ToString() + "= 1 ";
 
-            if (dt.Rows.Count == 0) throw new AccesException(codeAcces.interditParMIVENIX);
+            if (dt.Rows.Count == 0) throw new AccesException(codeAcces.Refus_Autorisation);
             //err jour autorisé
             if ((drs = dt.Select(jour)).Length == 0)
-                throw new AccesException(codeAcces.jourAutorise);
+                throw new AccesException(codeAcces.Mauvais_Jour);
             //err lecteur
             string lecteurFiltre = " (lecteur is null or lecteur = " + lecteurID + ") ";
             if (lecteurID != 0)
@@ -1106,8 +1106,8 @@ namespace MIVENIX
                 if ((drs = dt.Select(jour + " and " + lecteurFiltre)).Length == 0)
                 {
                     if (getDataConnection().SelectInt(GetPrestations_sql(false)) > 0)
-                        throw new AccesException(codeAcces.interditParMIVENIXHoraire);
-                    throw new AccesException(codeAcces.accesInterditLecteur);
+                        throw new AccesException(codeAcces.Hors_Horaire);
+                    throw new AccesException(codeAcces.Mauvais_Lecteur);
                 }
             }
 
@@ -1195,15 +1195,15 @@ namespace MIVENIX
             if (getDataConnectionPhoto() != null && _reader != null && _reader.display_photo)
                 individu.photoDate = DataMIVENIXLoader.havePhoto(getDataConnectionPhoto(), individu.ID);
             //vérification de la prsence de fonction dans p_coment
-            if (Badge.badgeTechniqueFromNomIndividu(individu.NomPrenom) != BadgeFonction.aucune)
+            if (Badge.badgeTechniqueFromNomIndividu(individu.NomPrenom) != BadgeFonction.FB_PassageClient)
             {
-                badge.Type = BadgeType.Technique;
+                badge.Type = BadgeType.BadgeTechnique;
                 badge.Fonction = Badge.badgeTechniqueFromNomIndividu(individu.NomPrenom);
                 treatBadgeTechnique();
                 return;
             }
 
-            if (_service == Service.reservation)
+            if (_service == Service.C_Reservation)
             {
                 try
                 {
@@ -1211,7 +1211,7 @@ namespace MIVENIX
                 }
                 catch (AccesException e)
                 {
-                    if(e.Code == codeAcces.fonctionSurLecteurInexistant && reader.service_hors_resa != Service.none)
+                    if(e.Code == codeAcces.No_lecteur_resa && reader.service_hors_resa != Service.C_NoService)
                     {
                         _service = reader.service_hors_resa;
                     }
@@ -1224,7 +1224,7 @@ namespace MIVENIX
             //
             if (prestation == null || prestation.id == 0)
             {
-                if(service != Service.reservation)
+                if(service != Service.C_Reservation)
                     GetPrestations();
             }
             forceAccessAllowed = true;
@@ -1255,12 +1255,12 @@ namespace MIVENIX
                     getPrestationAllowedForIndividu_InMultiPrestations();
             }
 
-            if (_service ==  Service.restaurant || _service == Service.reservation) {
+            if (_service ==  Service.C_Restauration || _service == Service.C_Reservation) {
                 if (_generalParams.restoUseMaxPass && prestation != null)
                     prestation.checkNPassageMaxJour(getDataConnection(), _service, _jourHeure);
             }
             GetTarif();
-            if (_service == Service.reservation)
+            if (_service == Service.C_Reservation)
             {
                 if (resaInfos.individu == 0 && individu != null)
                     resaInfos.individu = individu.ID;
@@ -1272,7 +1272,7 @@ namespace MIVENIX
             {
                 CheckNPassage();
             }
-            if (_service == Service.restaurant && ReservationControl.isActive())
+            if (_service == Service.C_Restauration && ReservationControl.isActive())
                 CheckReservationDone();
 
             //finance
@@ -1280,7 +1280,7 @@ namespace MIVENIX
             {
                 getSoldeRestoInfos();
             }
-            else if (_service == Service.reservation)
+            else if (_service == Service.C_Reservation)
             {
                 if (tarif != null && (tarif.debitResa || _generalParams.resaCheckFinance))
                 {
@@ -1291,7 +1291,7 @@ namespace MIVENIX
                     getSoldeRestoInfos();
                 }
             }
-            else if (_service != Service.mobilterminal)
+            else if (_service != Service.C_Acces)
             {
                 CheckFinance();
             }
@@ -1300,7 +1300,7 @@ namespace MIVENIX
 
         private void setBoissonAdd()
         {
-            if (_generalParams.boissonAdd && this.service == Service.restaurant &&
+            if (_generalParams.boissonAdd && this.service == Service.C_Restauration &&
                 tarif != null && tarif.boissonAdd && this._reader != null && _reader.boissonAdd)
             {
                 QUAMERAConsole.WriteLine("Imprimer un ticket boisson", QUAMERAConsole.LogLevel.information);
@@ -1322,7 +1322,7 @@ namespace MIVENIX
             }
             catch { }
             if (ret)
-                throw new AccesException(codeAcces.accesInterdit, "Jour de congé");
+                throw new AccesException(codeAcces.Pas_acces, "Jour de congé");
         }
 
         /// <summary>
@@ -1371,7 +1371,7 @@ namespace MIVENIX
                 prestations = Prestation.getPrestationListOfRepas_WithTarifIndividu(getDataConnection(), resaInfos.jourReserved, FRepas, individuID);
                 if (prestations.Count == 0)
                 {
-                    throw new AccesException(codeAcces.accesInterdit);
+                    throw new AccesException(codeAcces.Pas_acces);
                 }
             }
             else
@@ -1395,10 +1395,10 @@ namespace MIVENIX
         {
             //test suspension. les suspensions sont enregistrer en service = 1;
             Service svc = 0;
-            if (_service == Service.reservation) svc = Service.restaurant;
+            if (_service == Service.C_Reservation) svc = Service.C_Restauration;
             else svc = _service;
 
-            int Ret = (int)getDataConnection().SelectValue(
+            int Ret = getDataConnection().SelectInt(
                 "select count(ID) from SUSPENSION " +
       	        " where (" +
       		        " (regroupement= 2 and valeur=" + individu.division + " ) or" +
@@ -1413,7 +1413,7 @@ namespace MIVENIX
       	        " and SUSPENSION.ID not in (select suspension from SUSPENSION_INACTIF where individu =" + individu.ID +")");
             if (Ret > 0)
             {
-                throw new AccesException(codeAcces.accesInterditParSuspension);
+                throw new AccesException(codeAcces.Individu_Suspendu);
             }
         }
 
@@ -1447,7 +1447,7 @@ namespace MIVENIX
             if (list.Count > 1)
             {
                 //tri des prestations par reservation si resa possible
-                if (ReservationControl.isActive() && _service == Service.restaurant)
+                if (ReservationControl.isActive() && _service == Service.C_Restauration)
                 {
                     foreach (Prestation p in list)
                     {
@@ -1471,7 +1471,7 @@ namespace MIVENIX
                     {
                         Tarif t = new Tarif();
                         t.LoadFromBase_individu(getDataConnection(), TrimestreInfo.trimestreInfo.trimestre, individu.ID, p.id);
-                        if (p.service == Service.reservation || p.service == Service.restaurant)
+                        if (p.service == Service.C_Reservation || p.service == Service.C_Restauration)
                         {
                             if (t.Forfait)
                             {
@@ -1495,7 +1495,7 @@ namespace MIVENIX
                 }
                 //
                 if (list.Count == 0)
-                    throw new AccesException(codeAcces.tarifInexistant);
+                    throw new AccesException(codeAcces.Tarif_Indisponible);
                 //tri
                 if (list.Count == 1)
                 {
@@ -1503,11 +1503,11 @@ namespace MIVENIX
                 }
                 else
                 {
-                    if (_service == Service.reservation || _service == Service.restaurant)
+                    if (_service == Service.C_Reservation || _service == Service.C_Restauration)
                     {
                         //pas deux tarif possibles.
                         if (tForfait == null || tTicket == null)
-                            throw new AccesException(codeAcces.absenceTarifsPourRepas);
+                            throw new AccesException(codeAcces.Tarif_Indisponible);
                         //
                         int prestaID = 0;
                         if (tForfait != null && NPassageJoursOfPrestationResto(tForfait.Prestation) == 0 &&
@@ -1527,14 +1527,14 @@ namespace MIVENIX
                             }
                         }
                     }
-                    throw new AccesException(codeAcces.absenceTarifsPourRepas);
+                    throw new AccesException(codeAcces.Tarif_Indisponible);
                 }
             }
             else if (list.Count == 0)
             {
                 if (erreurs.Count > 0)
                     throw erreurs[0];
-                throw new AccesException(codeAcces.interditParMIVENIX);
+                throw new AccesException(codeAcces.Refus_Autorisation);
             }
             else
             {
@@ -1564,7 +1564,7 @@ namespace MIVENIX
                 }
             }
             if (list.Count != 1)
-                throw new AccesException(codeAcces.absenceTarifsPourRepas);
+                throw new AccesException(codeAcces.Tarif_Indisponible);
             prestation = list[0];
         }
         /// <summary>
@@ -1573,7 +1573,7 @@ namespace MIVENIX
         /// </summary>
         private void CheckDroitAcces()
         {
-            codeAcces ErrorCode = codeAcces.soldeCalculEnCours;
+            codeAcces ErrorCode = codeAcces.Non_traiter;
             string horaire = "";
             string sqlSelect =
              "select a.id, al.lecteur, cast(debut as time) as debut, cast(fin as time) as fin ";
@@ -1610,7 +1610,7 @@ namespace MIVENIX
                         ErrorCode = filtrer_Lecteur(tb.Rows, lecteurID);
                     else
                         ErrorCode = filtrerHeures_Lecteur(tb, _jourHeure, lecteurID);
-                    if (ErrorCode == codeAcces.acces_autorise)
+                    if (ErrorCode == codeAcces.Passage_Autorise)
                         return;
                 }
 
@@ -1626,17 +1626,17 @@ namespace MIVENIX
                             ErrorCode = filtrer_Lecteur(tb.Rows, lecteurID);
                         else
                             ErrorCode = filtrerHeures_Lecteur(tb, _jourHeure, lecteurID);
-                        if (ErrorCode == codeAcces.acces_autorise)
+                        if (ErrorCode == codeAcces.Passage_Autorise)
                         {
                             if (!AccesExclusif_WithHerited)
                                 return;
-                            ErrorCode = codeAcces.soldeCalculEnCours;
+                            ErrorCode = codeAcces.Non_traiter;
                         }
                         else
                             throw new AccesException(ErrorCode);
                     }
                     else
-                        throw new AccesException(codeAcces.jourAutorise);
+                        throw new AccesException(codeAcces.Mauvais_Jour);
                 }
 
 
@@ -1654,7 +1654,7 @@ namespace MIVENIX
                     {
                         if (!filtreLecteurOK(tb))
                         {
-                            throw new AccesException(codeAcces.accesInterditLecteur);
+                            throw new AccesException(codeAcces.Mauvais_Lecteur);
                         }
                     }
                     else
@@ -1663,13 +1663,13 @@ namespace MIVENIX
                         {
                             if (getDataConnection().SelectInt("select count(*) " + sqlWHERE + horaire) == 0)
                             {
-                                throw new AccesException(codeAcces.accesInterdit);
+                                throw new AccesException(codeAcces.Pas_acces);
                             }
                             else
-                                throw new AccesException(codeAcces.jourAutorise);
+                                throw new AccesException(codeAcces.Mauvais_Jour);
                         }
                         else
-                            throw new AccesException(codeAcces.interditParMIVENIXHoraire);
+                            throw new AccesException(codeAcces.Hors_Horaire);
                     }
 
                     //interdit si division pas dans liste MIVENIX
@@ -1681,16 +1681,16 @@ namespace MIVENIX
                         if (tb.Rows.Count == 0)
                         {
                             if (getDataConnection().SelectInt("select count(*) " + sqlCommonJour + horaire) == 0)
-                                throw new AccesException(codeAcces.jourAutorise);
+                                throw new AccesException(codeAcces.Mauvais_Jour);
                             else
-                                throw new AccesException(codeAcces.interditParMIVENIXHoraire);
+                                throw new AccesException(codeAcces.Hors_Horaire);
                         }
                         else
                         {
                             if (!filtreLecteurOK(tb))
                             {
                                 // voir lecteur...
-                                throw new AccesException(codeAcces.accesInterditLecteur);
+                                throw new AccesException(codeAcces.Mauvais_Lecteur);
                             }
                         }
                     }
@@ -1702,7 +1702,7 @@ namespace MIVENIX
                     tb = getDataConnection().Select(sqlSelect + sqlCommonJourHeure + horaire);
                     if (tb.Rows.Count > 0)
                     {
-                        throw new AccesException(codeAcces.accesInterditGroup);
+                        throw new AccesException(codeAcces.Acces_interdit_groupe);
                     }
                 }
                 //
@@ -1710,7 +1710,7 @@ namespace MIVENIX
             }
             catch (System.Exception)
             {
-                if (ErrorCode != codeAcces.soldeCalculEnCours)
+                if (ErrorCode != codeAcces.Non_traiter)
                     throw new AccesException(ErrorCode);
                 else
                     throw;
@@ -1732,7 +1732,7 @@ namespace MIVENIX
         /// <returns></returns>
         private bool filtreLecteurOK(DataTable dt)
         {
-            if (_service == Service.reservation) return true;
+            if (_service == Service.C_Reservation) return true;
             return dt.Select(" (lecteur is null or lecteur=0 or lecteur=" +
               lecteurID +
               ")").Length > 0;
@@ -1748,18 +1748,18 @@ namespace MIVENIX
             {
                 if (dr["debut"] != DBNull.Value)
                 {
-                    if (heure.TimeOfDay < ((DateTime)dr["debut"]).TimeOfDay)
+                    if (heure.TimeOfDay < (TimeSpan)dr["debut"])
                         continue;
                 }
                 if (dr["fin"] != DBNull.Value)
                 {
-                    if (heure.TimeOfDay > ((DateTime)dr["fin"]).TimeOfDay)
+                    if (heure.TimeOfDay > (TimeSpan)dr["fin"])
                         continue;
                 }
                 drs.Add(dr);
             }
             if (drs.Count == 0)
-                return codeAcces.interditParMIVENIXHoraire;
+                return codeAcces.Hors_Horaire;
 
             if (lecteur != 0)
             {
@@ -1770,9 +1770,9 @@ namespace MIVENIX
                         drs2.Add(dr);
                 }
                 if (drs2.Count == 0)
-                    return codeAcces.accesInterditLecteur;
+                    return codeAcces.Mauvais_Lecteur;
             }
-            return codeAcces.acces_autorise;
+            return codeAcces.Passage_Autorise;
         }
         private codeAcces filtrer_Lecteur(DataRowCollection rows, int lecteur)
         {
@@ -1785,9 +1785,9 @@ namespace MIVENIX
                         drs2.Add(dr);
                 }
                 if (drs2.Count == 0)
-                    return codeAcces.accesInterditLecteur;
+                    return codeAcces.Mauvais_Lecteur;
             }
-            return codeAcces.acces_autorise;
+            return codeAcces.Passage_Autorise;
         }
 
 
@@ -1798,7 +1798,7 @@ namespace MIVENIX
         {
             if (!_generalParams.calendrierIsActif())
                 return;
-            if (_service != Service.restaurant && _service != Service.reservation)
+            if (_service != Service.C_Restauration && _service != Service.C_Reservation)
                 return;
             if (individu == null)
                 return;
@@ -1809,7 +1809,7 @@ namespace MIVENIX
                 " from CALENDRIER_ACCES " +
                 " where individu=" + individu.ID + " and jour=current_date and noacces=1") > 0)
             {
-                throw new AccesException(codeAcces.accesCalendire);
+                throw new AccesException(codeAcces.CalendrierNoAcces);
             }
         }
 
@@ -1876,25 +1876,25 @@ namespace MIVENIX
             //test en service en fonction du service appelant
             switch (_service)
             {
-                case Service.restaurant:
+                case Service.C_Restauration:
                     w = "NPassageResto";
                     break;
-                case Service.reservation:
+                case Service.C_Reservation:
                     //déjà test pour resa
                     throw new Exception("CheckNPassage traité par _reservationControl ");
-                case Service.cafeteria:
-                case Service.kiosk:
+                case Service.C_Cafeteria:
+                case Service.C_TousServices:
                     w = "NPASSAGESCAFETERIA";
                     break;
-                case Service.photocopie:
+                case Service.C_Photocopie:
                     w = "NPASSAGESPHOTOCOPIE";
                     break;
-                case Service.mobilterminal:
+                case Service.C_Acces:
                     w = "NPASSAGESACCES";
                     break;
-                case Service.tiregraine:
-                case Service.badgeuse:
-                case Service.modulDebit:
+                case Service.C_boisson:
+                case Service.c_retard:
+                case Service.C_Frais:
                     return;
                 default:
                     return;
@@ -1917,7 +1917,7 @@ namespace MIVENIX
                     " and JOUR =" + QUAMERAFirebird.ToSQLJour(_jourHeure) +
                     " and service=" + ((int)_service) +
                     " and (REFUS = 0 or FORCED = 1)";
-                if(_service == Service.restaurant)
+                if(_service == Service.C_Restauration)
                     sql += " and idrepas =" + FRepas;
 
                 DataTable tbl = getDataConnection().Select(sql);
@@ -1933,9 +1933,9 @@ namespace MIVENIX
                             heurePassage = ((DateTime)tbl.Rows[0][1]).ToString("HH:mm");
                         }
                         catch { }
-                        throw new AccesException(codeAcces.deb_jour, heurePassage);
+                        throw new AccesException(codeAcces.Quota_Prestation_jour, heurePassage);
                     }
-                    throw new AccesException(codeAcces.deb_jour);
+                    throw new AccesException(codeAcces.Quota_Prestation_jour);
                 }
             }
             if (CheckAccesGeneralParams.generalParams.compteurForMidiSoir)
@@ -1947,7 +1947,7 @@ namespace MIVENIX
                 checkNPassagesSemaine();
             }
             //AntipassBack en sec le parametre lecteur à 0 si pas de controle
-            if (_service == Service.mobilterminal && reader != null && reader.AntiPassBack_sec > 0)
+            if (_service == Service.C_Acces && reader != null && reader.AntiPassBack_sec > 0)
                 checkAntiPassTime();
         }
 
@@ -1960,7 +1960,7 @@ namespace MIVENIX
             //antipassback en s depuis le lecteur si = 0 , ne teste pas
             try
             {
-                if (reader.entree == Inout.none || reader.AntiPassBack_sec <= 0) return;
+                if (reader.entree == QUAMERABool.notDefined || reader.AntiPassBack_sec <= 0) return;
                 string sql = "Select count(p.id) " +
                     " from PASSAGE p " +
                     " join lecteur l on p.lecteur = l.id " +
@@ -1975,7 +1975,7 @@ namespace MIVENIX
                     " and l.SERVICE = " + ((int)reader.service);
 
                 if (getDataConnection().SelectInt(sql) > 0)
-                    throw new AccesException(codeAcces.deb_jour);
+                    throw new AccesException(codeAcces.Quota_Prestation_jour);
             }
             catch (AccesException) { throw; }
             catch (Exception) { }//pas grave si erreur
@@ -1997,7 +1997,7 @@ namespace MIVENIX
                   " and (jour >= " + QUAMERAFirebird.ToSQLJour(dateBegin) + " AND jour <= " + QUAMERAFirebird.ToSQLJour(dateEnd) + ") " +
                   " and service=" + (int)_service +
                   " and prestation=" + prestation.id) >= tarif.NJoursSemaine)
-                    throw new AccesException(codeAcces.deb_sem);
+                    throw new AccesException(codeAcces.Quota_Semaine);
             }
         }
 
@@ -2010,7 +2010,7 @@ namespace MIVENIX
             "select count(distinct jour) from PASSAGE " +
             " where (INDIVIDU = " + individu.ID + ") and (REFUS = 0 or FORCED = 1) " +
             " and (jour >= " + QUAMERAFirebird.ToSQLJour(dateBegin) + " AND jour <= " + QUAMERAFirebird.ToSQLJour(dateEnd) + ") " +
-            " and service=" + (int)Service.restaurant +
+            " and service=" + (int)Service.C_Restauration +
             " and prestation=" + pID);
         }
 
@@ -2021,7 +2021,7 @@ namespace MIVENIX
             "select count(distinct jour) from PASSAGE " +
             " where INDIVIDU = " + individu.ID + " and (REFUS = 0 or FORCED = 1) " +
             " and jour = " + QUAMERAFirebird.ToSQLJour(_jourHeure) +
-            " and service=" + (int)Service.restaurant +
+            " and service=" + (int)Service.C_Restauration +
             " and prestation=" + pID);
         }
 
@@ -2056,7 +2056,7 @@ namespace MIVENIX
                       " and (jour >= " + QUAMERAFirebird.ToSQLJour(dateBegin) + " AND jour <= " + QUAMERAFirebird.ToSQLJour(dateEnd) + ") " +
                       " and service=" + (int)_service +
                       " and IDRepas in (2,4)") >= limit)
-                        throw new AccesException(codeAcces.deb_sem);
+                        throw new AccesException(codeAcces.Quota_Semaine);
                 }
             }
         }
@@ -2065,9 +2065,9 @@ namespace MIVENIX
         {
             int max = this.SelectInt("select NB_RESERVATION from PRESTATION where id = " + prestation.id);
             if (max > 0 && this.SelectInt(" select count(*) from PASSAGE where "+
-                "   DATE_REPAS_RESA = " + QUAMERAFirebird.ToSQLJour(resaInfos.jourReserved) + " and service = " + (int)Service.reservation
+                "   DATE_REPAS_RESA = " + QUAMERAFirebird.ToSQLJour(resaInfos.jourReserved) + " and service = " + (int)Service.C_Reservation
                 + " and (refus = 0 or forced = 1) and prestation = " + prestation.id) > max)
-                throw new AccesException(codeAcces.nResaMaxAtteind);
+                throw new AccesException(codeAcces.Resa_max_Atteind);
                 
         }
 
@@ -2099,7 +2099,7 @@ namespace MIVENIX
                 if (!forcer)
                 {
                     if (tarif != null && tarif.resaBloquant(_jourHeure) && !_NotCheckResaObligatoire)
-                    throw new AccesException(codeAcces.accesObligatoireParResa);
+                    throw new AccesException(codeAcces.Resa_Obligatoire);
                 }
             }
             else
@@ -2133,7 +2133,7 @@ namespace MIVENIX
         /// </summary>
         private void CheckFinance()
         {
-            if (service == Service.photocopie)
+            if (service == Service.C_Photocopie)
             {
                 //cas photocopie
                 CheckFinancePhotocopie();
@@ -2151,10 +2151,10 @@ namespace MIVENIX
                 if (PM.PMForfait.IsPrepaiement(tarif.paiementType) & ! _NotCheckDroit)
                 {
                     if (_generalParams.bloquer_debiteur_forfait && (float)SoldeService < -0.005)
-                        throw new AccesException(codeAcces.debiteur);//solde insuffisant pour la date de l'action.                    
+                        throw new AccesException(codeAcces.Droits_Epuises);//solde insuffisant pour la date de l'action.                    
                     FinDroits = PM.PMForfait.GetFinDroits(TrimestreInfo.trimestreInfo);
                     if (FinDroits < _jourHeure.Date && noPreEncaissement(0, true))
-                        throw new AccesException(codeAcces.debiteur);
+                        throw new AccesException(codeAcces.Droits_Epuises);
                 }
             }
             else
@@ -2175,7 +2175,7 @@ namespace MIVENIX
                 {
                     testMontant = PM.PMTicket.quotientFamilialMontant;
                     PM.PMTicket.montantUnitaire = testMontant;
-                    if (QuotientFamilial.newCalculResa && _service == Service.reservation)
+                    if (QuotientFamilial.newCalculResa && _service == Service.C_Reservation)
                     {
                         _montantRepas = PM.quotientFamilial.montantRepasTicket;
                     }
@@ -2184,7 +2184,7 @@ namespace MIVENIX
                         _montantRepas = PM.quotientFamilial.montantBaseTicket;
                     }
                 }
-                if (_service == Service.reservation && !tarif.debitResa)
+                if (_service == Service.C_Reservation && !tarif.debitResa)
                 {
                     _montantRepas = 0;
                     if (!_generalParams.resaCheckFinance)
@@ -2192,9 +2192,9 @@ namespace MIVENIX
                 }
                 if (PM.PMTicket.IsPrepaiement(tarif.paiementType) & !_NotCheckDroit & testMontant > 0 &&
                     SoldeService + PM.ExcedentBoursePayable + PM.PMTicket.DecouvertAutorise - testMontant < -0.005m &&
-                    noPreEncaissement(1, true) && !isConsultation)
+                    noPreEncaissement(QUAMERABool.True, true) && !isConsultation)
                 {
-                    throw new AccesException(codeAcces.debiteur);//solde insuffisant pour la date de l' action (Action coté serveur)
+                    throw new AccesException(codeAcces.Droits_Epuises);//solde insuffisant pour la date de l' action (Action coté serveur)
                 }
                 if (!isConsultation)
                     PM.PMTicket.consomme += testMontant;
@@ -2261,7 +2261,7 @@ namespace MIVENIX
             _PorteMonnaieID = _photocopiePassage.PM.Id;
             if (!_NotCheckDroit && !forcer && ((_photocopiePassage.getNombreRestant(false) == 0) | (_photocopiePassage.getNombreRestant(false) < _photocopiePassage.NombreConso)) && _photocopiePassage.Prepaiement)
             {
-                throw new AccesException(codeAcces.debiteur);//solde insuffisant pour la date de l'action.
+                throw new AccesException(codeAcces.Droits_Epuises);//solde insuffisant pour la date de l'action.
             }
             if (_photocopiePassage.Prepaiement)
             {
@@ -2341,11 +2341,11 @@ namespace MIVENIX
               "Select actif,DATE_UTILISATION " +
               " from BADGE_JETABLE_GESTION where BADGE=" + badge.num);
             if (dt.Rows.Count == 0)
-                throw new AccesException(codeAcces.cardNonAttribue);
+                throw new AccesException(codeAcces.Badge_NotInit);
             if (dt.Rows[0]["actif"] == DBNull.Value || ((int)dt.Rows[0]["actif"]) == 0)
-                throw new AccesException(codeAcces.jetableInactif);
+                throw new AccesException(codeAcces.BJ_Inactif);
             if (dt.Rows[0]["DATE_UTILISATION"] != DBNull.Value)
-                throw new AccesException(codeAcces.jetableJaUtilise);
+                throw new AccesException(codeAcces.Badge_Usage);
             //
             try { _montantRepas = (decimal)getDataConnection().SelectValue("Select montant from BADGE_JETABLE " +
               " where DEBUT <=" + badge.num +
@@ -2366,30 +2366,30 @@ namespace MIVENIX
         private void CheckBadgeForcerRefus(int individuID)
         {
             if (individuID != 0 && _lastForcerRefus.CompareTo(_lastCheck) > 0)
-                throw new AccesException(codeAcces.aucunRefusAForcer);
+                throw new AccesException(codeAcces.Pas_De_Passage);
             _lastForcerRefus = DateTime.Now;
             DataTable dt;
             dt = getDataConnection().Select(
                 " select ID,individu,badge from PASSAGE " +
                 " where "+QUAMERAFunctions.IfThen(lecteurID > 0, " lecteur = "+lecteurID+" and ", "") +
                 " (REFUS > 0 and forced <> 1) " +
-                " and TYPEBADGE = " + ((int)BadgeType.Client) +
+                " and TYPEBADGE = " + ((int)BadgeType.BadgeClient) +
                 " and  jour = " + QUAMERAFirebird.ToSQLJour(_jourHeure) +
                 " and HEURE > " + QUAMERAFirebird.ToSQLHeure(_jourHeure.AddSeconds(-WaitSecondesBadgeForceRefus)) +
                 " and PASSAGE is null " + QUAMERAFunctions.IfThen(individuID != 0, " and individu=" + individuID, "") +
                 " order by HEURE desc ");
             if (dt.Rows.Count == 0)
-                throw new AccesException(codeAcces.aucunRefusAForcer);
+                throw new AccesException(codeAcces.Pas_De_Passage);
             PassageForceRefus = (int)dt.Rows[0][0];
             _NotCheckAcces = true;
             _NotCheckDroit = true;
             _NotCheckResaObligatoire = true;
             forcer = true;
             CheckBadge(dt.Rows[0]["badge"].ToString(), lecteurID, false); 
-            if (codeRetour == codeAcces.acces_autorise) { forcer = true; return; }
+            if (codeRetour == codeAcces.Passage_Autorise) { forcer = true; return; }
             if (badge != null)
-                badge.Type = BadgeType.Technique;
-            throw new AccesException(codeAcces.problemeBadgeForcerRefus, codeRetour.ToString());
+                badge.Type = BadgeType.BadgeTechnique;
+            throw new AccesException(codeAcces.Autre_Refus, codeRetour.ToString());
         }
         #endregion
 

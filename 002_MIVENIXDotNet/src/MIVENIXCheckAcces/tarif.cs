@@ -70,7 +70,7 @@ namespace MIVENIX
 
         public enum PaiementType
         {
-            postpaiement, prepaiement, postpaiement_if_prelevement
+            postpaiement, prepaiement, postpaiement_if_prelevement, nonDefini
         }
 
         
@@ -125,7 +125,7 @@ namespace MIVENIX
 
             t = dataConnection.Select(sql);
             if (t == null || t.Rows.Count == 0)
-                throw (new AccesException(codeAcces.pasdetarif));
+                throw (new AccesException(codeAcces.Tarif_Indisponible));
 
             loadFromRow(t.Rows[0]);
 

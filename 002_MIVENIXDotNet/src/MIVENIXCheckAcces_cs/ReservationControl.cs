@@ -11,18 +11,18 @@ namespace MIVENIX
         private bool _resaMultiple;
         private int _NResaMax;
         private static object lockObject = new object();
-        private static QUAMERABool isActive_ = -1;
+        private static QUAMERABool isActive_ = QUAMERABool.Unset;
 
         public static bool isActive()
         {
-            return (isActive_ == 1);
+            return (isActive_ == QUAMERABool.True);
         }
 
         public static void loadgeneralParamsFrombase(DataConnectionMIVENIX dataConnection)
         {
-            if (isActive_ == -1)
+            if (isActive_ == QUAMERABool.Unset)
             {
-                QUAMERABool v_active = false;
+                QUAMERABool v_active = QUAMERABool.False;
 
                 try
                 {
@@ -32,13 +32,13 @@ namespace MIVENIX
                             || (dataConnection.SelectInt("select count(*) as N from RESA_JOURS") > 0)
                             )
                         {
-                            v_active = true;
+                            v_active = QUAMERABool.True;
                         }
                     }
                 }
                 catch 
                 {
-                    v_active = true;
+                    v_active = QUAMERABool.True;
                 }
 
 
@@ -54,7 +54,7 @@ namespace MIVENIX
 
         public static void forceloadgeneralParamsFrombase(DataConnectionMIVENIX dataConnection)
         {
-            isActive_ = -1;
+            isActive_ = QUAMERABool.Unset;
             loadgeneralParamsFrombase(dataConnection);
 
         }
@@ -84,7 +84,7 @@ namespace MIVENIX
 
             if (dt.Rows.Count == 0)
             {
-                throw new AccesException(MIVENIX.codeAcces.absenceResaPourdate);
+                throw new AccesException(MIVENIX.codeAcces.No_resa_repas);
             }
 
             DataRow[] rows = dt.Select(" lecteur = " + v_resa.lecteur);
@@ -102,7 +102,7 @@ namespace MIVENIX
 
             if (v_resa.lecteur != 0 && (row["lecteur"] != DBNull.Value) && ((int)row["lecteur"]) != v_resa.lecteur)
             {
-                throw new AccesException(MIVENIX.codeAcces.absenceResaPourdate);
+                throw new AccesException(MIVENIX.codeAcces.No_resa_repas);
             }
 
             if (v_resa.prestation == 0)
@@ -127,7 +127,7 @@ namespace MIVENIX
         {
             if (QUAMERADateTime.compareDate(v_resa.jourReserved, DateTime.Now) < 0)
             {
-                throw new AccesException(MIVENIX.codeAcces.service_out_of_date);
+                throw new AccesException(MIVENIX.codeAcces.Service_Ferme);
             }
 
             DateTime finDate = this.getFinResa(v_resa);
@@ -140,7 +140,7 @@ namespace MIVENIX
 
             if (fin < v_resa.jourOfResa)
             {
-                throw new AccesException(MIVENIX.codeAcces.absenceResaPourdate);
+                throw new AccesException(MIVENIX.codeAcces.No_resa_repas);
             }
 
         }
@@ -157,7 +157,7 @@ namespace MIVENIX
 
             if (dt.Rows.Count == 0)
             {
-                throw new AccesException(MIVENIX.codeAcces.absenceResaPourdate);
+                throw new AccesException(MIVENIX.codeAcces.No_resa_repas);
             }
 
             Resa_jours_list.Item row = getResaJourFromRow(dt.Rows[0]);
@@ -249,7 +249,7 @@ namespace MIVENIX
 
             if (hasCong)
             {
-                throw new AccesException(MIVENIX.codeAcces.absenceResaPourdate, "Jour de congé");
+                throw new AccesException(MIVENIX.codeAcces.No_resa_repas, "Jour de congé");
             }
         }
 
@@ -307,13 +307,13 @@ namespace MIVENIX
 
             if (!_resaMultiple && n > 0)
             {
-                throw new AccesException(MIVENIX.codeAcces.repasAlreadyReserved, QUAMERADateTime.getFrenchJourMonthShort(_resa.jourReserved));
+                throw new AccesException(MIVENIX.codeAcces.Deja_Reserve, QUAMERADateTime.getFrenchJourMonthShort(_resa.jourReserved));
             }
 
             if (_resaMultiple && n >= _NResaMax && _NResaMax < 99)
             {
 
-                throw new AccesException(codeAcces.N_resa_max_atteint);
+                throw new AccesException(codeAcces.Resa_max_Atteind);
             }
 
 
@@ -342,7 +342,7 @@ namespace MIVENIX
 
             if (n >= NJoursSemaine)
             {
-                throw new AccesException(codeAcces.reservationHorsContrat);
+                throw new AccesException(codeAcces.Resa_Fermee);
             }
 
 
@@ -364,7 +364,7 @@ namespace MIVENIX
                 + " and prestation = " + _resa.prestation.ToString()
                 ) > nmax)
                 {
-                    throw new AccesException(codeAcces.N_resa_max_atteint);
+                    throw new AccesException(codeAcces.Resa_max_Atteind);
                 }
             }
         }

@@ -355,7 +355,7 @@ namespace MIVENIX
 			int isobjectExists = 1; 
 			int isobjectNoExists = 0; 
 			BinaryWriter writer = new BinaryWriter (stream);
-			writer.Write (_versionClassCheckAcces);
+			writer.Write (_versionSerialisation);
 			writer.Write ((int)_codeRetour);
 			writer.Write (_displaySolde);
 

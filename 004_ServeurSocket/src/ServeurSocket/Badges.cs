@@ -124,7 +124,7 @@ namespace MIVENIX
                     // Empreinte refusée
                     _newBadge = numEmpreinteToBadgeQUAMERA(getBadgeNumFromBuffer());
 
-                    DoOnNewBadge(_newBadge, codeAcces.pasDacces_ficheFermee);
+                    DoOnNewBadge(_newBadge, codeAcces.Pas_acces);
                 }
             }
             catch { }
@@ -366,7 +366,7 @@ namespace MIVENIX
             if (num != null)
             {
                 badge = new Badge();
-                badge.Type = BadgeType.Gestion;
+                badge.Type = BadgeType.BadgeClient;
             }
             else
             {
@@ -375,7 +375,7 @@ namespace MIVENIX
                 if (num != null)
                 {
                     badge = new Badge();
-                    badge.Type = BadgeType.Technique;
+                    badge.Type = BadgeType.BadgeTechnique;
                     badge.Fonction = (BadgeFonction)num;
                 }
                 else
@@ -385,7 +385,7 @@ namespace MIVENIX
                     if (num != null)
                     {
                         badge = new Badge();
-                        badge.Type = BadgeType.Jetable;
+                        badge.Type = BadgeType.BadgeJetable;
                     }
                 }
             }

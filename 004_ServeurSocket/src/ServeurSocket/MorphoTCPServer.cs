@@ -32,7 +32,7 @@ namespace MorphoQUAMERA
             }
         }
 
-        public int MorphoTCPPort { get; set; }
+        public int MorphoTCPPort { get; set; } = TouchPanel.ServeurConfig.config.MorphoTCPPort;
         private Thread mainThread = null;
         TcpListener listener = null;
 
@@ -171,7 +171,7 @@ namespace MorphoQUAMERA
 
                         QUAMERAConsole.WriteLine(DisplayMessageOnServeur.formatMessageAccesToDisplay(info.readerId, res));
                         String[] messageToDisplay = MorphoDisplayMessage.formatMessage(res);
-                        msgBack = MorphoMessageServeur.getMsg51(res.codeRetour == codeAcces.CODE_ACCES_OK, messageToDisplay);
+                        msgBack = MorphoMessageServeur.getMsg51(res.codeRetour == codeAcces.Passage_Autorise, messageToDisplay);
 
                     }
                     catch (Exception e)

@@ -31,7 +31,7 @@ namespace TouchPanel
                             wfile.WriteLine(newLine);
                             newLine = "";
                         }
-                        else
+                        else if (textBoxXMLFile.Text[i] != '\n')
                         {
                             newLine += textBoxXMLFile.Text[i];
                         }
@@ -525,6 +525,7 @@ namespace TouchPanel
         private void buttonRestart_Click(object sender, EventArgs e)
         {
             this._action = Action.restart;
+            this.DialogResult = DialogResult.OK;
         }
 
         private void buttonTest_Click_1(object sender, EventArgs e)
@@ -690,7 +691,7 @@ namespace TouchPanel
                     return;
 
                 this._action = Action.MAJFromFile;
-                if (MIVENIX.TouchPanelCongig.config.serverAccesType == ServerAccesType.Tcp &&
+                if (MIVENIX.TouchPanelCongig.config.serverAccesType == ServerAccesType.ip &&
                     MessageForm.Confirm("Mise à jour à partir du serveur : Cliquez OUI. A partir d'une clé USB : Cliquer NON"))
                 {
                     if (this._touchPanelClientObject.loadMAJFromServeur() == true)
@@ -729,7 +730,7 @@ namespace TouchPanel
                 if (!MessageForm.Confirm("Confirmez vous le chargement des fichiers depuis le serveur ?"))
                     return;
 
-                if (MIVENIX.TouchPanelCongig.config.serverAccesType == ServerAccesType.Tcp)
+                if (MIVENIX.TouchPanelCongig.config.serverAccesType == ServerAccesType.ip)
                 {
                     if (this._touchPanelClientObject.loadFilesFromServeur() == true)
                     {

@@ -1,7 +1,6 @@
 using System;
 
 using QUAMERA;
-using QUAMERA.Log;
 using System.IO.Ports;
 using System.Threading;
 
@@ -42,9 +41,26 @@ namespace MIVENIX
 
         public PrinterCustomTGCodeBarreSerial(int comNum)
         {
-            _serialPort = new MIVENIXSerialPort(comNum, baudrate);
+            _serialPort = getSerialPort(comNum);
             paperStatut = new QUAMERAPaperStatut();
         }
+
+        /// <summary>
+        /// Un seul port par numéro de COM : le ticket de passage (PrinterTouchPanel) et
+        /// les tickets code barre / boisson sont imprimés sur la même imprimante.
+        /// </summary>
+        private static MIVENIXSerialPort getSerialPort(int comNum)
+        {
+            lock (_serialPorts)
+            {
+                if (!_serialPorts.ContainsKey(comNum))
+                {
+                    _serialPorts[comNum] = new MIVENIXSerialPort(comNum, baudrate);
+                }
+                return (MIVENIXSerialPort)_serialPorts[comNum];
+            }
+        }
+        private static System.Collections.Hashtable _serialPorts = new System.Collections.Hashtable();
         public PrinterCustomTGCodeBarreSerial(int comNum, string titreTicket)
             : this(comNum)
         {
@@ -127,7 +143,7 @@ namespace MIVENIX
             {
                 retourLigne += "0A ";
             }
-            byte[] tosend = QUAMERAConvertcarToString.toByte(retourLigne, QUAMERAConvertcarToString.Type.Hexa);
+            byte[] tosend = QUAMERAConvertcarToString.toByte(retourLigne, QUAMERAConvertcarToString.Type.hex);
             btosend = QUAMERAByte.addBytes(btosend, tosend);
         }
         public void printTicketBoisson(string nomprenom)
@@ -137,8 +153,8 @@ namespace MIVENIX
                 throw new Exception("Impossible d'imprimer un ticket : " + paperStatut.ToString());
             }
 
-            btosend = QUAMERAConvertcarToString.toByte("", QUAMERAConvertcarToString.Type.Text);
-            byte[] tosend = QUAMERAConvertcarToString.toByte("1B 5C 00 ", QUAMERAConvertcarToString.Type.Hexa);
+            btosend = QUAMERAConvertcarToString.toByte("", QUAMERAConvertcarToString.Type.ascii);
+            byte[] tosend = QUAMERAConvertcarToString.toByte("1B 5C 00 ", QUAMERAConvertcarToString.Type.hex);
             btosend = QUAMERAByte.addBytes(btosend,tosend);
 
             //GS L m (x l) (y h)              Character Magnification          Manual P.114 
@@ -152,49 +168,49 @@ namespace MIVENIX
             //(x l),x=1 
 
             string hexa = "1D 4C 20 00 ";
-            tosend = QUAMERAConvertcarToString.toByte(hexa, QUAMERAConvertcarToString.Type.Hexa);
+            tosend = QUAMERAConvertcarToString.toByte(hexa, QUAMERAConvertcarToString.Type.hex);
             btosend = QUAMERAByte.addBytes(btosend, tosend);
 
             addRetourLigne(2);
 
-            tosend = QUAMERAConvertcarToString.toByte("=======================", QUAMERAConvertcarToString.Type.Text);
+            tosend = QUAMERAConvertcarToString.toByte("=======================", QUAMERAConvertcarToString.Type.ascii);
             btosend = QUAMERAByte.addBytes(btosend, tosend);
 
             addRetourLigne(1);
 
-            tosend = QUAMERAConvertcarToString.toByte(_titreTicket, QUAMERAConvertcarToString.Type.Text);
+            tosend = QUAMERAConvertcarToString.toByte(_titreTicket, QUAMERAConvertcarToString.Type.ascii);
             btosend = QUAMERAByte.addBytes(btosend, tosend);
 
             addRetourLigne(2);
 
-            tosend = QUAMERAConvertcarToString.toByte("=======================", QUAMERAConvertcarToString.Type.Text);
+            tosend = QUAMERAConvertcarToString.toByte("=======================", QUAMERAConvertcarToString.Type.ascii);
             btosend = QUAMERAByte.addBytes(btosend, tosend);
 
             addRetourLigne(1);
 
-            tosend = QUAMERAConvertcarToString.toByte("Bon pour une BOISSON", QUAMERAConvertcarToString.Type.Text);
+            tosend = QUAMERAConvertcarToString.toByte("Bon pour une BOISSON", QUAMERAConvertcarToString.Type.ascii);
             btosend = QUAMERAByte.addBytes(btosend, tosend);
 
             addRetourLigne(1);
 
-            tosend = QUAMERAConvertcarToString.toByte("=======================", QUAMERAConvertcarToString.Type.Text);
+            tosend = QUAMERAConvertcarToString.toByte("=======================", QUAMERAConvertcarToString.Type.ascii);
             btosend = QUAMERAByte.addBytes(btosend, tosend);
 
             addRetourLigne(2);
 
-            tosend = QUAMERAConvertcarToString.toByte("Pour : " + nomprenom, QUAMERAConvertcarToString.Type.Text);
+            tosend = QUAMERAConvertcarToString.toByte("Pour : " + nomprenom, QUAMERAConvertcarToString.Type.ascii);
             btosend = QUAMERAByte.addBytes(btosend, tosend);
 
             addRetourLigne(2);
 
             string dt = DateTime.Now.ToString("dd/MM/yyyy HH'H'mm");
 
-            tosend = QUAMERAConvertcarToString.toByte("Le :" + dt, QUAMERAConvertcarToString.Type.Text);
+            tosend = QUAMERAConvertcarToString.toByte("Le :" + dt, QUAMERAConvertcarToString.Type.ascii);
             btosend = QUAMERAByte.addBytes(btosend, tosend);
 
             addRetourLigne(2);
             
-            tosend = QUAMERAConvertcarToString.toByte("-----------------------", QUAMERAConvertcarToString.Type.Text);
+            tosend = QUAMERAConvertcarToString.toByte("-----------------------", QUAMERAConvertcarToString.Type.ascii);
             btosend = QUAMERAByte.addBytes(btosend, tosend);
 
             addRetourLigne(1);
@@ -211,7 +227,7 @@ namespace MIVENIX
             //[Format] ASCII GS m
             //HEX 1D 03 C0 34 
             //Decimal 29 3 192 52 
-            tosend = QUAMERAConvertcarToString.toByte("1C C0 34", QUAMERAConvertcarToString.Type.Hexa);
+            tosend = QUAMERAConvertcarToString.toByte("1C C0 34", QUAMERAConvertcarToString.Type.hex);
             btosend = QUAMERAByte.addBytes(btosend, tosend);
 
 
@@ -233,8 +249,8 @@ namespace MIVENIX
             byte[] tosend;
             bool printCodeBarre = numCodeBarre > 0;
 
-            btosend = QUAMERAConvertcarToString.toByte("", QUAMERAConvertcarToString.Type.Text);
-            tosend = QUAMERAConvertcarToString.toByte("1B 5C 00 ", QUAMERAConvertcarToString.Type.Hexa);
+            btosend = QUAMERAConvertcarToString.toByte("", QUAMERAConvertcarToString.Type.ascii);
+            tosend = QUAMERAConvertcarToString.toByte("1B 5C 00 ", QUAMERAConvertcarToString.Type.hex);
             btosend = QUAMERAByte.addBytes(btosend, tosend);
 
             //GS L m (x l) (y h)              Character Magnification          Manual P.114 
@@ -248,31 +264,31 @@ namespace MIVENIX
             //(x l),x=1 
 
             string hexa = "1D 4C 20 00 ";
-            tosend = QUAMERAConvertcarToString.toByte(hexa, QUAMERAConvertcarToString.Type.Hexa);
+            tosend = QUAMERAConvertcarToString.toByte(hexa, QUAMERAConvertcarToString.Type.hex);
             btosend = QUAMERAByte.addBytes(btosend, tosend);
 
-            tosend = QUAMERAConvertcarToString.toByte(_titreTicket, QUAMERAConvertcarToString.Type.Text);
-            btosend = QUAMERAByte.addBytes(btosend, tosend);
-
-            addRetourLigne(1);
-
-            tosend = QUAMERAConvertcarToString.toByte("-----------------------", QUAMERAConvertcarToString.Type.Text);
+            tosend = QUAMERAConvertcarToString.toByte(_titreTicket, QUAMERAConvertcarToString.Type.ascii);
             btosend = QUAMERAByte.addBytes(btosend, tosend);
 
             addRetourLigne(1);
 
-            tosend = QUAMERAConvertcarToString.toByte("Ticket badge", QUAMERAConvertcarToString.Type.Text);
+            tosend = QUAMERAConvertcarToString.toByte("-----------------------", QUAMERAConvertcarToString.Type.ascii);
+            btosend = QUAMERAByte.addBytes(btosend, tosend);
+
+            addRetourLigne(1);
+
+            tosend = QUAMERAConvertcarToString.toByte("Ticket badge", QUAMERAConvertcarToString.Type.ascii);
             btosend = QUAMERAByte.addBytes(btosend, tosend);
 
             addRetourLigne(2);
 
-            tosend = QUAMERAConvertcarToString.toByte(nomprenom, QUAMERAConvertcarToString.Type.Text);
+            tosend = QUAMERAConvertcarToString.toByte(nomprenom, QUAMERAConvertcarToString.Type.ascii);
             btosend = QUAMERAByte.addBytes(btosend, tosend);
 
             addRetourLigne(2);
 
             string hhmmMaintenant = DateTime.Now.ToString("HH'H'mm dd/MM/yyyy ");
-            tosend = QUAMERAConvertcarToString.toByte(hhmmMaintenant, QUAMERAConvertcarToString.Type.Text);
+            tosend = QUAMERAConvertcarToString.toByte(hhmmMaintenant, QUAMERAConvertcarToString.Type.ascii);
             btosend = QUAMERAByte.addBytes(btosend, tosend);
 
             addRetourLigne(2);
@@ -282,7 +298,7 @@ namespace MIVENIX
             if (printCodeBarre)
             {
                 hexa = "1B 5C 30 00 "; //1B 5C n [NL / nH]
-                tosend = QUAMERAConvertcarToString.toByte(hexa, QUAMERAConvertcarToString.Type.Hexa);
+                tosend = QUAMERAConvertcarToString.toByte(hexa, QUAMERAConvertcarToString.Type.hex);
                 btosend = QUAMERAByte.addBytes(btosend, tosend);
 
                 //GS w  n    Nb  1B   Ó 64          Barcode Width            1D 5C  n130       Manual P.131
@@ -333,25 +349,25 @@ namespace MIVENIX
                 //Specifies the barcode system.
                 zoneCB_GSw_ += "1D 6B ";
                 zoneCB_GSw_ += ((int)typeCodeBarre).ToString().padLeftOrTrunc(2, '0');
-                tosend = QUAMERAConvertcarToString.toByte(zoneCB_GSw_, QUAMERAConvertcarToString.Type.Hexa);
+                tosend = QUAMERAConvertcarToString.toByte(zoneCB_GSw_, QUAMERAConvertcarToString.Type.hex);
                 btosend = QUAMERAByte.addBytes(btosend, tosend);
 
                 string numcbf = formatNumCB(numCodeBarre, typeCodeBarre); 
-                tosend = QUAMERAConvertcarToString.toByte(numcbf.ToString(), QUAMERAConvertcarToString.Type.Text);
+                tosend = QUAMERAConvertcarToString.toByte(numcbf.ToString(), QUAMERAConvertcarToString.Type.ascii);
                 btosend = QUAMERAByte.addBytes(btosend, tosend);
 
                 hexa = "00 ";
-                tosend = QUAMERAConvertcarToString.toByte(hexa, QUAMERAConvertcarToString.Type.Hexa);
+                tosend = QUAMERAConvertcarToString.toByte(hexa, QUAMERAConvertcarToString.Type.hex);
                 btosend = QUAMERAByte.addBytes(btosend, tosend);
 
                 hexa = "1B 5C 00 ";  //relache le carton
-                tosend = QUAMERAConvertcarToString.toByte(hexa, QUAMERAConvertcarToString.Type.Hexa);
+                tosend = QUAMERAConvertcarToString.toByte(hexa, QUAMERAConvertcarToString.Type.hex);
                 btosend = QUAMERAByte.addBytes(btosend, tosend);
 
                 addRetourLigne(2);
             }
 
-            tosend = QUAMERAConvertcarToString.toByte("-----------------------", QUAMERAConvertcarToString.Type.Text);
+            tosend = QUAMERAConvertcarToString.toByte("-----------------------", QUAMERAConvertcarToString.Type.ascii);
             btosend = QUAMERAByte.addBytes(btosend, tosend);
 
             addRetourLigne(1);
@@ -368,7 +384,7 @@ namespace MIVENIX
             //[Format] ASCII GS m
             //HEX 1D 03 C0 34 
             //Decimal 29 3 192 52 
-            tosend = QUAMERAConvertcarToString.toByte("1C C0 34", QUAMERAConvertcarToString.Type.Hexa);
+            tosend = QUAMERAConvertcarToString.toByte("1C C0 34", QUAMERAConvertcarToString.Type.hex);
             btosend = QUAMERAByte.addBytes(btosend, tosend);
 
             if (!_serialPort.IsOpen)
@@ -385,21 +401,21 @@ namespace MIVENIX
                 throw new Exception("Impossible d'imprimer un ticket : " + paperStatut.ToString());
             }
 
-            btosend = QUAMERAConvertcarToString.toByte("", QUAMERAConvertcarToString.Type.Text);
-            byte[] tosend = QUAMERAConvertcarToString.toByte("1B 5C 00 ", QUAMERAConvertcarToString.Type.Hexa);
+            btosend = QUAMERAConvertcarToString.toByte("", QUAMERAConvertcarToString.Type.ascii);
+            byte[] tosend = QUAMERAConvertcarToString.toByte("1B 5C 00 ", QUAMERAConvertcarToString.Type.hex);
             btosend = QUAMERAByte.addBytes(btosend, tosend);
 
-            tosend = QUAMERAConvertcarToString.toByte("1D 4C 20 00 ", QUAMERAConvertcarToString.Type.Hexa);
+            tosend = QUAMERAConvertcarToString.toByte("1D 4C 20 00 ", QUAMERAConvertcarToString.Type.hex);
             btosend = QUAMERAByte.addBytes(btosend, tosend);
 
             foreach (string line in lines)
             {
-                tosend = QUAMERAConvertcarToString.toByte(line, QUAMERAConvertcarToString.Type.Text);
+                tosend = QUAMERAConvertcarToString.toByte(line, QUAMERAConvertcarToString.Type.ascii);
                 btosend = QUAMERAByte.addBytes(btosend, tosend);
             }
 
             //coupe le papier
-            tosend = QUAMERAConvertcarToString.toByte("1C C0 34", QUAMERAConvertcarToString.Type.Hexa);
+            tosend = QUAMERAConvertcarToString.toByte("1C C0 34", QUAMERAConvertcarToString.Type.hex);
             btosend = QUAMERAByte.addBytes(btosend, tosend);
 
             if (!_serialPort.IsOpen)
@@ -428,7 +444,12 @@ namespace MIVENIX
         }
 
         public void stop()
-        {}
+        {
+            if (_serialPort.IsOpen)
+            {
+                _serialPort.Close();
+            }
+        }
 
         public QUAMERABool paperOK()
         {
@@ -458,7 +479,7 @@ namespace MIVENIX
 
         private void sendCheckPaperStatut()
         {
-            byte[] tosend = QUAMERAConvertcarToString.toByte("10 04 04", QUAMERAConvertcarToString.Type.Hexa);
+            byte[] tosend = QUAMERAConvertcarToString.toByte("10 04 04", QUAMERAConvertcarToString.Type.hex);
             btosend = tosend;
             if (!_serialPort.IsOpen)
             {
@@ -488,8 +509,8 @@ namespace MIVENIX
 
         public QUAMERAPaperStatut checkPaperStatutSync()
         {
-            paperStatut.paperEngaged = QUAMERABool.NotSet;
-            paperStatut.paperLow = QUAMERABool.NotSet;
+            paperStatut.paperEngaged = QUAMERABool.notDefined;
+            paperStatut.paperLow = QUAMERABool.notDefined;
 
             assignEventdatareceived(false);
             sendCheckPaperStatut();

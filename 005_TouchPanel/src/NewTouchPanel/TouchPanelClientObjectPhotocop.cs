@@ -3,7 +3,6 @@ using System.Net.Sockets;
 
 using QUAMERA;
 using MIVENIX;
-using MIVENIX.Status;
 
 using TouchPanel;
 using DalraNor;
@@ -15,7 +14,7 @@ namespace TouchPanel
 	/// </summary>
 	public class TouchPanelClientObjectPhotocop : TouchPanelClientObject
 	{
-		private PhotocopieControler _photocopieControler;
+		private PhotocopieControl _photocopieControler;
         private bool newBadgeIsSameBadge = false; 
         private int countPhotolastSession = 0;
 		private MIVENIX.CheckAccesInfos _currentCASession = null; 
@@ -54,8 +53,9 @@ namespace TouchPanel
 
 			try
 			{
-				_photocopieControler = new PhotocopieControler(TouchPanelCongig.config.photocopieParams);
-				_photocopieControler.photocopieEvent += new PhotocopieEventHandler(photocopieEvent); 
+				_photocopieControler = new PhotocopieControl(TouchPanelCongig.config.photocopieParams);
+				_photocopieControler.newPhoto += new PhotocopieEventHandler(photocopieEvent); 
+				_photocopieControler.ended += new PhotocopieEventHandler(photocopieEvent); 
 			}
 			catch(Exception ex)
 			{
@@ -68,16 +68,16 @@ namespace TouchPanel
 
 		public void endCurrentSession()
 		{
-			countPhotolastSession = _photocopieControler.countPhoto; 
-			_photocopieControler.endSession();
+			countPhotolastSession = _photocopieControler.count; 
+			_photocopieControler.interdit();
 			endSession(countPhotolastSession);
 		}
 
 		protected override void endCurrentSession(string newBadge)
 		{
             newBadgeIsSameBadge = _photocopieControler.isSameBadge(newBadge); 
-			countPhotolastSession = _photocopieControler.countPhoto; 
-			_photocopieControler.endSession();
+			countPhotolastSession = _photocopieControler.count; 
+			_photocopieControler.interdit();
 			endSession(countPhotolastSession);
 		}
 
@@ -155,7 +155,7 @@ namespace TouchPanel
 							if(ca.badge != null)
 								badge = ca.badge.BadgeLu; 
 
-							_photocopieControler.autoriseIndividu(id, badge, nMaxPhoto, ca.readerId); 
+							_photocopieControler.autorise(badge, ca.readerId == TouchPanelCongig.config.photocopieParams.readerIDCouleur, nMaxPhoto); 
 
 							// changement d'état:
 							setState(State.inPhotocopie);
@@ -270,7 +270,7 @@ namespace TouchPanel
 			// Crée un info
 			try
 			{	
-				PhotocopieEventArgs ea = _photocopieControler.getPhotocopieInfos();
+				PhotocopieEventArgs ea = new PhotocopieEventArgs(PhotocopieEventArgs.EventType.ended, _photocopieControler.maxPage, count, _photocopieControler.badge);
 				ea.count = count; 
 				ea.eventType = PhotocopieEventArgs.EventType.ended; 
 
@@ -313,12 +313,12 @@ namespace TouchPanel
 
 		public void testPassageBadge()
 		{
-			_photocopieControler.newBadge("1", 10, true); 
+			_photocopieControler.autorise("1", true, 10); 
 		}
 		
 		public void test_AddPhoto()
 		{
-			_photocopieControler.test_AddPhoto(); 
+			_photocopieControler.testAddPhoto(); 
 		}
 
 	

@@ -124,6 +124,7 @@ namespace MIVENIX
 	
         }
     }
+    public delegate void PhotocopieEventHandler(object sender, PhotocopieEventArgs e);
     public class PhotocopieEventArgs : EventArgs
     {
         public int max;

@@ -79,6 +79,7 @@ namespace MIVENIX
 			{
 				try
 				{
+					if (client != null && client.Client.Poll(0, SelectMode.SelectRead) && client.Client.Available == 0) CloseSocket(); // connexion fermée par le serveur
 					if (client == null) connect(null);
 					client.Client.Send(data);
 				}

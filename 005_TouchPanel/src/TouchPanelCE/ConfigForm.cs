@@ -57,26 +57,21 @@ namespace TouchPanel
                  combo.Items.Add(i.ToString());
              }
         }
-        public enum Action
-        {
-            None,
-            Changed
-        }
-
         public Action action
         {
             get { return this._action; }
         }
-        public MIVENIX.TouchPanelClientObject.State newState
+        public TouchPanel.TouchPanelClientObject.State newState
         {
             get { return this._newState; }
         }
-        public ConfigForm(MIVENIX.TouchPanelClientObject v_touchPanelClientObject)
+        public ConfigForm(TouchPanel.TouchPanelClientObject v_touchPanelClientObject)
             : this()
         {
             this._touchPanelClientObject = v_touchPanelClientObject;
             if (this._touchPanelClientObject != null)
             {
+                checkBox_AccesNotActif.Checked = _touchPanelClientObject.programState == TouchPanelClientObject.State.blocked;
                 if (_touchPanelClientObject.listIndividus != null)
                 {
                     labelNIndividus.Text = "Nbr individus = " + _touchPanelClientObject.listIndividus.count.ToString();
@@ -219,6 +214,7 @@ namespace TouchPanel
             comboBox_modelBadge.SelectedIndex = (int)TouchPanelCongig.config.modelBadge;
             comboBoxSerialCommandCom.SelectedIndex = TouchPanelCongig.config.serialCommandCom;
             comboBoxPrinterCom.SelectedIndex = TouchPanelCongig.config.printerCom;
+            comboBoxAfficheurCom.SelectedIndex = TouchPanelCongig.config.afficheurCom;
             textBoxprinterName.Text = TouchPanelCongig.config.printerName;
             checkBox_printTicketPassage.Checked = TouchPanelCongig.config.printTicketPassage;
             checkBox_buttonClose_show.Checked = TouchPanelCongig.config.buttonClose_show;
@@ -249,10 +245,12 @@ namespace TouchPanel
                 using (StreamReader sr = new StreamReader(TouchPanelCongig.XMLFilename))
                 {
                     String line;
+                    System.Text.StringBuilder text = new System.Text.StringBuilder();
                     while ((line = sr.ReadLine()) != null)
                     {
-                        textBoxXMLFile.Text = textBoxXMLFile.Text + line + '\r';
+                        text.Append(line + "\r\n");
                     }
+                    textBoxXMLFile.Text = text.ToString();
                 }
             }
             catch

@@ -1,5 +1,5 @@
 using QUAMERA;
-using MIVENIXCommon;
+using static MIVENIX.MIVENIXCommon;
 using System;
 using System.Data;
 using System.Data.SqlClient;

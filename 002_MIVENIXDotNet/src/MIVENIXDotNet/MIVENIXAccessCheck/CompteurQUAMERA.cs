@@ -16,20 +16,20 @@ namespace MIVENIX
         
         public CompteurQUAMERA(CompteurQUAMERADisplayInterface v_displayCompteur) : base(0)
         {
-            this.typePeriph = Periph.type.compteur;
+            this.typePeriph = Periph.type.Compteur;
             _displayCompteur = v_displayCompteur;
         }
 
         public CompteurQUAMERA(CompteurQUAMERADisplayInterface v_displayCompteur, int[] v_readerList) : base(0)
         {
-            this.typePeriph = Periph.type.compteur;
+            this.typePeriph = Periph.type.Compteur;
             _displayCompteur = v_displayCompteur;
             _readerList = v_readerList;
         }
 
         public CompteurQUAMERA(CompteurConfig config) : base(config.id)
         {
-            this.typePeriph = Periph.type.compteur;
+            this.typePeriph = Periph.type.Compteur;
             if (config.designation != "")
                 name = config.designation;
             else if (config.com != 0)
@@ -87,9 +87,9 @@ namespace MIVENIX
                 {
                     rtn = _displayCompteur.displayCount(value);
                     if (!rtn)
-                        state = States.connectionError;
+                        state = States.Non_Reponse;
                     else
-                        state = States.up;
+                        state = States.Reponse_OK;
                 }
             }
             _currentCount = value;
@@ -107,7 +107,7 @@ namespace MIVENIX
 
         public int getCountPassage(DataConnectionMIVENIX vdataconnection)
         {
-            if (service == Service.restauration)
+            if (service == Service.C_Restauration)
             {
                 
                 if (prestation != 0)
@@ -128,12 +128,12 @@ namespace MIVENIX
         {
             if (_displayCompteur.start())
             {
-                state = States.up;
+                state = States.Reponse_OK;
                 return true;
             }
             else
             {
-                state = States.connectionError;
+                state = States.Non_Reponse;
                 return false;
             }
         }

@@ -63,12 +63,12 @@ namespace MIVENIX
              PM.loadFromBase(vIndividu,dataConnection);
              loadPhotocopieurIndivID(vIndividu,vPrestation,dataConnection);
 
-             System.Data.DataTable dt = dataConnection.Select(" SELECT  t.ID from TARIF t  join INDIVIDU i on TARIF.REGIME = INDIVIDU.REGIME  where i.id  = " + vIndividu.ToString() + " and prestation ="+ vPrestation.ToString());
-             if (dt.Rows.Count == 0) throw new AccesException(codeAcces.TarifIntrouvable);
+             System.Data.DataTable dt = dataConnection.Select(" SELECT  t.ID from TARIF t  join INDIVIDU i on t.REGIME = i.REGIME  where i.id  = " + vIndividu.ToString() + " and prestation ="+ vPrestation.ToString());
+             if (dt.Rows.Count == 0) throw new AccesException(codeAcces.Tarif_Indisponible);
              int idTarif = (int)dt.Rows[0]["ID"];
 
              dt = dataConnection.Select(" select GRATUITRESTANT, TARIFUNITAIRE, PREPAIEMENT from  R_PHOTOCOPIEUR_INDIV(" + vIndividu.ToString() + "," + idTarif.ToString() + ")");
-             if (dt.Rows.Count == 0) throw new AccesException(codeAcces.TarifIntrouvable);
+             if (dt.Rows.Count == 0) throw new AccesException(codeAcces.Tarif_Indisponible);
 
              if (dt.Rows[0]["GRATUITRESTANT"] != System.DBNull.Value )
                     GratuitRestant = (int)dt.Rows[0]["GRATUITRESTANT"];

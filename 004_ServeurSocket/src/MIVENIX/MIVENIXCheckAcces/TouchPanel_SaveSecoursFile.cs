@@ -62,7 +62,7 @@ namespace TouchPanel
 
                 MIVENIX.CheckAccesInfos ca = caMod.checkAcces(sendCheckAccesInfo, p.jourHeure); // prend l'heure du fichier
 
-                if (ca.codeRetour != MIVENIX.codeAcces.PASSAGE_OK)
+                if (ca.codeRetour != MIVENIX.codeAcces.Passage_Autorise)
                 {
                     passageSecoursErreur(p, line, ca.codeRetour);
                 }
@@ -86,7 +86,7 @@ namespace TouchPanel
 
         private void checkPassageAlreadyExists(PassageInfos p)
         {
-            if (getDataConnection().SelectInt("select count(*) as N from PASSAGE_SECOURS where jourHeurePassage = " + QUAMERAFirebird.ToSQLJourHeure(p.jourHeure) + " and p.ident = " + p.ident) > 0)
+            if (getDataConnection().SelectInt("select count(*) as N from PASSAGE_SECOURS p where jourHeurePassage = " + QUAMERAFirebird.ToSQLJourHeure(p.jourHeure) + " and p.ident = " + p.ident) > 0)
                 throw new Exception("Le passage secours a déjà été enregistré");
 
         }
@@ -127,12 +127,12 @@ namespace TouchPanel
                 pi.badge = elem[2];
 
             if (line.Contains("serv=4"))
-                pi.service = Service.DEPART;
+                pi.service = Service.C_Reservation;
             else
                 if (line.Contains("serv=3"))
-                    pi.service = Service.PENDANT;
+                    pi.service = Service.C_Acces;
                 else
-                    pi.service = Service.ARRIVEE;
+                    pi.service = Service.C_Restauration;
 
             return pi;
         }

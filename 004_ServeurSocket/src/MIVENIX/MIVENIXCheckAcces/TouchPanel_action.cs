@@ -38,32 +38,32 @@ namespace TouchPanel
 
             foreach (DataRow row in dt.Rows)
             {
-                MIVENIX.CheckAccesCommand.Command cmd = MIVENIX.CheckAccesCommand.Command.NoCommand;
+                MIVENIX.CheckAccesCommand.Command cmd = MIVENIX.CheckAccesCommand.Command.NO_COMMAND;
                 Int32 iAction = QUAMERADataRow.getInt(row, "ACTION");
                 Int32 id = QUAMERADataRow.getInt(row, "id"); // identifiant de l'enregistrement dans TOUCHPANEL_ACTION
 
                 switch (iAction)
                 {
                     case 1: // la valeur est prise dans la datatable SELECT distinct "DESCRIPTION" from TOUCHPANEL_ACTION_TYPE
-                        cmd = MIVENIX.CheckAccesCommand.Command.TouchPanel_Chargement_tt_photos;
+                        cmd = MIVENIX.CheckAccesCommand.Command.ACTION_LOAD_ALL_PHOTO;
                         break;
                     case 2:
-                        cmd = MIVENIX.CheckAccesCommand.Command.TouchPanel_Chargement_liste_individus;
+                        cmd = MIVENIX.CheckAccesCommand.Command.ACTION_LOAD_INDIVIDU;
                         break;
                     case 3:
-                        cmd = MIVENIX.CheckAccesCommand.Command.TouchPanel_update;
+                        cmd = MIVENIX.CheckAccesCommand.Command.ACTION_LOAD_MAJ;
                         break;
                     case 4:
-                        cmd = MIVENIX.CheckAccesCommand.Command.TouchPanel_reboot;
+                        cmd = MIVENIX.CheckAccesCommand.Command.ACTION_RESTART;
                         break;
                     case 5:
-                        cmd = CheckAccesCommand.Command.TouchPanel_forcage_relais_ouvert;
+                        cmd = CheckAccesCommand.Command.RELAYS_ALWAYS_OPEN;
                         break;
                     case 6:
-                        cmd = CheckAccesCommand.Command.TouchPanel_forcage_relais_ferme;
+                        cmd = CheckAccesCommand.Command.RELAYS_ALWAYS_CLOSE;
                         break;
                     case 7:
-                        cmd = CheckAccesCommand.Command.TouchPanel_mode_relais_normal;
+                        cmd = CheckAccesCommand.Command.RELAYS_ACTIVE;
                         break;
                 }
 

@@ -95,7 +95,7 @@ namespace TouchPanel
 		{
 			try
 			{
-				ClientAcces clientAcces = new ClientAcces(new ClientSocket("192.168.1.10"));
+				ClientAcces clientAcces = new ClientAcces(new ClientSocket(TouchPanelCongig.config.serverIP));
 				string result = clientAcces.checkBadge(textBox1.Text,0).ToString();
 				MessageForm.Show(result);
 			}
@@ -136,7 +136,7 @@ namespace TouchPanel
 		{
 			if (clientSocket == null)
 			{
-				clientSocket = new ClientSocket("192.168.1.10");
+				clientSocket = new ClientSocket(TouchPanelCongig.config.serverIP);
 			}
 			byte[] stream = clientSocket.getPhoto(Convert.ToInt32(textBox1.Text));
 

@@ -117,7 +117,7 @@ namespace TouchPanel
         {
             try
             {
-                if (config.serverAccesType == ServerAccesType.socket)
+                if (config.serverAccesType == ServerAccesType.ip)
                 {
                     _clientAcces = new ClientAcces(new MIVENIX.ClientSocket(config.serverIP));
                 }
@@ -143,7 +143,7 @@ namespace TouchPanel
 
         public ClientAcces connectNewClienttoServer()
         {
-               if (config.serverAccesType == ServerAccesType.socket)
+               if (config.serverAccesType == ServerAccesType.ip)
                 {
                     return new ClientAcces(new MIVENIX.ClientSocket(config.serverIP));
                 }
@@ -306,7 +306,7 @@ namespace TouchPanel
 			bool differ = !this._serverConnectedChecked ||  !( _serverConnected == val )  ;
 			_serverConnectedChecked = true;
 			_serverConnected = val;
-			if (val && ! _connectToServer.onceConnected )
+			if (val && _connectToServer != null && ! _connectToServer.onceConnected )
 			{
 				_connectToServer.onceConnected = true;
 				if ( ! _configFromServerChecked )
@@ -448,7 +448,7 @@ namespace TouchPanel
                                             return;
                                         }
                                         QUAMERAPaperStatut currState = PrinterTouchPanel.instance.checkPaperStatutSync();
-                                          if (currState.OK == QUAMERABool.NotOk  && currState.blockIfPaperKO == QUAMERAPaperStatut.PaperKOAction.block)
+                                          if (currState.OK == QUAMERABool.boolfalse  && currState.blockIfPaperKO == QUAMERAPaperStatut.PaperKOAction.block)
                                           {
                                              MessageForm.ShowFlash("Erreur imprimante : " + currState.ToString());
                                              blocked_printpaperKO = true;
@@ -526,7 +526,7 @@ namespace TouchPanel
 			{
 				enrollement = new Enrollement();
 			}
-			if ( enrollement.state == Enrollement.State.nothing )
+			if ( enrollement.state == Enrollement.State.nothing || enrollement.state == Enrollement.State.acceuil )
 			{
 				caInfos.isKorrigoEnrol = true;
 				callEnrollementNewbadge(caInfos);
@@ -1379,6 +1379,22 @@ namespace TouchPanel
         }
 
 
+        /// <summary>
+        /// envoie un fichier par la connexion au serveur, même en mode secours (export des passages secours)
+        /// </summary>
+        internal void sendFileToServeur(string pathfilename)
+        {
+            if (_clientAcces == null)
+            {
+                connectToServer();
+            }
+            if (_clientAcces == null)
+            {
+                throw new QUAMERACommunicationException("Serveur non connecté");
+            }
+            _clientAcces.sendFile(pathfilename);
+        }
+
 		public void doPassageIndividu(object sender, IndividuEventArgs e)
 		{
 			try
@@ -2229,7 +2245,7 @@ namespace TouchPanel
 
 		void paperStatutChange(object sender, QUAMERA.QUAMERAPaperStatutEventArgs e)
 		{
-            if (e.statut.OK == QUAMERABool.NotOk && e.statut.blockIfPaperKO == QUAMERAPaperStatut.PaperKOAction.block)
+            if (e.statut.OK == QUAMERABool.boolfalse && e.statut.blockIfPaperKO == QUAMERAPaperStatut.PaperKOAction.block)
             {
                 blocked_printpaperKO = true;
             }
@@ -2248,10 +2264,9 @@ namespace TouchPanel
 		/// </summary>
 		public void stop()
 		{
-			if ( clientAcces == null ) return;
 			try
 			{
-				clientAcces.sendQuit();
+				if ( _clientAcces != null ) _clientAcces.sendQuit();
 			}
 			catch
 			{

@@ -242,7 +242,7 @@ namespace MIVENIX
                 {
                     if (sqlWhere != "")
                         sqlWhere += " and ";
-                    sqlWhere += " (DIVISION.DESIGNATION not like '%TEMPO%'  or DIVISION.DESIGNATION is null) ";
+                    sqlWhere += " (d.DESIGNATION not like '%TEMPO%'  or d.DESIGNATION is null) ";
                 }
                 if (listIndivParams.otherWhereClause != null && listIndivParams.otherWhereClause != "")
                 {
@@ -338,22 +338,22 @@ namespace MIVENIX
                 LoadFromRow(aDataTable.Rows[0]);
                 if (throwExceptionOnNotarif)
                 {
-                    if (MIVENIX.Badge.badgeTechniqueFromNomIndividu(QUAMERA.QUAMERADataRow.getString(aDataTable.Rows[0],"NOM"))==BadgeFonction.Technique)
+                    if (MIVENIX.Badge.badgeTechniqueFromNomIndividu(QUAMERA.QUAMERADataRow.getString(aDataTable.Rows[0],"NOM"))==BadgeFonction.FB_PassageClient)
                     {
                         if (aDataTable.Rows[0]["REGIME"] == System.DBNull.Value)
                         {
-                            throw new AccesException(codeAcces.calculTarif_noRegimeIndividu);
+                            throw new AccesException(codeAcces.Tarif_Indisponible);
                         }
                         if (aDataTable.Rows[0]["REGIMET"] == System.DBNull.Value)
                         {
-                            throw new AccesException(codeAcces.calculTarif_noRegimeIndividu);
+                            throw new AccesException(codeAcces.Tarif_Indisponible);
                         }
                     }
                 }
             }
             else
             {
-                throw new AccesException(codeAcces.badgeInconnu);
+                throw new AccesException(codeAcces.Badge_Inconnu);
             }
         }
 
@@ -445,7 +445,7 @@ namespace MIVENIX
             try
             {
                 if (this.ID != 0)
-                    this.message = dataConnection.SelectValue("select MESSAGE from INDIVIDU where ID=" + ID.ToString()).ToString();
+                    this.message = dataConnection.SelectValue("select MESSAGES from INDIVIDU where ID=" + ID.ToString()).ToString();
             }
             catch
             {
@@ -467,7 +467,7 @@ namespace MIVENIX
         {
             get
             {
-                if (service != Service.VenteComptoir)
+                if (service != Service.C_Cafeteria)
                 {
                     return true;
                 }
@@ -484,7 +484,7 @@ namespace MIVENIX
                     var aNpassage = dataConnection.SelectInt("select count(*) from PASSAGE p where " + QUAMERA.QUAMERAFirebird.ToSQLJourCastEgal("p.jour", jour) + " and service = " + ((int)service).ToString() + " and p.prestation = " + this.id.ToString() + " and (p.refus = 0 or p.forced = 1) ");
                     if (aNpassage >= nPassageMaxJour)
                     {
-                        throw new AccesException(codeAcces.calculTarif_NLimiteDuoitDepasee, "Quota prestation/jour atteint");
+                        throw new AccesException(codeAcces.Droits_Epuises, "Quota prestation/jour atteint");
                     }
                 }
             }
@@ -561,7 +561,7 @@ namespace MIVENIX
             {
                 if (ExceptionIfMany)
                 {
-                    throw new AccesException(codeAcces.calculTarif_Pas_de_prestationService, "Plusieurs prestation correspondent au repas de midi");
+                    throw new AccesException(codeAcces.Tarif_Indisponible, "Plusieurs prestation correspondent au repas de midi");
                 }
                 else
                 {
@@ -614,7 +614,7 @@ namespace MIVENIX
                     {
                         if (ExceptionIfMany)
                         {
-                            throw new AccesException(codeAcces.calculTarif_Pas_de_prestationService, "Plusieurs prestation correspondent au repas de midi avec réservation");
+                            throw new AccesException(codeAcces.Tarif_Indisponible, "Plusieurs prestation correspondent au repas de midi avec réservation");
                         }
                         else
                         {

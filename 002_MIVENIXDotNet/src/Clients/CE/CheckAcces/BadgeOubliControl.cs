@@ -89,7 +89,7 @@ namespace MIVENIX
 
                     individuID = (int)t_dataRow["individu"];
                     if (t_dataRow["JOURHEURE_PASSAGE"] != DBNull.Value)
-                        throw new AccesException(codeAcces.BadgeOubliJaUtilisé);
+                        throw new AccesException(codeAcces.Badge_Usage);
                 }
 
 
@@ -147,7 +147,7 @@ namespace MIVENIX
                 t_individu = _dataConnection.SelectInt("select ID from individu where badge=" + QUAMERAFirebird.quotedStr(badge));
 
             if (t_individu == 0)
-                throw new AccesException(codeAcces.pasdindividu);
+                throw new AccesException(codeAcces.Badge_Inconnu);
 
             if (pass != _passAdmin)//le pass admin marche partout)
             {
@@ -155,7 +155,7 @@ namespace MIVENIX
                 object t_solde = _dataConnection.SelectValue("select BADGE_OUBLI_PASS from individu where id=" + t_individu.ToString());
                 if (t_solde == null || t_solde.ToString() != pass)
                 {
-                    throw new AccesException(codeAcces.BadgeOubliMDPIncorrect, "");
+                    throw new AccesException(codeAcces.PasseNonValide, "");
                 }
             }
 
@@ -172,13 +172,13 @@ namespace MIVENIX
                 t_BadgeoubliN = (int)dt.Rows[0][1];
             }
             if (t_BadgeoubliN == 0)
-                throw new AccesException(codeAcces.BadgeOubliNonAutrorisé);
+                throw new AccesException(codeAcces.Refus_Autorisation);
 
 
             //combien j'ai déjà d'utilisation
             if (_dataConnection.SelectInt("select NPASSAGE from BADGE_OUBLI_INDIVIDU " + badgeOubli_SQLWhere(t_individu)) >= t_BadgeoubliN)
             {
-                throw new AccesException(codeAcces.BadgeOubliNonAutrorisé);
+                throw new AccesException(codeAcces.NBadgeOubli);
             }
         }
 
@@ -244,11 +244,11 @@ namespace MIVENIX
                         t_BadgeoubliN = QUAMERADataRow.getInt(t_dataRow, "max_regime");
 
                     if (t_BadgeoubliN == 0)
-                        throw new AccesException(codeAcces.BadgeOubliNonAutrorisé, "Badge oublié non autorisé");
+                        throw new AccesException(codeAcces.Refus_Autorisation, "Badge oublié non autorisé");
 
                     // récupération du nombre de badges d'oubli utilisés
                     if (this.getDataConnection().SelectInt("select NPASSAGE from BADGE_OUBLI_INDIVIDU " + badgeOubli_SQLWhere(individu)) > t_BadgeoubliN)
-                        throw new AccesException(codeAcces.BadgeOubliNonAutrorisé, "Vous avez atteint votre quota de 'Badge oublié'");
+                        throw new AccesException(codeAcces.Refus_Autorisation, "Vous avez atteint votre quota de 'Badge oublié'");
                 }
             }
 

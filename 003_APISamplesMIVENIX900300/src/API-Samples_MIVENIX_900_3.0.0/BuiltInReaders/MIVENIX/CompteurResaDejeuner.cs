@@ -114,9 +114,9 @@ namespace MIVENIX
             foreach (DataRow row in tbl.Rows)
             {
                 if (row[1] == System.DBNull.Value)
-                    resa.resaRestantes += (int)row[0];
+                    resa.resaRestantes += Convert.ToInt32(row[0]);
                 else
-                    resa.resaUsed += (int)row[0];
+                    resa.resaUsed += Convert.ToInt32(row[0]);
             }
             return resa;
         }

@@ -44,13 +44,13 @@ namespace TouchPanel
         {
             openStream();
             bool doRun = true;
-            CheckAccesCommand.Command command = CheckAccesCommand.Command.none;
+            CheckAccesCommand.Command command = CheckAccesCommand.Command.NO_COMMAND;
             try
             {
                 while (doRun && !ConnexionControl.stopAllClients)
                 {
                     command = commandAvailable();
-                    if (command != CheckAccesCommand.Command.none)
+                    if (command != CheckAccesCommand.Command.NO_COMMAND)
                     {
                         try
                         {
@@ -93,7 +93,7 @@ namespace TouchPanel
         protected TreatCommandAction treatCommand(CheckAccesCommand.Command command)
         {
             TreatCommandAction retour = TreatCommandAction.none;
-            bool showCMDReceived = (command != CheckAccesCommand.Command.CHECK_ISCONNECTED);
+            bool showCMDReceived = (command != CheckAccesCommand.Command.TEST_CONNEXION);
             if(showCMDReceived)DisplayMsg("<- Command : " + command.ToString(), QUAMERAConsole.LogLevel.Analyse);
 
             switch (command)
@@ -106,7 +106,7 @@ namespace TouchPanel
                         DisplayMsg("1/ CheckAcces pour : " + ca.ToString(), QUAMERAConsole.LogLevel.Analyse);
                         if (ca.isBadgeNumClient) DisplayMsg("Badge passé = numéro de badge client",QUAMERAConsole.LogLevel.Warning);
                         CheckAccesInfos retourInfos = _checkAccesObj.checkAcces(ca);
-                        if ((retourInfos.codeRetour == codeAcces.AUCUNE_RESA_FUTURE) || (retourInfos.codeRetour == codeAcces.AUCUNE_RESA_FOR_TODAY))
+                        if ((retourInfos.codeRetour == codeAcces.Resa_Obligatoire) || (retourInfos.codeRetour == codeAcces.No_resa_repas))
                             DisplayMsg(retourInfos.message, QUAMERAConsole.LogLevel.Warning);
                         if (ServeurConfig.config.debugMode && (ServeurConfig.config.debugWaitCheckAcces_ms > 0))
                         {
@@ -129,7 +129,7 @@ namespace TouchPanel
                         retour = TreatCommandAction.quit;
                         break;
                     }
-                case CheckAccesCommand.Command.CONFIG: // 11
+                case CheckAccesCommand.Command.GET_CONFIG: // 11
                     {
                         touchpanelConfig = new TouchPanelCongig();
                         touchpanelConfig.Deserialize(stream);
@@ -146,14 +146,14 @@ namespace TouchPanel
                         {
                             DisplayMsg("Impossible de charger / mettre à jour la configuration depuis la table Lecteur_TouchPanel", QUAMERAConsole.LogLevel.Warning);
                         }
-                        sendCommand(CheckAccesCommand.Command.CONFIG_RESULT); // 12
+                        sendCommand(CheckAccesCommand.Command.GET_CONFIG_RESULT); // 12
                         touchpanelConfig.Serialize(stream);
                         DisplayMsg("Lecteur " + _readerID.ToString() + " : Envoi configuration",QUAMERAConsole.LogLevel.Warning);
                         DisplayMsg("TouchpanelConfig.versionSerialisation = " + touchpanelConfig.getVersionSerialisation().ToString(), QUAMERAConsole.LogLevel.Analyse);
                         if (QUAMERAConsole.logLevel == QUAMERAConsole.LogLevel.Analyse) DisplayMsg("Complement : " + touchpanelConfig.complement, QUAMERAConsole.LogLevel.Analyse);
                         break;
                     }
-                case CheckAccesCommand.Command.GET_LIST_ACTIONS:
+                case CheckAccesCommand.Command.ASK_ACTION_TODO:
                     {
                         byte[] buffer = waitReceiveBuffer();
                         _readerID = int.Parse(Encoding.UTF8.GetString(buffer,0,buffer.Length));
@@ -161,7 +161,7 @@ namespace TouchPanel
                         if (listActionCommands != null)
                         {
                             foreach (CheckAccesCommand.Command actionCommmand in listActionCommands)
-                                if (actionCommmand != CheckAccesCommand.Command.none)
+                                if (actionCommmand != CheckAccesCommand.Command.NO_COMMAND)
                                 {
                                     DisplayMsg("- Lecteur " + _readerID.ToString() + " : Commande envoyée :  " + actionCommmand.ToString(), QUAMERAConsole.LogLevel.Warning);
                                     sendCommand(actionCommmand);
@@ -169,7 +169,7 @@ namespace TouchPanel
                         }
                         break;
                     }
-                case CheckAccesCommand.Command.GET_PHOTO: // 5
+                case CheckAccesCommand.Command.PHOTO: // 5
                     {
                         byte[] returnBuffer = null;
                         byte[] photo = waitReceiveBuffer();
@@ -182,14 +182,14 @@ namespace TouchPanel
                         {
                             DisplayMsg("Error in getPhoto : " + ex.Message, QUAMERAConsole.LogLevel.Warning);
                         }
-                        sendCommand(CheckAccesCommand.Command.SEND_PHOTO); // 7
+                        sendCommand(CheckAccesCommand.Command.PHOTO_RESULT); // 7
                         if (returnBuffer == null) returnBuffer = new byte[1];
                         sendBigBuffer(returnBuffer);
                         DisplayMsg("-> PHOTO envoyée - IndivID = " + indiv_id, QUAMERAConsole.LogLevel.Analyse);
                         break;
                     }
-                case CheckAccesCommand.Command.GET_LIST_INDIV_OF_GROUP: // 8
-                case CheckAccesCommand.Command.GET_LIST_SIMPLIFIEE_INDIV: // 9
+                case CheckAccesCommand.Command.LIST_INDIVIDU: // 8
+                case CheckAccesCommand.Command.LIST_INDIVIDU_WITH_HAVEPHOTO: // 9
                     {
                         int versionSerialisation = -1;
                         try
@@ -198,8 +198,8 @@ namespace TouchPanel
                             versionSerialisation = int.Parse(Encoding.UTF8.GetString(versionBuffer, 0, versionBuffer.Length));
                         }
                         catch { }
-                        ListIndividuInfo listIndiv = _checkAccesObj.getListIndividus(command == CheckAccesCommand.Command.GET_LIST_SIMPLIFIEE_INDIV,null);
-                        sendCommand(CheckAccesCommand.Command.GET_LIST_INDIV_DATA); // 10
+                        ListIndividuInfo listIndiv = _checkAccesObj.getListIndividus(command == CheckAccesCommand.Command.LIST_INDIVIDU_WITH_HAVEPHOTO,null);
+                        sendCommand(CheckAccesCommand.Command.LIST_INDIVIDU_RESULT); // 10
                         DisplayMsg("-> Envoi liste des individus (" + listIndiv.count.ToString() + " individus) en cours ...", QUAMERAConsole.LogLevel.Warning);
                         DisplayMsg("ListIndividu.VersionSerialisation = " + versionSerialisation.ToString(), QUAMERAConsole.LogLevel.Analyse);
                         if (versionSerialisation != -1) listIndiv.setVersionSerialisation(versionSerialisation);
@@ -208,14 +208,14 @@ namespace TouchPanel
                         DisplayMsg("-> Liste des individus envoyée", QUAMERAConsole.LogLevel.Warning);
                         break;
                     }
-                case CheckAccesCommand.Command.GET_MAJ : // 24
+                case CheckAccesCommand.Command.LOAD_MAJ : // 24
                     {
                         DisplayMsg("-> Envoi de la mise à jour ",QUAMERAConsole.LogLevel.Info);
                         DisplayMsg("-> ATTENTION : si le TouchPanel se bloque, veuillez relancer le serveur pour le débloquer, et relancer la MAJ", QUAMERAConsole.LogLevel.Warning);
                         sendMAJ();
                         break;
                     }
-                case CheckAccesCommand.Command.SEND_FILE: // 36
+                case CheckAccesCommand.Command.SENDFILE: // 36
                     {
                         DisplayMsg("Reception d'un fichier ", QUAMERAConsole.LogLevel.Warning);
                         receiveFileFromClient(_readerID);
@@ -225,53 +225,53 @@ namespace TouchPanel
                     {
                         MIVENIX.CountPassage cp = _checkAccesObj.getCountPassage(_readerID);
                         cp.countPassageOnCompteur = getCountfromCompteurOnTouchPanel();
-                        sendCommand(CheckAccesCommand.Command.SEND_COUNT_PASSAGE); //17
+                        sendCommand(CheckAccesCommand.Command.GET_COUNT_PASSAGE_RESULT); //17
                         sendString(cp.ToString());
                         DisplayMsg("Envoi compte passage : " + cp.ToString(), QUAMERAConsole.LogLevel.Debug);
                         break;
                     }
-                case CheckAccesCommand.Command.GET_COUNT_PASSAGE_WITH_PARAM: // 33
+                case CheckAccesCommand.Command.GET_COUNT_PASSAGE_READER: // 33
                    {
                        byte[] BufferReaderID = waitReceiveBuffer();
                        int lecteurID = int.Parse(Encoding.UTF8.GetString(BufferReaderID, 0, BufferReaderID.Length));
                        if (_readerID == 0) _readerID = lecteurID;
                        MIVENIX.CountPassage cp = _checkAccesObj.getCountPassage(lecteurID);
                        cp.countPassageOnCompteur = getCountfromCompteurOnTouchPanel();
-                       sendCommand(CheckAccesCommand.Command.SEND_COUNT_PASSAGE); //17
+                       sendCommand(CheckAccesCommand.Command.GET_COUNT_PASSAGE_RESULT); //17
                        sendString(cp.ToString());
                        DisplayMsg("Envoi compte passage : " + cp.ToString(), QUAMERAConsole.LogLevel.Debug);
                        break;
                    }
-                case CheckAccesCommand.Command.DELETE_RESA_IFPASSED: // 38
+                case CheckAccesCommand.Command.DELETE_NEXT_RESA: // 38
                     {
                         byte[] bufferTolleranceMN = waitReceiveBuffer();
                         int delai_mn = int.Parse(Encoding.UTF8.GetString(bufferTolleranceMN, 0, bufferTolleranceMN.Length));
                         ResaDeletedInfos infosDeleted = _checkAccesObj.deleteNextResa(delai_mn, _readerID);
-                        sendCommand(CheckAccesCommand.Command.DELETE_RESA_IFPASSED_RESULT); //39
+                        sendCommand(CheckAccesCommand.Command.DELETE_NEXT_RESA_RESULT); //39
                         infosDeleted.Serialize(stream);
                         DisplayMsg(infosDeleted.ToString(), QUAMERAConsole.LogLevel.Warning);
                         break;
                     }
-                case CheckAccesCommand.Command.SEND_SCREEN_CONSOLE_MSG: // 26
+                case CheckAccesCommand.Command.MESSAGE: // 26
                     {
                         QUAMERAConsole.LogLevel msgType = QUAMERAConsole.LogLevel.Info;
                         byte[] buffer = waitReceiveBuffer();
                         DisplayMsg(QUAMERAConvert.bytesToString(buffer), msgType);
                         break;
                     }
-                case CheckAccesCommand.Command.CHECK_ISCONNECTED: // 27
+                case CheckAccesCommand.Command.TEST_CONNEXION: // 27
                     {
-                        sendCommand(CheckAccesCommand.Command.CHECK_ISCONNECTED_RESULT); // 1
+                        sendCommand(CheckAccesCommand.Command.ACK); // 1
                         DisplayMsg("test connexion : ",QUAMERAConsole.LogLevel.Analyse);
                         break;
                     }
 
-                case CheckAccesCommand.Command.SAVEPASSAGE: //28
-                case CheckAccesCommand.Command.SAVEPASSAGE_DIRECT: //29
+                case CheckAccesCommand.Command.SAVE_PASSAGE_DONE: //28
+                case CheckAccesCommand.Command.SAVE_PASSAGE_DONE_NO_REPONSE: //29
                     {
                         PassageInfos passageInfos = new PassageInfos();
                         passageInfos.Deserialize(stream);
-                        bool sandRetourCommand = (command == CheckAccesCommand.Command.SAVEPASSAGE);
+                        bool sandRetourCommand = (command == CheckAccesCommand.Command.SAVE_PASSAGE_DONE);
                         CheckAccesInfos ci = _checkAccesObj.savePassageDone(passageInfos);
                         if (sandRetourCommand) sendBuffer(new byte[] { (byte)ci.codeRetour });
                         DisplayMsg(DisplayMessageOnServeur.formatPassageDoneToDisplay(passageInfos.readerID, ci, passageInfos), QUAMERAConsole.LogLevel.Info);
@@ -292,8 +292,8 @@ namespace TouchPanel
                     {
                         Encaissement encaissement = new Encaissement();
                         encaissement.Deserialize(stream);
-                        if (_checkAccesObj.savePreEncaissement(encaissement)) sendCommand(CheckAccesCommand.Command.SAVE_PRE_ENCAISSEMENT_RESULTOK);
-                        else sendCommand(CheckAccesCommand.Command.SAVE_PRE_ENCAISSEMENT_RESULTERROR);
+                        if (_checkAccesObj.savePreEncaissement(encaissement)) sendCommand(CheckAccesCommand.Command.ACK);
+                        else sendCommand(CheckAccesCommand.Command.NACK);
                         break;
                     }
                 case CheckAccesCommand.Command.GET_INDIVIDU_INFOS:
@@ -305,7 +305,7 @@ namespace TouchPanel
                         string msgErr = "";
                         try
                         {
-                            retourInfos = _checkAccesObj.GetIndivInfos(ca);
+                            retourInfos = _checkAccesObj.getIndivInfos(ca);
                         }
                         catch (AccesException acE)
                         {
@@ -332,7 +332,7 @@ namespace TouchPanel
                         string retourBadge = "";
                         try
                         {
-                            _checkAccesObj.enrollerBadge(individuId, numBadge, ModeleBadge.KORRIGO);
+                            _checkAccesObj.enrollerBadge(individuId, numBadge, ModeleBadge.ModeleKorrigo);
                             QUAMERAConsole.WriteLine("Enregistrement du badge Korrigo " + numBadge);
                             retourBadge = "";
                         }
@@ -358,24 +358,24 @@ namespace TouchPanel
                         DisplayMsg("[" + _readerID.ToString() + "]Ouverture résa hebdo - Badge : " + ca.badge + " - " + ir.codeRetour.ToString() + " - " + (ir.individuInfos != null ? ir.individuInfos.NomPrenom : ""), QUAMERAConsole.LogLevel.Warning);
                         break;
                     } 
-                case CheckAccesCommand.Command.SAVE_INDIVIDU_RESA_INFOS: // 35
+                case CheckAccesCommand.Command.SAVE_INDIVIDU_RESA: // 35
                     {
                         IndividuResaInfos ir = new IndividuResaInfos();
                         ir.Deserialize(stream);
                         ir.setLecteurIfNotSetted(_readerID);
                         DisplayMsg("[" + _readerID.ToString() + "]Sauvegarde résas individu : " + (ir.individuInfos != null ? ir.individuInfos.NomPrenom : ""), QUAMERAConsole.LogLevel.Warning);
-                        CheckAccesInfos ca = _checkAccesObj.saveIndividuResa(ir);
+                        IndividuResaInfos ca = _checkAccesObj.saveIndividuResa(ir);
                         sendCommand(CheckAccesCommand.Command.CHECK_ACCES_RESULT);
                         ca.Serialize(stream);
                         break;
                     } 
-                case CheckAccesCommand.Command.SEND_FILE_BADGES: //37
+                case CheckAccesCommand.Command.LOAD_FICHIER_BADGES: //37
                     {
                         DisplayMsg("Envoi du fichier des badges ", QUAMERAConsole.LogLevel.Warning);
                         sendFichierBadges();
                         break;
                     }
-                case CheckAccesCommand.Command.GET_FILE_INDIVIDU: //40
+                case CheckAccesCommand.Command.LOAD_FICHIER_INDIVIDUS: //40
                     {
                         DisplayMsg("Envoi du fichier des individus ", QUAMERAConsole.LogLevel.Warning);
                         sendFichierIndividus();
@@ -405,7 +405,7 @@ namespace TouchPanel
                 if (_touchPanel != null && getConnexionInfo() != "")
                 {
                     _touchPanel.connexionInfo = getConnexionInfo();
-                    if(_readerID != 0)_checkAccesObj.setConnexionInfo(_readerID, getConnexionInfo(), touchpanelConfig != null ? touchpanelConfig.modeleTouchPanel : ModeleTouchPanel.NONE);
+                    if(_readerID != 0)_checkAccesObj.setConnexionInfo(_readerID, getConnexionInfo(), touchpanelConfig != null ? touchpanelConfig.modeleTouchPanel : ModeleTouchPanel.unknown);
                 }
             }
             catch { }

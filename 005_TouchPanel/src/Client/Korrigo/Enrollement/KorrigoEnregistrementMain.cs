@@ -54,7 +54,6 @@ namespace TouchPanel
 
         private void InitializeComponent()
         {
-            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(KorrigoEnregistrementMain));
             this.labelMain = new System.Windows.Forms.Label();
             this.labelPasserMsgMilieu = new System.Windows.Forms.Label();
             this.ImagePasserbadge = new System.Windows.Forms.PictureBox();
@@ -102,7 +101,7 @@ namespace TouchPanel
             | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right)));
             this.ImagePasserbadge.BackColor = System.Drawing.Color.Transparent;
-            this.ImagePasserbadge.Image = ((System.Drawing.Image)(resources.GetObject("ImagePasserbadge.Image")));
+            this.ImagePasserbadge.Image = new System.Drawing.Bitmap(111, 101);
             this.ImagePasserbadge.Location = new System.Drawing.Point(7, 5);
             this.ImagePasserbadge.Name = "ImagePasserbadge";
             this.ImagePasserbadge.Size = new System.Drawing.Size(111, 101);
@@ -135,7 +134,7 @@ namespace TouchPanel
             // pictureBoxCancel
             // 
             this.pictureBoxCancel.BackColor = System.Drawing.Color.FromArgb(46, 57, 117);
-            this.pictureBoxCancel.Image = ((System.Drawing.Image)(resources.GetObject("pictureBoxCancel.Image")));
+            this.pictureBoxCancel.Image = new System.Drawing.Bitmap(62, 71);
             this.pictureBoxCancel.Location = new System.Drawing.Point(157, 5);
             this.pictureBoxCancel.Name = "pictureBoxCancel";
             this.pictureBoxCancel.Size = new System.Drawing.Size(62, 71);
@@ -154,7 +153,7 @@ namespace TouchPanel
             // pictureBoxOK
             // 
             this.pictureBoxOK.BackColor = System.Drawing.Color.FromArgb(46, 57, 117);
-            this.pictureBoxOK.Image = ((System.Drawing.Image)(resources.GetObject("pictureBoxOK.Image")));
+            this.pictureBoxOK.Image = new System.Drawing.Bitmap(59, 70);
             this.pictureBoxOK.Location = new System.Drawing.Point(233, 4);
             this.pictureBoxOK.Name = "pictureBoxOK";
             this.pictureBoxOK.Size = new System.Drawing.Size(59, 70);
@@ -229,7 +228,6 @@ namespace TouchPanel
             this.Controls.Add(this.labelConfirmMain);
             this.Controls.Add(this.labelMain);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
-            this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.KeyPreview = true;
             this.MaximizeBox = false;
             this.MinimizeBox = false;

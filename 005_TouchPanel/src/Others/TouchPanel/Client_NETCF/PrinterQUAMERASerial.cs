@@ -43,7 +43,7 @@ namespace MIVENIX
         {
             try
             {
-                if (_serialPort.IsOpen)
+                if (!_serialPort.IsOpen)
                     _serialPort.Open();
 
                 return init();
@@ -73,7 +73,7 @@ namespace MIVENIX
         }
         public QUAMERA.QUAMERABool paperOK()
         {
-            return QUAMERA.QUAMERABool.quameraUndefined;
+            return QUAMERA.QUAMERABool.notDefined;
         }
         public string getpaperMessage()
         {

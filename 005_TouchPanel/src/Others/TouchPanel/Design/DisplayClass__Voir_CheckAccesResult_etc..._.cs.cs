@@ -175,14 +175,14 @@ namespace TouchPanel
         public static DisplayClass DisplayCheckAccesResult(MIVENIX.CheckAccesInfos v_checkAccesInfos, bool addPhotoIfHavePhoto)
         {
             DisplayClass dt = new DisplayClass();
-            if (v_checkAccesInfos.codeRetour == MIVENIX.codeAcces.Acces_accepte)
+            if (v_checkAccesInfos.codeRetour == MIVENIX.codeAcces.Passage_Autorise)
                 dt.messageType = MessageType.checkAccesResultOK;
             else
                 dt.messageType = MessageType.checkAccesResultError;
 
             dt.mainMsgOnBottom = true;
 
-            if (v_checkAccesInfos.codeRetour == MIVENIX.codeAcces.Acces_accepte)
+            if (v_checkAccesInfos.codeRetour == MIVENIX.codeAcces.Passage_Autorise)
             {
                 if (service == MIVENIX.Service.C_Photocopie)
                 {
@@ -319,7 +319,7 @@ namespace TouchPanel
             DisplayClass dt = new DisplayClass();
             dt.messageType = MessageType.checkAccesResultOK;
 
-            if (soldesIndiv.codeRetour == MIVENIX.codeAcces.Acces_accepte)
+            if (soldesIndiv.codeRetour == MIVENIX.codeAcces.Passage_Autorise)
             {
                 dt.mainMsgOnBottom = true;
                 dt.mainMsg = "";

@@ -2801,7 +2801,7 @@ namespace MIVENIX
 		}
 		public static bool isModelDalranor()
 		{
-			return QUAMERA.RalteVanFunctions.getWinCEVersion()==QUAMERA.WinCEVersion.winCE4;
+			return QUAMERA.RalteVanFunctions.getWinCEVersion()==QUAMERA.WinCEVersion.other;
 		}
 		public bool displaySolde
 		{

@@ -1,0 +1,13 @@
+namespace MIVENIX
+{
+    /// <summary>
+    /// Paramètres d'une imprimante série : port, vitesse, masques du ticket et du reçu.
+    /// </summary>
+    public class PrinterDriver
+    {
+        public int comNumber;
+        public int serialBaudRate = 9600;
+        public string[] mask;
+        public string[] maskRecu;
+    }
+}
