@@ -53,7 +53,7 @@ namespace QUAMERA
             else if (filename == null || filename == String.Empty)
                 return Directory;
             else if (Directory[Directory.Length - 1] != '\\' & Directory[Directory.Length - 1] != '/')
-                return Directory + '\\' + filename;
+                return Directory + System.IO.Path.DirectorySeparatorChar + filename;
             else
                 return Directory + filename;
         }

@@ -2459,7 +2459,7 @@ namespace MIVENIX
 		public static void loadFromFile(string v_fileName)
 		{
 			if ((v_fileName==null)||(v_fileName==""))
-				v_fileName=CodePPC.General.Tools.GetApplicationPath() + "\\config.xml";
+				v_fileName=QUAMERA.QUAMERAFileNameFunctions.AddToApplicationPath("config.xml");
 			try
 			{	// Sur le simulateur, il me faut éviter les erreurs .\\.\\config.xml
 				if (!System.IO.File.Exists(v_fileName)) v_fileName="config.xml";
@@ -2518,7 +2518,7 @@ namespace MIVENIX
 		public void saveThisToFile()
 		{
 			string v_fileName="";
-			v_fileName=CodePPC.General.Tools.GetApplicationPath() + "\\config.xml";
+			v_fileName=QUAMERA.QUAMERAFileNameFunctions.AddToApplicationPath("config.xml");
 			
 			_XMLFilename=v_fileName;
 			System.Type[] alsoTypes = { typeof(MIVENIX.BadgeReader) };
@@ -2537,7 +2537,7 @@ namespace MIVENIX
 		}
 		public static void saveToFile(string v_fileName,bool makeACopyOfPreviousFile)
 		{
-			v_fileName=CodePPC.General.Tools.GetApplicationPath() + "\\config.xml";
+			v_fileName=QUAMERA.QUAMERAFileNameFunctions.AddToApplicationPath("config.xml");
 			
 			_XMLFilename=v_fileName;
 			if (makeACopyOfPreviousFile)
@@ -2777,15 +2777,15 @@ namespace MIVENIX
 		
 		public string getPhotosPath()
 		{
-			return getApplicationPath()+"\\photo";
+			return QUAMERA.QUAMERAFileNameFunctions.AddToApplicationPath("photo");
 		}
 		public string getPhotosPathOld()
 		{
-			return getApplicationPath()+"\\photos";
+			return QUAMERA.QUAMERAFileNameFunctions.AddToApplicationPath("photos");
 		}
 		public string getListIndividuFileName()
 		{
-			return getApplicationPath()+"\\listIndividus.obj";
+			return QUAMERA.QUAMERAFileNameFunctions.AddToApplicationPath("listIndividus.obj");
 		}
 		public static string getApplicationPath()
 		{
@@ -2797,7 +2797,7 @@ namespace MIVENIX
 				return getApplicationPath();
 			if ((value[0]=='\\')||(value[0]=='/'))
 				return getApplicationPath()+value;
-			return getApplicationPath()+"\\"+value;
+			return QUAMERA.QUAMERAFileNameFunctions.AddToApplicationPath(value);
 		}
 		public static bool isModelDalranor()
 		{
