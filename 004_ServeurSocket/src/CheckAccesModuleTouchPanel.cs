@@ -194,7 +194,7 @@ namespace TouchPanel
             if (emissionKorrigo)
             {
                 // trouver le badge Lycée avec souplesse
-                string cleBadgeLycee = SelectString("select badge_num from BADGE where badge = " + badge);
+                string cleBadgeLycee = SelectString("select badge_num from BADGE where badge = " + badge + " and badge_num <> " + DMISQLFormat.toSQL(badgeToSave));
                 Exec("update BADGE set inactif = 1 where badge_num = " +
                     DMISQLFormat.NullIfEmpty( cleBadgeLycee));
                 

@@ -74,6 +74,11 @@ namespace TouchPanel
             {
                 indiv = list.findIndividuBybadgeLu(infos.badge);
             }
+            if (indiv == null)
+            {
+                // la liste donne le numéro de badge : celui du badge lu, décodé comme le fait le serveur
+                indiv = list.findIndividu(new Badge(infos.badge).num.ToString());
+            }
             return indiv;
         }
 

@@ -86,7 +86,7 @@ namespace TouchPanel
 
         private void checkPassageAlreadyExists(PassageInfos p)
         {
-            if (getDataConnection().SelectInt("select count(*) as N from PASSAGE_SECOURS p where jourHeurePassage = " + QUAMERAFirebird.ToSQLJourHeure(p.jourHeure) + " and p.ident = " + p.ident) > 0)
+            if (getDataConnection().SelectInt("select count(*) as N from PASSAGE_SECOURS p where jourHeurePassage = " + QUAMERAFirebird.ToSQLJourHeure(p.jourHeure) + " and p.ident = " + DMISQLFormat.toSQL(p.ident)) > 0)
                 throw new Exception("Le passage secours a déjà été enregistré");
 
         }
@@ -117,9 +117,10 @@ namespace TouchPanel
 
             PassageInfos pi = new PassageInfos();
 
-            pi.jourHeure = DateTime.ParseExact(elem[0] + " " + elem[1], "HH:mm dd/MM", null);
+            pi.jourHeure = DateTime.ParseExact(elem[0] + " " + elem[1], "HH:mm dd/MM", System.Globalization.CultureInfo.InvariantCulture);
 
             pi.isSecours = true;
+            pi.ident = elem[2];
 
             if (line.Contains("USERID"))
                 pi.userID = int.Parse(elem[2]);

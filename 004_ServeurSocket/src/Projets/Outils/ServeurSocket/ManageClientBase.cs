@@ -167,6 +167,7 @@ namespace TouchPanel
                                     sendCommand(actionCommmand);
                                 }
                         }
+                        if (listActionCommands == null || !listActionCommands.Exists(c => c != CheckAccesCommand.Command.NO_COMMAND)) sendCommand(CheckAccesCommand.Command.NO_COMMAND); // le TouchPanel attend une réponse
                         break;
                     }
                 case CheckAccesCommand.Command.PHOTO: // 5
@@ -245,8 +246,8 @@ namespace TouchPanel
                 case CheckAccesCommand.Command.DELETE_NEXT_RESA: // 38
                     {
                         byte[] bufferTolleranceMN = waitReceiveBuffer();
-                        int delai_mn = int.Parse(Encoding.UTF8.GetString(bufferTolleranceMN, 0, bufferTolleranceMN.Length));
-                        ResaDeletedInfos infosDeleted = _checkAccesObj.deleteNextResa(delai_mn, _readerID);
+                        int userID = int.Parse(Encoding.UTF8.GetString(bufferTolleranceMN, 0, bufferTolleranceMN.Length)); // le TouchPanel envoie l'individu
+                        ResaDeletedInfos infosDeleted = _checkAccesObj.deleteNextResa(userID, _readerID);
                         sendCommand(CheckAccesCommand.Command.DELETE_NEXT_RESA_RESULT); //39
                         infosDeleted.Serialize(stream);
                         DisplayMsg(infosDeleted.ToString(), QUAMERAConsole.LogLevel.Warning);
@@ -273,7 +274,7 @@ namespace TouchPanel
                         passageInfos.Deserialize(stream);
                         bool sandRetourCommand = (command == CheckAccesCommand.Command.SAVE_PASSAGE_DONE);
                         CheckAccesInfos ci = _checkAccesObj.savePassageDone(passageInfos);
-                        if (sandRetourCommand) sendBuffer(new byte[] { (byte)ci.codeRetour });
+                        if (sandRetourCommand) stream.WriteByte((byte)ci.codeRetour); // le TouchPanel lit un octet (getByte)
                         DisplayMsg(DisplayMessageOnServeur.formatPassageDoneToDisplay(passageInfos.readerID, ci, passageInfos), QUAMERAConsole.LogLevel.Info);
                         break;
                     }
@@ -283,7 +284,7 @@ namespace TouchPanel
                         ca.Deserialize(stream);
                         DisplayMsg("1/ GET_INDIVIDU_INFOSSOLDE pour : " + ca.ToString(), QUAMERAConsole.LogLevel.Analyse);
                         IndivInfoSolde retourInfos = _checkAccesObj.getIndivInfoSolde(ca);
-                        sendCommand(CheckAccesCommand.Command.CHECK_ACCES_RESULT);
+                        sendCommand(CheckAccesCommand.Command.ACK);
                         retourInfos.Serialize(stream);
                         DisplayMsg(" INDIVIDU INFOS SOLDE : " + retourInfos.ToStringDetail(),QUAMERAConsole.LogLevel.Warning);
                         break;
@@ -315,7 +316,7 @@ namespace TouchPanel
                         {
                             msgErr = ex.Message;
                         }
-                        sendCommand(CheckAccesCommand.Command.CHECK_ACCES_RESULT);
+                        sendCommand(CheckAccesCommand.Command.ACK);
                         if (retourInfos == null) retourInfos = new IndivInfoBase();
                         retourInfos.Serialize(stream);
                         //erreur
@@ -342,7 +343,7 @@ namespace TouchPanel
                             QUAMERAConsole.WriteLine("Erreur Enregistrement du badge Korrigo " + numBadge + " : " + retourBadge);
                         }
 
-                        sendCommand(CheckAccesCommand.Command.CHECK_ACCES_RESULT);
+                        sendCommand(CheckAccesCommand.Command.ACK);
                         BinaryWriter bw = new BinaryWriter(stream);
                         bw.Write(retourBadge);
 
@@ -353,7 +354,7 @@ namespace TouchPanel
                         SendCheckAccesInfo ca = new SendCheckAccesInfo();
                         ca.Deserialize(stream);
                         IndividuResaInfos ir = _checkAccesObj.getIndividuResaInfos(ca);
-                        sendCommand(CheckAccesCommand.Command.CHECK_ACCES_RESULT);
+                        sendCommand(CheckAccesCommand.Command.ACK);
                         ir.Serialize(stream);
                         DisplayMsg("[" + _readerID.ToString() + "]Ouverture résa hebdo - Badge : " + ca.badge + " - " + ir.codeRetour.ToString() + " - " + (ir.individuInfos != null ? ir.individuInfos.NomPrenom : ""), QUAMERAConsole.LogLevel.Warning);
                         break;
@@ -365,7 +366,7 @@ namespace TouchPanel
                         ir.setLecteurIfNotSetted(_readerID);
                         DisplayMsg("[" + _readerID.ToString() + "]Sauvegarde résas individu : " + (ir.individuInfos != null ? ir.individuInfos.NomPrenom : ""), QUAMERAConsole.LogLevel.Warning);
                         IndividuResaInfos ca = _checkAccesObj.saveIndividuResa(ir);
-                        sendCommand(CheckAccesCommand.Command.CHECK_ACCES_RESULT);
+                        sendCommand(CheckAccesCommand.Command.ACK);
                         ca.Serialize(stream);
                         break;
                     } 

@@ -2563,10 +2563,10 @@ namespace MIVENIX
 			try{
 			if (System.IO.File.Exists(TouchPanelCongig.XMLFilename))
 			{
-				string s=System.IO.Path.GetDirectoryName(TouchPanelCongig.XMLFilename)+@"\save.config";
+				string s=QUAMERA.QUAMERAFileNameFunctions.Concat(System.IO.Path.GetDirectoryName(TouchPanelCongig.XMLFilename),"save.config");
 				if (!System.IO.Directory.Exists(s))
 					System.IO.Directory.CreateDirectory(s);
-				System.IO.File.Copy(TouchPanelCongig.XMLFilename,System.IO.Path.GetDirectoryName(TouchPanelCongig.XMLFilename)+@"\save.config\config."+System.DateTime.Now.ToString("dd.MM.yy_HH.mm")+".xml");
+				System.IO.File.Copy(TouchPanelCongig.XMLFilename,QUAMERA.QUAMERAFileNameFunctions.Concat(s,"config."+System.DateTime.Now.ToString("dd.MM.yy_HH.mm")+".xml"));
 			}
 			return true;
 			}
