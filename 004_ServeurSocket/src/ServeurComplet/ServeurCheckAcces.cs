@@ -67,7 +67,7 @@ namespace TouchPanel
             // démarrage du serveur d'écoute TCP
             _serveurSocket = new ServeurSocket();
             _serveurSocket.serveurStopped += serveurSocketIsStopped;
-            if (ServeurConfig.config.manageMorphoWave)
+            if (ServeurConfig.config.manageMorphoWave && _MorphoServeur == null)
             {
                 _MorphoServeur = new MorphoQUAMERA.MorphoTCPServer();
                 _MorphoServeur.MorphoTCPPort = ServeurConfig.config.MorphoTCPPort;
@@ -93,6 +93,9 @@ namespace TouchPanel
             
             if (_socketRestartServeur != null)
             _socketRestartServeur.stop();
+
+            if (_touchPanel_action != null)
+                _touchPanel_action.stopChecking();
         }
 
         // Un Timer ressuscite le serveur dans un certain delai lorsqu'il est éteint sans appel à stop()

@@ -64,7 +64,7 @@ namespace TouchPanel
         private int _serverPort = 4555;
 
 //// new 03/03/2022 pour recopier dans une table de numération l'état d'un lecteur dans une autre table de numération
-        private string _IPAfficheurDupliquer;
+        private string _IPAfficheurDupliquer = "";
         private int _IDLecteurADupliquer = 0;
 
 //// new 24/04/2022 délai au démarrage du serveur

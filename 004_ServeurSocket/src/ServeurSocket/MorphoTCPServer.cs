@@ -57,7 +57,7 @@ namespace MorphoQUAMERA
         public void stop()
         {
             listener.Stop();
-            doStop = false;
+            doStop = true;
         }
 
         private void serveurEnd()

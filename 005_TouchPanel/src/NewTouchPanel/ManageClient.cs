@@ -220,6 +220,8 @@ namespace TouchPanel
 				socket.Receive(bCommand, 1, SocketFlags.None);
 				return (MIVENIX.CheckAccesCommand.Command)bCommand[0];
 			}
+			if (socket.Poll(0, SelectMode.SelectRead) && socket.Available == 0) // connexion fermée par le client
+				return MIVENIX.CheckAccesCommand.Command.QUIT;
 			return MIVENIX.CheckAccesCommand.Command.NO_COMMAND;
 		}
 

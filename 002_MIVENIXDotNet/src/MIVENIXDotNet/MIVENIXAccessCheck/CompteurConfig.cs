@@ -19,9 +19,9 @@ namespace MIVENIX
         public bool actif = true;
         public int id;
         public int idTouchPanel;
-        public string designation;
+        public string designation = "";
 
-        public int service;
+        public int service = 1;
 
         public bool decompte = false;
         public bool virtuel = false;

@@ -63,6 +63,7 @@ namespace MIVENIX
 
         public void stop()
         {
+            if (compteurManagerDefaut == this) compteurManagerDefaut = null;
 
             try
             {

@@ -152,8 +152,9 @@ namespace TouchPanel
                 }
             }
 
-            if (_timerCheckAction != null)
-                _timerCheckAction.Change(delayMs, -1);
+            Timer timer = _timerCheckAction;
+            if (timer != null)
+                timer.Change(delayMs, -1);
         }
 
         public void sendCommandeToAll(CheckAccesCommand.Command cmd)
@@ -193,6 +194,8 @@ namespace TouchPanel
 
         public void stopChecking()
         {
+            if (_timerCheckAction != null)
+                _timerCheckAction.Change(Timeout.Infinite, Timeout.Infinite);
             _timerCheckAction = null;
         }
 
