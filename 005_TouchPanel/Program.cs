@@ -1,6 +1,8 @@
 using System;
+using System.IO;
 using System.Windows.Forms;
 using MIVENIX;
+using QUAMERA;
 
 namespace TouchPanel
 {
@@ -17,6 +19,7 @@ namespace TouchPanel
             {
                 Application.EnableVisualStyles();
                 TouchPanelCongig.loadFromFile();
+                TouchPanelCongig.config.secoursMode = TouchPanelCongig.config.startInSecoursMode;
 
                 TouchPanelClientObject tc;
                 if (TouchPanelCongig.config.service == Service.C_Photocopie)
@@ -45,11 +48,43 @@ namespace TouchPanel
                     TCPServeurOnTP.serveurOnTP.sendStopServer();
                     tc.Dispose();
                 }
+                restartIfAsked();
             }
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
             }
+        }
+
+        /// <summary>
+        /// fermeture pour redémarrer (TouchPanelProcessControl.signalRestart) : la mise à jour est installée
+        /// (fichiers du dossier MAJ, ou du dossier d'un fichier choisi), puis le terminal est relancé
+        /// </summary>
+        private static void restartIfAsked()
+        {
+            RestartAction action = TouchPanelProcessControl.getRestartAction();
+            string majDir = null;
+            if (action == RestartAction.majfromserveur)
+            {
+                majDir = QUAMERAFileNameFunctions.AddToApplicationPath("MAJ");
+            }
+            else if (action == RestartAction.majfromfile)
+            {
+                OpenFileDialog f = new OpenFileDialog();
+                if (f.ShowDialog() == DialogResult.OK)
+                    majDir = Path.GetDirectoryName(f.FileName);
+            }
+            if (majDir != null && Directory.Exists(majDir) && Path.GetFullPath(majDir).TrimEnd('/', '\\') != QUAMERAFileNameFunctions.GetApplicationPath())
+            {
+                foreach (string file in Directory.GetFiles(majDir))
+                {
+                    string dest = QUAMERAFileNameFunctions.AddToApplicationPath(Path.GetFileName(file));
+                    File.Delete(dest); // le processus en cours garde l'ancien fichier
+                    File.Copy(file, dest);
+                }
+            }
+            if (action != RestartAction.none)
+                TouchPanelProcessControl.startAndExit("");
         }
     }
 }

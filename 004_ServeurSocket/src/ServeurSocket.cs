@@ -162,6 +162,7 @@ namespace TouchPanel
     class ManageSerialClient : ManageClientBase
     {
         MIVENIXSerialPort _comPort;
+        internal bool run = true;
         public ManageSerialClient(MIVENIXSerialPort v_comPort, CheckAccesModuleTouchPanel v_checkAccesObj)
             : base(v_checkAccesObj)
         {
@@ -173,7 +174,6 @@ namespace TouchPanel
         {
             openStream();
 
-            bool run = true;
             CheckAccesCommand.Command command = CheckAccesCommand.Command.NO_COMMAND;
             try
             {
@@ -433,8 +433,8 @@ namespace TouchPanel
             // gestion du compteur : 
             checkAccesObj.initPassageCompteur(ServeurConfig.config.getlecteursIDInCount());
        
-            ManageSerialClient MSC = new ManageSerialClient(v_comPort,checkAccesObj);
-            ThreadPool.QueueUserWorkItem(new WaitCallback(service), MSC);
+            _client = new ManageSerialClient(v_comPort,checkAccesObj);
+            ThreadPool.QueueUserWorkItem(new WaitCallback(service), _client);
         }
         public ServeurSerial(int comNumber):this(new MIVENIXSerialPort("COM" + comNumber.ToString()))
         {   }
@@ -457,8 +457,11 @@ namespace TouchPanel
             }
         }
 
+        private ManageSerialClient _client;
+
         public void stop()
         {
+            _client.run = false;
         }
     }
 }

@@ -66,7 +66,7 @@ namespace TouchPanel
 
         private static Process startProcess(string v_parameters)
         {
-            String exeName = QUAMERAFileNameFunctions.GetApplicationPath() + "\\" + "TouchPanel.exe";
+            String exeName = QUAMERAFileNameFunctions.AddToApplicationPath("TouchPanel.exe");
             return Process.Start(exeName, v_parameters);
         }
 

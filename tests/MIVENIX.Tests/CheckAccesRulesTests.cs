@@ -29,8 +29,6 @@ namespace MIVENIX.Tests
             public Site()
             {
                 Conn = Db.Connect();
-                // the forgotten-badge singleton keeps the connection of the first database it met
-                typeof(BadgeOubliControl).GetField("_singleton", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
                 DateTime today = DateTime.Today;
                 Exec("update PARAMETRES_GENERAUX set ANNEECOURANTE = " + today.Year + ", TRIMESTRECOURANT = 2, "
                     + "DEBUTT1 = " + jour(today.AddDays(-120)) + ", FINT1 = " + jour(today.AddDays(-31))

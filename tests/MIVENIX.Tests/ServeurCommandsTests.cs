@@ -171,7 +171,7 @@ namespace MIVENIX.Tests
             using (Site s = new Site())
             {
                 // where the panel's ClientAccesStream.loadFichiersBadgesFromServeur puts it
-                string file = TouchPanelCongig.getApplicationPath() + "\\badges.txt";
+                string file = TouchPanelCongig.addToApplicationPath("badges.txt");
                 s.Conn.Exec("insert into BADGE (BADGE, BADGE_NUM, INDIVIDU, TYPE_BADGE) values (101, '1234501017', 101, 0)");
                 s.Conn.Exec("insert into BADGE (BADGE, BADGE_NUM, TYPE_BADGE, FONCTION_BADGES_TECH) values (0, '999003', 2, 3)");
                 try

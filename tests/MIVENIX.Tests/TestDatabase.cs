@@ -47,6 +47,8 @@ namespace MIVENIX.Tests
             PhotoFile = Path.Combine(Folder, "photos.gdb");
 
             IniFile = QUAMERAFileNameFunctions.AddToApplicationPath("PelmenoCSv2.ini");
+            // the forgotten-badge singleton keeps the connection of the first database it met
+            typeof(BadgeOubliControl).GetField("_singleton", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 
             try
             {

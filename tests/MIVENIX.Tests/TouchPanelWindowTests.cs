@@ -42,8 +42,6 @@ namespace MIVENIX.Tests
                     _conn.Exec(sql);
             _conn.Exec("delete from PASSAGE");
             _conn.Exec("update PORTE_MONNAIE set PAYE = 20 where INDIVIDU = 101");
-            // the forgotten-badge singleton keeps the connection of the first database it met
-            typeof(BadgeOubliControl).GetField("_singleton", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 
             string configXml = QUAMERAFileNameFunctions.AddToApplicationPath("config.xml");
             byte[] configBytes = File.ReadAllBytes(configXml);

@@ -528,7 +528,7 @@ namespace MIVENIX
                                 throw new QUAMERA.ReturnException();
                             break;
                         case BadgeType.BadgeTechnique:
-                            if (badge.Fonction != BadgeFonction.FB_TicketPM || codeRetour != codeAcces.Passage_Autorise) return false;
+                            if (badge.Fonction != BadgeFonction.FB_TicketPM || codeRetour != codeAcces.Passage_Autorise) throw new QUAMERA.ReturnException();
                             break;
                         case BadgeType.BadgeClient:
                             if (individu == null) throw new QUAMERA.ReturnException();

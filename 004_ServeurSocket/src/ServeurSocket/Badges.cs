@@ -233,7 +233,7 @@ namespace MIVENIX
     }
 
     /// <summary>
-    /// Classe spécifique pour charger la table des badges dans le fichier [badges.txt] du répertoire courant
+    /// Classe spécifique pour charger la table des badges dans le fichier [badges.txt] du répertoire du programme
     /// </summary>
     public class BadgesTable
     {
@@ -316,7 +316,7 @@ namespace MIVENIX
         void loadFichierBadges()
         {
             string filename = "";
-            filename = Directory.GetCurrentDirectory() + "\\badges.txt";
+            filename = QUAMERAFileNameFunctions.AddToApplicationPath("badges.txt");
 
             if (!File.Exists(filename)) return;
 

@@ -666,7 +666,9 @@ namespace TouchPanel
                     {
                         progressCallback(filesToCopy.Length, i++, string.Empty);
                         string fileNameCopy = Path.GetFileName(fileToCopy);
-                        string fileNameDest = QUAMERAFileNameFunctions.Concat(dest, fileNameCopy);
+                        // photo <ID>.<date>.jpg : dans le dossier de son lot d'individus, où elle est cherchée (PhotosPath)
+                        string fileNameDest = QUAMERAFileNameFunctions.Concat(PhotosPath.dir(int.Parse(fileNameCopy.Split('.')[0])), fileNameCopy);
+                        Directory.CreateDirectory(Path.GetDirectoryName(fileNameDest));
                         File.Copy(fileToCopy, fileNameDest, true);
                     }
                 }

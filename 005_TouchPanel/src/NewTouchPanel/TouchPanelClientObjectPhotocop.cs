@@ -29,6 +29,7 @@ namespace TouchPanel
 			}
 			catch
 			{}
+			base.Dispose();
         }
 
 		#endregion
@@ -76,10 +77,17 @@ namespace TouchPanel
 		protected override void endCurrentSession(string newBadge)
 		{
             newBadgeIsSameBadge = _photocopieControler.isSameBadge(newBadge); 
+			if (_photocopieControler.state == PhotocopieControl.State.closed)
+				return;
 			countPhotolastSession = _photocopieControler.count; 
 			_photocopieControler.interdit();
 			endSession(countPhotolastSession);
 		}
+
+        protected override void callCheckAccesAsynchrone(SendCheckAccesInfo CAInfo)
+        {
+            callCheckAccesAsynchrone(CAInfo.badge, CAInfo.readerId, CAInfo.isManuel, CAInfo.isBadgeNumClient);
+        }
 
         protected override void callCheckAccesAsynchrone(string ident, int v_readerID, bool isManual, bool isBadgeNumClient)
         {

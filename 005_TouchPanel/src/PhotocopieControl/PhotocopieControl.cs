@@ -26,14 +26,19 @@ namespace MIVENIX
         protected PhotocopieParams _params;
         protected State _state;
         protected int _count;
+        protected System.Timers.Timer _timer;
         //------------
         //constructors et destructor
         public PhotocopieControl(PhotocopieParams v_params)
         {
             _params = v_params;
+            _timer = new System.Timers.Timer();
+            _timer.AutoReset = false;
+            _timer.Elapsed += new System.Timers.ElapsedEventHandler(_phidgetQUAMERA_timerElapsed);
         }
         public void Dispose()
         {
+            _timer.Dispose();
         }        //-----------------
         //metodes
         public void autorise(string v_badge, bool v_couleur, int v_maxPage)
@@ -44,9 +49,11 @@ namespace MIVENIX
             _couleur = v_couleur;
             openRelais(_couleur);
             _state = State.openned;
+            startTimer();
         }
         public void interdit()
         {
+            _timer.Stop();
             _state = State.closed;
         }
         public void reset()
@@ -61,7 +68,7 @@ namespace MIVENIX
         }
         public bool isSameBadge(string v_badge)
         {
-            return _badge == v_badge;
+            return _state == State.openned && _badge == v_badge;
         }
 
         public void testAddPhoto()
@@ -97,6 +104,7 @@ namespace MIVENIX
                 return;
 
             _count++;
+            startTimer();
             
             if(_maxPage>0 && _count>=_maxPage)
             {
@@ -109,6 +117,7 @@ namespace MIVENIX
         }
         protected void doEnd()
         {
+            _timer.Stop();
             _state = State.closed;
             //fire 
             if (ended != null)
@@ -117,6 +126,18 @@ namespace MIVENIX
         private void _phidgetQUAMERA_timerElapsed(object sender, EventArgs e)
         {
             doEnd();
+        }
+        /// <summary>
+        /// la session se termine après closeDelay_sec sans photocopie
+        /// </summary>
+        protected void startTimer()
+        {
+            _timer.Stop();
+            if (_params.closeDelay_sec > 0)
+            {
+                _timer.Interval = _params.closeDelay_sec * 1000;
+                _timer.Start();
+            }
         }
 
         protected void openRelais(bool openCouleur)

@@ -275,7 +275,7 @@ namespace TouchPanel
             try
             {
                 string _s;
-                if (e.erreur != string.Empty)
+                if (!e.endedOK())
                 {
                     _s = "Erreur d'envoi du fichier : " + e.erreur;
                 }

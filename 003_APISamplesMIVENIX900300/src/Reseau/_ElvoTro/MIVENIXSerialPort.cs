@@ -22,6 +22,44 @@ namespace MIVENIX
 		public MIVENIXSerialPort(int comNumber) : base("COM" + comNumber.ToString()) { }
 		public MIVENIXSerialPort(int comNumber, int vSpeed) : base("COM" + comNumber.ToString()) { BaudRate = vSpeed; }
 
+		private SerialDataReceivedEventHandler _dataReceived;
+		private int _openCount = 0;
+
+		/// <summary>
+		/// Sous Mono, SerialPort ne déclenche jamais DataReceived : Open() lance alors un thread qui le déclenche
+		/// tant que le port reste ouvert.
+		/// </summary>
+		public new event SerialDataReceivedEventHandler DataReceived
+		{
+			add { base.DataReceived += value; _dataReceived += value; }
+			remove { base.DataReceived -= value; _dataReceived -= value; }
+		}
+
+		public new void Open()
+		{
+			base.Open();
+			if (Type.GetType("Mono.Runtime") != null)
+			{
+				int open = ++_openCount;
+				Thread thread = new Thread(delegate()
+				{
+					try
+					{
+						while (IsOpen && open == _openCount)
+						{
+							SerialDataReceivedEventHandler handler = _dataReceived;
+							if (handler != null && BytesToRead > 0)
+								handler(this, null);
+							Thread.Sleep(20);
+						}
+					}
+					catch { }
+				});
+				thread.IsBackground = true;
+				thread.Start();
+			}
+		}
+
 		/// <summary>
 		/// Method: writes an char buffer at the current character position and advances the character position by the number of bytes written.
 		/// Returns: n/a.

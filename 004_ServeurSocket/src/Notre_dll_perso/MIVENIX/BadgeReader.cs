@@ -114,7 +114,7 @@ namespace MIVENIX
     public abstract class CommonBadgeReaderSerial : BadgeReader
     {
         protected int _comNumber;
-        protected SerialPort _serialPort;
+        protected MIVENIXSerialPort _serialPort;
 
         public int comNumber { get { return _comNumber; } set { _comNumber = value; } }
 
@@ -149,7 +149,7 @@ namespace MIVENIX
         {
             if (_serialPort == null)
             {
-                _serialPort = new SerialPort("COM" + _comNumber.ToString());
+                _serialPort = new MIVENIXSerialPort("COM" + _comNumber.ToString());
                 _serialPort.BaudRate = _baudRate;
                 _serialPort.DataReceived += new System.IO.Ports.SerialDataReceivedEventHandler(getdataIn);
                 _serialPort.ErrorReceived += new SerialErrorReceivedEventHandler(getSerialError);

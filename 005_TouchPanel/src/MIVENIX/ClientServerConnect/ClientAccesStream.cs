@@ -198,7 +198,7 @@ namespace MIVENIX
             try
             {
                 this.sendNewCommand(CheckAccesCommand.Command.LOAD_FICHIER_BADGES);
-                string filename = TouchPanelCongig.getApplicationPath() + "\\badges.txt";
+                string filename = TouchPanelCongig.addToApplicationPath("badges.txt");
                 this.receiveFile(filename);
             }
             finally
@@ -212,7 +212,7 @@ namespace MIVENIX
             try
             {
                 this.sendNewCommand(CheckAccesCommand.Command.LOAD_FICHIER_INDIVIDUS);
-                string filename = TouchPanelCongig.getApplicationPath() + "\\individus.txt";
+                string filename = TouchPanelCongig.addToApplicationPath("individus.txt");
                 this.receiveFile(filename);
                 return filename;
             }

@@ -40,7 +40,7 @@ namespace TouchPanel
         public event EventSerialCommand OnCommand;
 
         private const char _separator = ';';
-        private SerialPort _serialPort;
+        private MIVENIXSerialPort _serialPort;
         private string _line = "";
         private int _serialCommandNum = 0;
 
@@ -52,7 +52,7 @@ namespace TouchPanel
 
         public SerialCommand(int v_comNumber)
         {
-            _serialPort = new SerialPort("COM" + v_comNumber.ToString(), 9600, Parity.None, 8, StopBits.One);
+            _serialPort = new MIVENIXSerialPort(v_comNumber, 9600);
             _serialPort.DataReceived += new SerialDataReceivedEventHandler(getdataIn);
         }
 

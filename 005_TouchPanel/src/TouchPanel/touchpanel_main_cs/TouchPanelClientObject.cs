@@ -1310,7 +1310,7 @@ namespace TouchPanel
 						checkConfigFromServeur();
 						break;
                     case CheckAccesCommand.Command.ACTION_RESTART:
-						restartProgram(RestartAction.none);
+						restartProgram(RestartAction.restart);
 						break;
 				}
 			}
@@ -1724,7 +1724,7 @@ namespace TouchPanel
                 Directory.CreateDirectory(dir);
             }
             string fileName = indivID.ToString() + "." + v_datePhoto.ToString("dd-MM-yyyy-HH'h'mm") + ".jpg";
-            FileStream f = new FileStream(dir + @"\" + fileName, FileMode.Create);
+            FileStream f = new FileStream(QUAMERAFileNameFunctions.Concat(dir, fileName), FileMode.Create);
             try
             {
                 f.Write(photo, 0, photo.Length);
@@ -2010,6 +2010,9 @@ namespace TouchPanel
 				}
 				QUAMERAConsoleCE.addLineIfDebug2("loadCountPassage");
 
+				// actions demandées par le serveur (ASK_ACTION_TODO) : toutes les 10 s si la configuration les prend
+				_timerCheckActionInterval_ms = (config.serveurAction && config.checkActionToDoInterval_ms) ? 10000 : 0;
+				startTimerCheckActionToDo();
 
 				programState = State.waitingBadge;
 

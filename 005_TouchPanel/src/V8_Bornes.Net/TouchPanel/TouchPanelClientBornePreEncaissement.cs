@@ -15,6 +15,11 @@ namespace TouchPanel
         {
             get { return _NPreEncaissement; }
         }
+        protected override void callCheckAccesAsynchrone(SendCheckAccesInfo CAInfo)
+        {
+            callCheckAccesAsynchrone(CAInfo.badge, CAInfo.readerId, CAInfo.isManuel, CAInfo.isBadgeNumClient);
+        }
+
         /// <summary>
         /// fonction permettant d'appeler le thread serveur et d'attendre la
         /// réponse dès qu'une vérification d'accès est nécessaire

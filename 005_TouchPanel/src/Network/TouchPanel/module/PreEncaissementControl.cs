@@ -121,7 +121,7 @@ namespace TouchPanel
 
         private void setControlVisibleSynch(Control sender, bool value)
         {
-            if (sender.InvokeRequired)
+            if (this.InvokeRequired) // sous Mono, un bouton jamais affiché n'a pas de handle : il serait créé sur le thread appelant
                 sender.BeginInvoke(new visibleDelegate(setControlVisibleSynch), new Object[] { sender, value });
             else
                 sender.Visible = value;
