@@ -45,44 +45,9 @@ namespace TouchPanel
             this.Controls.Add(this.textBoxBadge);
 
             string[] touches = new string[] { "1", "2", "3", "4", "5", "6", "7", "8", "9", "A", "0", "Effacer" };
-            for (int i = 0; i < touches.Length; i++)
-            {
-                Button touche = new Button();
-                touche.Text = touches[i];
-                touche.Font = new Font("Tahoma", 14F);
-                touche.Location = new Point(12 + (i % 3) * 100, 85 + (i / 3) * 55);
-                touche.Size = new Size(95, 50);
-                if (touches[i] == "Effacer")
-                    touche.Click += new EventHandler(this.buttonEffacer_Click);
-                else
-                    touche.Click += new EventHandler(this.buttonTouche_Click);
-                this.Controls.Add(touche);
-            }
-
-            this.buttonOK = new Button();
-            this.buttonOK.Text = "OK";
-            this.buttonOK.Font = new Font("Tahoma", 14F);
-            this.buttonOK.Location = new Point(12, 310);
-            this.buttonOK.Size = new Size(145, 50);
-            this.buttonOK.Click += new EventHandler(this.buttonOK_Click);
-            this.Controls.Add(this.buttonOK);
-
-            this.buttonAnnuler = new Button();
-            this.buttonAnnuler.Text = "Annuler";
-            this.buttonAnnuler.Font = new Font("Tahoma", 14F);
-            this.buttonAnnuler.DialogResult = DialogResult.Cancel;
-            this.buttonAnnuler.Location = new Point(167, 310);
-            this.buttonAnnuler.Size = new Size(145, 50);
-            this.Controls.Add(this.buttonAnnuler);
-
-            this.AcceptButton = this.buttonOK;
-            this.CancelButton = this.buttonAnnuler;
-            this.ClientSize = new Size(325, 375);
-            this.FormBorderStyle = FormBorderStyle.FixedDialog;
-            this.StartPosition = FormStartPosition.CenterScreen;
-            this.MaximizeBox = false;
-            this.MinimizeBox = false;
-            this.Text = "Confirmation";
+            Dialogue.addPave(this, touches, 14F, 85, 50, new EventHandler(this.buttonTouche_Click), new EventHandler(this.buttonEffacer_Click));
+            Dialogue.addBoutonsOKAnnuler(this, "OK", new EventHandler(this.buttonOK_Click), 14F, 310, 167, new Size(145, 50), out this.buttonOK, out this.buttonAnnuler);
+            Dialogue.setDialogue(this, this.buttonOK, this.buttonAnnuler, new Size(325, 375), "Confirmation");
             this.ResumeLayout(false);
         }
 

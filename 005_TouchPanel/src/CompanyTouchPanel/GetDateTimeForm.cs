@@ -70,30 +70,8 @@ namespace TouchPanel
             this.dateTimePickerHeure.Size = new Size(200, 32);
             this.Controls.Add(this.dateTimePickerHeure);
 
-            this.buttonOK = new Button();
-            this.buttonOK.Text = "OK";
-            this.buttonOK.Font = new Font("Tahoma", 12F);
-            this.buttonOK.DialogResult = DialogResult.OK;
-            this.buttonOK.Location = new Point(12, 110);
-            this.buttonOK.Size = new Size(140, 50);
-            this.Controls.Add(this.buttonOK);
-
-            this.buttonAnnuler = new Button();
-            this.buttonAnnuler.Text = "Annuler";
-            this.buttonAnnuler.Font = new Font("Tahoma", 12F);
-            this.buttonAnnuler.DialogResult = DialogResult.Cancel;
-            this.buttonAnnuler.Location = new Point(160, 110);
-            this.buttonAnnuler.Size = new Size(140, 50);
-            this.Controls.Add(this.buttonAnnuler);
-
-            this.AcceptButton = this.buttonOK;
-            this.CancelButton = this.buttonAnnuler;
-            this.ClientSize = new Size(315, 175);
-            this.FormBorderStyle = FormBorderStyle.FixedDialog;
-            this.StartPosition = FormStartPosition.CenterScreen;
-            this.MaximizeBox = false;
-            this.MinimizeBox = false;
-            this.Text = "Date et heure";
+            Dialogue.addBoutonsOKAnnuler(this, "OK", null, 12F, 110, 160, new Size(140, 50), out this.buttonOK, out this.buttonAnnuler);
+            Dialogue.setDialogue(this, this.buttonOK, this.buttonAnnuler, new Size(315, 175), "Date et heure");
             this.ResumeLayout(false);
         }
     }

@@ -58,30 +58,8 @@ namespace TouchPanel
             this.checkBoxSecoursOnlyIndivInList.Size = new Size(460, 30);
             this.Controls.Add(this.checkBoxSecoursOnlyIndivInList);
 
-            this.buttonOK = new Button();
-            this.buttonOK.Text = "Mode secours";
-            this.buttonOK.Font = new Font("Tahoma", 12F);
-            this.buttonOK.DialogResult = DialogResult.OK;
-            this.buttonOK.Location = new Point(12, 150);
-            this.buttonOK.Size = new Size(200, 50);
-            this.Controls.Add(this.buttonOK);
-
-            this.buttonAnnuler = new Button();
-            this.buttonAnnuler.Text = "Annuler";
-            this.buttonAnnuler.Font = new Font("Tahoma", 12F);
-            this.buttonAnnuler.DialogResult = DialogResult.Cancel;
-            this.buttonAnnuler.Location = new Point(272, 150);
-            this.buttonAnnuler.Size = new Size(200, 50);
-            this.Controls.Add(this.buttonAnnuler);
-
-            this.AcceptButton = this.buttonOK;
-            this.CancelButton = this.buttonAnnuler;
-            this.ClientSize = new Size(485, 215);
-            this.FormBorderStyle = FormBorderStyle.FixedDialog;
-            this.StartPosition = FormStartPosition.CenterScreen;
-            this.MaximizeBox = false;
-            this.MinimizeBox = false;
-            this.Text = "Mode secours";
+            Dialogue.addBoutonsOKAnnuler(this, "Mode secours", null, 12F, 150, 272, new Size(200, 50), out this.buttonOK, out this.buttonAnnuler);
+            Dialogue.setDialogue(this, this.buttonOK, this.buttonAnnuler, new Size(485, 215), "Mode secours");
             this.ResumeLayout(false);
         }
     }

@@ -18,16 +18,7 @@ namespace TouchPanel
         private static DisplayForm _displayForm;
         private static readonly object _lock = new object();
 
-        private Label labelMainMsg;
-        private Label labelSecondMsg;
-        private Label labelNomPrenom;
-        private Label labelBadge;
-        private Label labelDivision;
-        private Label labelSolde;
-        private Label labelCredit;
-        private Label labelCompteur;
-        private Label labelInfos;
-        private PictureBox pictureBoxPhoto;
+        private DisplayLabels _labels;
         private System.Windows.Forms.Timer timerRetourAttente;
 
         public static void DisplayCheckAccesResultStatic(CheckAccesInfos v_checkAccesInfos)
@@ -86,22 +77,7 @@ namespace TouchPanel
         private void InitializeComponent()
         {
             this.SuspendLayout();
-            this.labelMainMsg = addLabel(30F, FontStyle.Bold, 60);
-            this.labelSecondMsg = addLabel(20F, FontStyle.Regular, 40);
-            this.labelNomPrenom = addLabel(26F, FontStyle.Bold, 50);
-            this.labelBadge = addLabel(14F, FontStyle.Regular, 28);
-            this.labelDivision = addLabel(14F, FontStyle.Regular, 28);
-            this.labelSolde = addLabel(18F, FontStyle.Regular, 34);
-            this.labelCredit = addLabel(18F, FontStyle.Regular, 34);
-            this.labelCompteur = addLabel(18F, FontStyle.Bold, 34);
-            this.labelInfos = addLabel(12F, FontStyle.Regular, 40);
-
-            this.pictureBoxPhoto = new PictureBox();
-            this.pictureBoxPhoto.Dock = DockStyle.Left;
-            this.pictureBoxPhoto.Width = 240;
-            this.pictureBoxPhoto.SizeMode = PictureBoxSizeMode.Zoom;
-            this.pictureBoxPhoto.Visible = false;
-            this.Controls.Add(this.pictureBoxPhoto);
+            this._labels = new DisplayLabels(this);
 
             this.timerRetourAttente = new System.Windows.Forms.Timer();
             this.timerRetourAttente.Tick += new EventHandler(this.timerRetourAttente_Tick);
@@ -115,22 +91,6 @@ namespace TouchPanel
             this.ResumeLayout(false);
         }
 
-        /// <summary>
-        /// ajoute un label ancré en haut, sous ceux déjà ajoutés
-        /// </summary>
-        private Label addLabel(float taille, FontStyle style, int hauteur)
-        {
-            Label label = new Label();
-            label.Font = new Font("Tahoma", taille, style);
-            label.Dock = DockStyle.Top;
-            label.Height = hauteur;
-            label.TextAlign = ContentAlignment.MiddleCenter;
-            label.ForeColor = ClientMIVENIXCommon.ColorConfig.textFormMain;
-            this.Controls.Add(label);
-            label.BringToFront();
-            return label;
-        }
-
         private void displayAsynch(DisplayClass d)
         {
             this.BeginInvoke(new DisplayDelegate(displayDisplayClass), new object[] { d });
@@ -138,35 +98,7 @@ namespace TouchPanel
 
         private void displayDisplayClass(DisplayClass d)
         {
-            if (d.changeIndividu)
-            {
-                labelNomPrenom.Text = d.nomprenom;
-                labelBadge.Text = d.badge;
-                labelDivision.Text = TouchPanelCongig.config.showDivision ? d.division : "";
-                pictureBoxPhoto.Image = d.photo;
-                pictureBoxPhoto.Visible = d.photo != null;
-            }
-            if (d.changeMainMessage)
-            {
-                labelMainMsg.Text = d.mainMsg;
-                labelMainMsg.ForeColor = d.msgColor;
-                labelMainMsg.Dock = d.mainMsgOnBottom ? DockStyle.Bottom : DockStyle.Top;
-            }
-            if (d.changeAccesMsg)
-            {
-                labelSecondMsg.Text = d.secondMsg;
-                labelSecondMsg.ForeColor = d.msgColor;
-            }
-            if (d.changeCredit)
-            {
-                labelSolde.Text = d.solde;
-                labelSolde.ForeColor = d.soldeColor;
-                labelCredit.Text = d.credit;
-            }
-            if (d.changeCompteur)
-                labelCompteur.Text = d.compteur;
-            if (d.changeInfo)
-                labelInfos.Text = d.infos;
+            _labels.display(d);
 
             timerRetourAttente.Enabled = false;
             if (d.messageType == DisplayClass.MessageType.checkAccesResultOK || d.messageType == DisplayClass.MessageType.checkAccesResultError)
@@ -211,6 +143,97 @@ namespace TouchPanel
             ca.codeRetour = v_code;
             ca.message = "Test affichage";
             DisplayCheckAccesResultStatic(ca);
+        }
+    }
+
+    /// <summary>
+    /// Labels et photo d'un résultat (DisplayClass), ajoutés à la fenêtre : DisplayForm et TouchPanelClientForm
+    /// </summary>
+    internal class DisplayLabels
+    {
+        private Form _form;
+        private Label labelMainMsg;
+        private Label labelSecondMsg;
+        private Label labelNomPrenom;
+        private Label labelBadge;
+        private Label labelDivision;
+        private Label labelSolde;
+        private Label labelCredit;
+        private Label labelCompteur;
+        private Label labelInfos;
+        private PictureBox pictureBoxPhoto;
+
+        public DisplayLabels(Form v_form)
+        {
+            _form = v_form;
+            this.labelMainMsg = addLabel(30F, FontStyle.Bold, 60);
+            this.labelSecondMsg = addLabel(20F, FontStyle.Regular, 40);
+            this.labelNomPrenom = addLabel(26F, FontStyle.Bold, 50);
+            this.labelBadge = addLabel(14F, FontStyle.Regular, 28);
+            this.labelDivision = addLabel(14F, FontStyle.Regular, 28);
+            this.labelSolde = addLabel(18F, FontStyle.Regular, 34);
+            this.labelCredit = addLabel(18F, FontStyle.Regular, 34);
+            this.labelCompteur = addLabel(18F, FontStyle.Bold, 34);
+            this.labelInfos = addLabel(12F, FontStyle.Regular, 40);
+
+            this.pictureBoxPhoto = new PictureBox();
+            this.pictureBoxPhoto.Dock = DockStyle.Left;
+            this.pictureBoxPhoto.Width = 240;
+            this.pictureBoxPhoto.SizeMode = PictureBoxSizeMode.Zoom;
+            this.pictureBoxPhoto.Visible = false;
+            _form.Controls.Add(this.pictureBoxPhoto);
+        }
+
+        /// <summary>
+        /// ajoute un label ancré en haut, sous ceux déjà ajoutés
+        /// </summary>
+        private Label addLabel(float taille, FontStyle style, int hauteur)
+        {
+            Label label = new Label();
+            label.Font = new Font("Tahoma", taille, style);
+            label.Dock = DockStyle.Top;
+            label.Height = hauteur;
+            label.TextAlign = ContentAlignment.MiddleCenter;
+            label.ForeColor = ClientMIVENIXCommon.ColorConfig.textFormMain;
+            _form.Controls.Add(label);
+            label.BringToFront();
+            return label;
+        }
+
+        /// <summary>
+        /// affiche les parties de d marquées à changer
+        /// </summary>
+        public void display(DisplayClass d)
+        {
+            if (d.changeIndividu)
+            {
+                labelNomPrenom.Text = d.nomprenom;
+                labelBadge.Text = d.badge;
+                labelDivision.Text = TouchPanelCongig.config.showDivision ? d.division : "";
+                pictureBoxPhoto.Image = d.photo;
+                pictureBoxPhoto.Visible = d.photo != null;
+            }
+            if (d.changeMainMessage)
+            {
+                labelMainMsg.Text = d.mainMsg;
+                labelMainMsg.ForeColor = d.msgColor;
+                labelMainMsg.Dock = d.mainMsgOnBottom ? DockStyle.Bottom : DockStyle.Top;
+            }
+            if (d.changeAccesMsg)
+            {
+                labelSecondMsg.Text = d.secondMsg;
+                labelSecondMsg.ForeColor = d.msgColor;
+            }
+            if (d.changeCredit)
+            {
+                labelSolde.Text = d.solde;
+                labelSolde.ForeColor = d.soldeColor;
+                labelCredit.Text = d.credit;
+            }
+            if (d.changeCompteur)
+                labelCompteur.Text = d.compteur;
+            if (d.changeInfo)
+                labelInfos.Text = d.infos;
         }
     }
 }

@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using QUAMERA;
 using MIVENIX;
+using TouchPanel;
 
 namespace QUAMERADialog
 {
@@ -54,44 +55,14 @@ namespace QUAMERADialog
             this.textBoxPhidgetDllDir = addTextBox("Dossier des dll Phidget", 225);
             this.textBoxPhidgetDllDir.Width = 300;
 
-            this.buttonOK = new Button();
-            this.buttonOK.Text = "OK";
-            this.buttonOK.Location = new Point(12, 270);
-            this.buttonOK.Size = new Size(150, 45);
-            this.buttonOK.Click += new EventHandler(this.buttonOK_Click);
-            this.Controls.Add(this.buttonOK);
-
-            this.buttonAnnuler = new Button();
-            this.buttonAnnuler.Text = "Annuler";
-            this.buttonAnnuler.DialogResult = DialogResult.Cancel;
-            this.buttonAnnuler.Location = new Point(180, 270);
-            this.buttonAnnuler.Size = new Size(150, 45);
-            this.Controls.Add(this.buttonAnnuler);
-
-            this.AcceptButton = this.buttonOK;
-            this.CancelButton = this.buttonAnnuler;
-            this.ClientSize = new Size(530, 330);
-            this.FormBorderStyle = FormBorderStyle.FixedDialog;
-            this.StartPosition = FormStartPosition.CenterScreen;
-            this.MaximizeBox = false;
-            this.MinimizeBox = false;
-            this.Text = "Paramètres photocopie";
+            Dialogue.addBoutonsOKAnnuler(this, "OK", new EventHandler(this.buttonOK_Click), 0F, 270, 180, new Size(150, 45), out this.buttonOK, out this.buttonAnnuler);
+            Dialogue.setDialogue(this, this.buttonOK, this.buttonAnnuler, new Size(530, 330), "Paramètres photocopie");
             this.ResumeLayout(false);
         }
 
         private TextBox addTextBox(string libelle, int y)
         {
-            Label label = new Label();
-            label.Text = libelle;
-            label.Location = new Point(12, y + 3);
-            label.Size = new Size(200, 24);
-            this.Controls.Add(label);
-
-            TextBox textBox = new TextBox();
-            textBox.Location = new Point(215, y);
-            textBox.Size = new Size(100, 24);
-            this.Controls.Add(textBox);
-            return textBox;
+            return Dialogue.addTextBox(this, libelle, y, 200, 100);
         }
 
         private void buttonOK_Click(object sender, EventArgs e)

@@ -64,12 +64,7 @@ namespace TouchPanel
         private void InitializeComponent()
         {
             this.SuspendLayout();
-            this.buttonAnnuler = new Button();
-            this.buttonAnnuler.Text = "Annuler";
-            this.buttonAnnuler.Font = new Font("Tahoma", 16F);
-            this.buttonAnnuler.DialogResult = DialogResult.Cancel;
-            this.buttonAnnuler.Size = new Size(460, 60);
-            this.Controls.Add(this.buttonAnnuler);
+            this.buttonAnnuler = Dialogue.addBoutonAnnuler(this, "Annuler", 16F, Point.Empty, new Size(460, 60));
 
             this.CancelButton = this.buttonAnnuler;
             this.FormBorderStyle = FormBorderStyle.FixedDialog;

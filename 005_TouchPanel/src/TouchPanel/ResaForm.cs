@@ -67,13 +67,7 @@ namespace TouchPanel
             this.buttonValider.Click += new EventHandler(this.buttonValider_Click);
             this.Controls.Add(this.buttonValider);
 
-            this.buttonFermer = new Button();
-            this.buttonFermer.Text = "Fermer";
-            this.buttonFermer.Font = new Font("Tahoma", 18F);
-            this.buttonFermer.DialogResult = DialogResult.Cancel;
-            this.buttonFermer.Location = new Point(560, 408);
-            this.buttonFermer.Size = new Size(230, 65);
-            this.Controls.Add(this.buttonFermer);
+            this.buttonFermer = Dialogue.addBoutonAnnuler(this, "Fermer", 18F, new Point(560, 408), new Size(230, 65));
 
             this.CancelButton = this.buttonFermer;
             this.BackColor = Color.White;

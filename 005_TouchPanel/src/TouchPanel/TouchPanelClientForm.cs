@@ -25,17 +25,8 @@ namespace TouchPanel
         private string _badgeClavier = "";
         private bool _badgeClavierCommence;
 
-        private Label labelMainMsg;
-        private Label labelSecondMsg;
-        private Label labelNomPrenom;
-        private Label labelBadge;
-        private Label labelDivision;
-        private Label labelSolde;
-        private Label labelCredit;
-        private Label labelCompteur;
-        private Label labelInfos;
+        private DisplayLabels _labels;
         private Label labelServeur;
-        private PictureBox pictureBoxPhoto;
         private FlowLayoutPanel panelBoutons;
         private Button buttonConfig;
         private Button buttonForcerRefus;
@@ -87,22 +78,7 @@ namespace TouchPanel
         private void InitializeComponent()
         {
             this.SuspendLayout();
-            this.labelMainMsg = addLabel(30F, FontStyle.Bold, 60);
-            this.labelSecondMsg = addLabel(20F, FontStyle.Regular, 40);
-            this.labelNomPrenom = addLabel(26F, FontStyle.Bold, 50);
-            this.labelBadge = addLabel(14F, FontStyle.Regular, 28);
-            this.labelDivision = addLabel(14F, FontStyle.Regular, 28);
-            this.labelSolde = addLabel(18F, FontStyle.Regular, 34);
-            this.labelCredit = addLabel(18F, FontStyle.Regular, 34);
-            this.labelCompteur = addLabel(18F, FontStyle.Bold, 34);
-            this.labelInfos = addLabel(12F, FontStyle.Regular, 40);
-
-            this.pictureBoxPhoto = new PictureBox();
-            this.pictureBoxPhoto.Dock = DockStyle.Left;
-            this.pictureBoxPhoto.Width = 240;
-            this.pictureBoxPhoto.SizeMode = PictureBoxSizeMode.Zoom;
-            this.pictureBoxPhoto.Visible = false;
-            this.Controls.Add(this.pictureBoxPhoto);
+            this._labels = new DisplayLabels(this);
 
             this.panelBoutons = new FlowLayoutPanel();
             this.panelBoutons.Dock = DockStyle.Bottom;
@@ -134,22 +110,6 @@ namespace TouchPanel
             this.KeyPress += new KeyPressEventHandler(this.TouchPanelClientForm_KeyPress);
             this.Shown += new EventHandler(this.TouchPanelClientForm_Shown);
             this.ResumeLayout(false);
-        }
-
-        /// <summary>
-        /// ajoute un label ancré en haut, sous ceux déjà ajoutés
-        /// </summary>
-        private Label addLabel(float taille, FontStyle style, int hauteur)
-        {
-            Label label = new Label();
-            label.Font = new Font("Tahoma", taille, style);
-            label.Dock = DockStyle.Top;
-            label.Height = hauteur;
-            label.TextAlign = ContentAlignment.MiddleCenter;
-            label.ForeColor = ClientMIVENIXCommon.ColorConfig.textFormMain;
-            this.Controls.Add(label);
-            label.BringToFront();
-            return label;
         }
 
         private Button addButton(string texte, EventHandler click)
@@ -194,35 +154,7 @@ namespace TouchPanel
 
         private void displayDisplayClass(DisplayClass d)
         {
-            if (d.changeIndividu)
-            {
-                labelNomPrenom.Text = d.nomprenom;
-                labelBadge.Text = d.badge;
-                labelDivision.Text = TouchPanelCongig.config.showDivision ? d.division : "";
-                pictureBoxPhoto.Image = d.photo;
-                pictureBoxPhoto.Visible = d.photo != null;
-            }
-            if (d.changeMainMessage)
-            {
-                labelMainMsg.Text = d.mainMsg;
-                labelMainMsg.ForeColor = d.msgColor;
-                labelMainMsg.Dock = d.mainMsgOnBottom ? DockStyle.Bottom : DockStyle.Top;
-            }
-            if (d.changeAccesMsg)
-            {
-                labelSecondMsg.Text = d.secondMsg;
-                labelSecondMsg.ForeColor = d.msgColor;
-            }
-            if (d.changeCredit)
-            {
-                labelSolde.Text = d.solde;
-                labelSolde.ForeColor = d.soldeColor;
-                labelCredit.Text = d.credit;
-            }
-            if (d.changeCompteur)
-                labelCompteur.Text = d.compteur;
-            if (d.changeInfo)
-                labelInfos.Text = d.infos;
+            _labels.display(d);
             buttonStop.Visible = d.showStopButton;
 
             timerRetourAttente.Enabled = false;

@@ -63,28 +63,13 @@ namespace TouchPanel
             this.labelResultat.Size = new Size(340, 60);
             this.Controls.Add(this.labelResultat);
 
-            this.CancelButton = this.buttonFermer;
-            this.ClientSize = new Size(365, 310);
-            this.FormBorderStyle = FormBorderStyle.FixedDialog;
-            this.StartPosition = FormStartPosition.CenterScreen;
-            this.MaximizeBox = false;
-            this.MinimizeBox = false;
-            this.Text = "Test imprimante ticket";
+            Dialogue.setDialogue(this, null, this.buttonFermer, new Size(365, 310), "Test imprimante ticket");
             this.ResumeLayout(false);
         }
 
         private TextBox addTextBox(string libelle, int y)
         {
-            Label label = new Label();
-            label.Text = libelle;
-            label.Location = new Point(12, y + 3);
-            label.Size = new Size(140, 24);
-            this.Controls.Add(label);
-            TextBox textBox = new TextBox();
-            textBox.Location = new Point(155, y);
-            textBox.Size = new Size(200, 24);
-            this.Controls.Add(textBox);
-            return textBox;
+            return Dialogue.addTextBox(this, libelle, y, 140, 200);
         }
 
         private Button addButton(string texte, int x, int y, EventHandler click)

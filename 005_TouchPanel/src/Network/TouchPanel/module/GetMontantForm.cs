@@ -55,44 +55,9 @@ namespace TouchPanel
             this.Controls.Add(this.textBoxMontant);
 
             string[] touches = new string[] { "7", "8", "9", "4", "5", "6", "1", "2", "3", "0", ",", "Effacer" };
-            for (int i = 0; i < touches.Length; i++)
-            {
-                Button touche = new Button();
-                touche.Text = touches[i];
-                touche.Font = new Font("Tahoma", 16F);
-                touche.Location = new Point(12 + (i % 3) * 100, 100 + (i / 3) * 65);
-                touche.Size = new Size(95, 60);
-                if (touches[i] == "Effacer")
-                    touche.Click += new EventHandler(this.buttonEffacer_Click);
-                else
-                    touche.Click += new EventHandler(this.buttonTouche_Click);
-                this.Controls.Add(touche);
-            }
-
-            this.buttonOK = new Button();
-            this.buttonOK.Text = "Valider";
-            this.buttonOK.Font = new Font("Tahoma", 16F);
-            this.buttonOK.Location = new Point(12, 370);
-            this.buttonOK.Size = new Size(145, 60);
-            this.buttonOK.Click += new EventHandler(this.buttonOK_Click);
-            this.Controls.Add(this.buttonOK);
-
-            this.buttonAnnuler = new Button();
-            this.buttonAnnuler.Text = "Annuler";
-            this.buttonAnnuler.Font = new Font("Tahoma", 16F);
-            this.buttonAnnuler.DialogResult = DialogResult.Cancel;
-            this.buttonAnnuler.Location = new Point(167, 370);
-            this.buttonAnnuler.Size = new Size(145, 60);
-            this.Controls.Add(this.buttonAnnuler);
-
-            this.AcceptButton = this.buttonOK;
-            this.CancelButton = this.buttonAnnuler;
-            this.ClientSize = new Size(325, 445);
-            this.FormBorderStyle = FormBorderStyle.FixedDialog;
-            this.StartPosition = FormStartPosition.CenterScreen;
-            this.MaximizeBox = false;
-            this.MinimizeBox = false;
-            this.Text = "Montant";
+            Dialogue.addPave(this, touches, 16F, 100, 60, new EventHandler(this.buttonTouche_Click), new EventHandler(this.buttonEffacer_Click));
+            Dialogue.addBoutonsOKAnnuler(this, "Valider", new EventHandler(this.buttonOK_Click), 16F, 370, 167, new Size(145, 60), out this.buttonOK, out this.buttonAnnuler);
+            Dialogue.setDialogue(this, this.buttonOK, this.buttonAnnuler, new Size(325, 445), "Montant");
             this.ResumeLayout(false);
         }
 
