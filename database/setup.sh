@@ -5,8 +5,8 @@
 #    it is done in embedded mode, before the server starts);
 # - the server started (fbguard, running as root, so it can create databases in any test folder).
 # A database is then made by the tests (tests/MIVENIX.Tests/TestDatabase.cs) or by hand:
-#   echo "create database 'localhost:/tmp/mivenix/data.fdb' user 'client' password 'client';" | isql-fb -q
-#   isql-fb -q -user client -password client -i database/schema.sql localhost:/tmp/mivenix/data.fdb
+#   echo "create database 'localhost:<folder>/data.fdb' user 'client' password 'client';" | isql-fb -q
+#   isql-fb -q -user client -password client -i database/schema.sql localhost:<folder>/data.fdb
 #   (and photos.sql into photos.gdb in the same folder)
 set -euo pipefail
 
