@@ -75,8 +75,6 @@ namespace QUAMERA
                 _addDateTime = addDateTime;
                 try
                 {
-                    string dir = Path.GetDirectoryName(Path.GetFullPath(fileName));
-                    if (!Directory.Exists(dir)) Directory.CreateDirectory(dir);
                     if (!append || !File.Exists(fileName))
                         File.WriteAllText(fileName, "");
                 }

@@ -61,18 +61,12 @@ namespace QUAMERA
         }
 
         /// <summary>
-        /// vrai pour un nombre non nul, true, "1" ou "true"
+        /// vrai pour un nombre non nul
         /// </summary>
         public static bool getbool(this DataRow row, string field)
         {
             object v = row[field];
             if (v == DBNull.Value) return false;
-            if (v is bool) return (bool)v;
-            if (v is string)
-            {
-                string s = ((string)v).Trim().ToUpper();
-                return s == "1" || s == "TRUE";
-            }
             return Convert.ToDecimal(v) != 0;
         }
 

@@ -34,23 +34,23 @@ namespace MIVENIX
             }
             if (!r.IsNull("SERVICE"))
             {
-                reader.service = (Service)getInt(r, "SERVICE");
+                reader.service = (Service)r.getInt("SERVICE");
             }
 
-            reader.display_photo = getBool(r, "DISPLAY_PHOTO", ReaderBase.displayPhotoGeneral);
-            reader.display_solde = getBool(r, "DISPLAY_SOLDE", ReaderBase.displaySoldeGeneral);
-            reader.display_solde_student = getBool(r, "DISPLAY_SOLDE_STUDENT", ReaderBase.displaySoldeStudentGeneral);
-            reader.display_solde_postpaiment = getBool(r, "DISPLAY_SOLDE_POSTPAIEMENT", ReaderBase.displaySoldePostpaiementGeneral);
-            reader.display_Solde_NRepasSeul = getBool(r, "DISPLAYSOLDE_NREPASSEUL", ReaderBase.displaySoldeNRepasSeulGeneral);
+            reader.display_photo = r.getbool_ifNotNullAndExists("DISPLAY_PHOTO", ReaderBase.displayPhotoGeneral);
+            reader.display_solde = r.getbool_ifNotNullAndExists("DISPLAY_SOLDE", ReaderBase.displaySoldeGeneral);
+            reader.display_solde_student = r.getbool_ifNotNullAndExists("DISPLAY_SOLDE_STUDENT", ReaderBase.displaySoldeStudentGeneral);
+            reader.display_solde_postpaiment = r.getbool_ifNotNullAndExists("DISPLAY_SOLDE_POSTPAIEMENT", ReaderBase.displaySoldePostpaiementGeneral);
+            reader.display_Solde_NRepasSeul = r.getbool_ifNotNullAndExists("DISPLAYSOLDE_NREPASSEUL", ReaderBase.displaySoldeNRepasSeulGeneral);
 
-            reader.prestationResa = getInt(r, "PRESTATION_RESA");
-            reader.repasResa = getInt(r, "REPAS");
-            reader.service_hors_resa = (Service)getInt(r, "SERVICE_HORS_RESA");
-            reader.noRecordPassage = getBool(r, "NO_RECORD_PASSAGE", false);
-            reader.AntiPassBack_sec = getInt(r, "ANTI_PASS_BACK_SEC");
-            reader.entree = (QUAMERABool)(r.IsNull("ENTREE") ? -1 : getInt(r, "ENTREE"));
-            reader.consultation = getBool(r, "CONSULTATION", false);
-            reader.boissonAdd = getBool(r, "BOISSONADD", false);
+            reader.prestationResa = r.getInt("PRESTATION_RESA");
+            reader.repasResa = r.getInt("REPAS");
+            reader.service_hors_resa = (Service)r.getInt("SERVICE_HORS_RESA");
+            reader.noRecordPassage = r.getbool_ifNotNullAndExists("NO_RECORD_PASSAGE", false);
+            reader.AntiPassBack_sec = r.getInt("ANTI_PASS_BACK_SEC");
+            reader.entree = (QUAMERABool)(r.IsNull("ENTREE") ? -1 : r.getInt("ENTREE"));
+            reader.consultation = r.getbool_ifNotNullAndExists("CONSULTATION", false);
+            reader.boissonAdd = r.getbool_ifNotNullAndExists("BOISSONADD", false);
         }
 
         /// <summary>
@@ -109,13 +109,13 @@ namespace MIVENIX
 
                 foreach (DataRow r in dt.Rows)
                 {
-                    if (!r.IsNull("LECTEUR") && getInt(r, "LECTEUR") != readerID)
+                    if (!r.IsNull("LECTEUR") && r.getInt("LECTEUR") != readerID)
                     {
                         continue;
                     }
                     for (int j = 0; j < 7; j++)
                     {
-                        if (getInt(r, jours[j]) == 1)
+                        if (r.getInt(jours[j]) == 1)
                         {
                             if (accesJours[j] == null)
                             {
@@ -325,15 +325,5 @@ namespace MIVENIX
         }
 
         #endregion
-
-        private static int getInt(DataRow r, string column)
-        {
-            return r.IsNull(column) ? 0 : Convert.ToInt32(r[column]);
-        }
-
-        private static bool getBool(DataRow r, string column, bool valueIfNull)
-        {
-            return r.IsNull(column) ? valueIfNull : Convert.ToInt32(r[column]) == 1;
-        }
     }
 }

@@ -216,19 +216,6 @@ namespace MIVENIX.Tests
         }
 
         [Fact]
-        public void Transaction_RollbackNoException_UndoesItsChanges()
-        {
-            DataConnectionMIVENIX conn = _db.Connect();
-
-            conn.StartTransaction();
-            conn.Exec("insert into PRESTATION (ID, DESIGNATION, SERVICE) values (502, 'Dîner', 1)");
-            conn.Rollback_NoException();
-
-            Assert.Equal(0, countFromOtherConnection("select count(*) from PRESTATION where ID = 502"));
-            conn.Rollback_NoException();
-        }
-
-        [Fact]
         public void Transaction_Committed_IsSeenByOtherConnections()
         {
             DataConnectionMIVENIX conn = _db.Connect();

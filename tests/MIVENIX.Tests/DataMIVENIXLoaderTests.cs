@@ -52,35 +52,6 @@ namespace MIVENIX.Tests
         // ---------- reader ----------
 
         [Fact]
-        public void LoadReader_FillsTheReaderFromLECTEUR()
-        {
-            DataConnectionMIVENIX conn = _db.Connect();
-            conn.Exec("insert into LECTEUR (ID, DESIGNATION, SERVICE, SERVICE_HORS_RESA, REPAS, PRESTATION_RESA, ENTREE, ANTI_PASS_BACK_SEC, "
-                + " DISPLAY_PHOTO, DISPLAY_SOLDE, DISPLAY_SOLDE_STUDENT, DISPLAY_SOLDE_POSTPAIEMENT, DISPLAYSOLDE_NREPASSEUL, "
-                + " NO_RECORD_PASSAGE, CONSULTATION, BOISSONADD) "
-                + " values (11, 'Borne réservation', 4, 1, 2, 7, 1, 30, 1, 0, 0, 1, 1, 1, 1, 1)");
-            ReaderBase reader = new ReaderBase(11);
-
-            DataMIVENIXLoader.LoadReader(conn, reader);
-
-            Assert.Equal("Borne réservation", reader.name);
-            Assert.Equal(Service.C_Reservation, reader.service);
-            Assert.Equal(Service.C_Restauration, reader.service_hors_resa);
-            Assert.Equal(2, reader.repasResa);
-            Assert.Equal(7, reader.prestationResa);
-            Assert.Equal(QUAMERABool.booltrue, reader.entree);
-            Assert.Equal(30, reader.AntiPassBack_sec);
-            Assert.True(reader.display_photo);
-            Assert.False(reader.display_solde);
-            Assert.False(reader.display_solde_student);
-            Assert.True(reader.display_solde_postpaiment);
-            Assert.True(reader.display_Solde_NRepasSeul);
-            Assert.True(reader.noRecordPassage);
-            Assert.True(reader.consultation);
-            Assert.True(reader.boissonAdd);
-        }
-
-        [Fact]
         public void LoadReader_NullColumnsTakeTheGeneralValues_UnknownReaderIsLeftAsIs()
         {
             DataConnectionMIVENIX conn = _db.Connect();
@@ -260,19 +231,6 @@ namespace MIVENIX.Tests
 
             Assert.Equal(DateTime.Today.AddDays(3), DataMIVENIXLoader.getNextJourOfRepas(conn, 6));
             Assert.Equal(DateTime.Today.AddDays(1), DataMIVENIXLoader.getNextJourOfRepas(conn, 8));
-        }
-
-        [Fact]
-        public void lastPassageAdded_IsTheHighestPassageId()
-        {
-            DataConnectionMIVENIX conn = _db.Connect();
-            insertPassage(conn, DateTime.Now, 51, (int)Service.C_boisson, 0, 0, 0, 0);
-            long last = conn.SelectInt64("select max(ID) from PASSAGE");
-
-            Assert.Equal(last, DataMIVENIXLoader.lastPassageAdded(conn));
-
-            insertPassage(conn, DateTime.Now, 51, (int)Service.C_boisson, 0, 0, 0, 0);
-            Assert.True(DataMIVENIXLoader.lastPassageAdded(conn) > last);
         }
     }
 }

@@ -142,7 +142,7 @@ namespace MIVENIX.Tests
         private static T waitControl<T>(string text) where T : Control
         {
             T found = null;
-            Assert.True(SerialStandIn.waitFor(() => (found = Application.OpenForms.Cast<Form>().ToArray()
+            Assert.True(TestDatabase.waitFor(() => (found = Application.OpenForms.Cast<Form>().ToArray()
                 .SelectMany(f => all(f)).OfType<T>().FirstOrDefault(c => c.Text == text && c.Visible)) != null, 15000), "no '" + text + "' shown");
             return found;
         }
@@ -167,7 +167,7 @@ namespace MIVENIX.Tests
         private static string waitShown(Form form, string part)
         {
             string texts = "";
-            SerialStandIn.waitFor(() => (texts = (string)form.Invoke(new Func<string>(() =>
+            TestDatabase.waitFor(() => (texts = (string)form.Invoke(new Func<string>(() =>
                 string.Join(" | ", all(form).Where(c => c.Visible && c is Label).Select(c => c.Text))))).Contains(part), 15000);
             Assert.Contains(part, texts);
             return texts;
@@ -234,7 +234,7 @@ namespace MIVENIX.Tests
                 PhotocopieEventArgs ended = take(copies);
                 Assert.Equal(PhotocopieEventArgs.EventType.ended, ended.eventType);
                 Assert.Equal(3, ended.count);
-                Assert.True(SerialStandIn.waitFor(() => passages().Contains("101/8/3/0"), 10000), passages());
+                Assert.True(TestDatabase.waitFor(() => passages().Contains("101/8/3/0"), 10000), passages());
                 Thread.Sleep(2100);
 
                 // the same badge again starts a new session; black and white, one copy, ended by the timeout
@@ -246,7 +246,7 @@ namespace MIVENIX.Tests
                 ended = take(copies);
                 Assert.Equal(PhotocopieEventArgs.EventType.ended, ended.eventType);
                 Assert.Equal(1, ended.count);
-                Assert.True(SerialStandIn.waitFor(() => passages() == "101/8/3/0 101/7/1/0", 10000), passages());
+                Assert.True(TestDatabase.waitFor(() => passages() == "101/8/3/0 101/7/1/0", 10000), passages());
             });
         }
 
@@ -265,8 +265,8 @@ namespace MIVENIX.Tests
                     click(waitControl<Button>("5"));
                     click(waitControl<Button>("Valider"));
                     click(waitControl<Button>("Oui"));
-                    Assert.True(SerialStandIn.waitFor(() => _conn.SelectInt("select count(*) from PRE_ENCAISSEMENT where INDIVIDU = 101 and MONTANT = 15 and SERVICE = 1") == 1, 15000), "no PRE_ENCAISSEMENT");
-                    Assert.True(SerialStandIn.waitFor(() => SerialStandIn.signals().Contains("COM61 RTS=1"), 10000), SerialStandIn.signals());
+                    Assert.True(TestDatabase.waitFor(() => _conn.SelectInt("select count(*) from PRE_ENCAISSEMENT where INDIVIDU = 101 and MONTANT = 15 and SERVICE = 1") == 1, 15000), "no PRE_ENCAISSEMENT");
+                    Assert.True(TestDatabase.waitFor(() => SerialStandIn.signals().Contains("COM61 RTS=1"), 10000), SerialStandIn.signals());
                     Assert.Equal("", passages());
                 });
             }
@@ -318,18 +318,18 @@ namespace MIVENIX.Tests
                 // reserve, then cancel, the same day
                 resaForm.Invoke(new MethodInvoker(() => jour.Checked = true));
                 click(valider);
-                Assert.True(SerialStandIn.waitFor(() => _conn.SelectInt(sqlResa) == 1, 15000), "reservation not saved: " + passages());
-                Assert.True(SerialStandIn.waitFor(() => (bool)resaForm.Invoke(new Func<bool>(() => jours().First(c => (DateTime)c.Tag == date).Checked)), 5000));
+                Assert.True(TestDatabase.waitFor(() => _conn.SelectInt(sqlResa) == 1, 15000), "reservation not saved: " + passages());
+                Assert.True(TestDatabase.waitFor(() => (bool)resaForm.Invoke(new Func<bool>(() => jours().First(c => (DateTime)c.Tag == date).Checked)), 5000));
                 resaForm.Invoke(new MethodInvoker(() => jours().First(c => (DateTime)c.Tag == date).Checked = false));
                 click(valider);
-                Assert.True(SerialStandIn.waitFor(() => _conn.SelectInt(sqlResa) == 0, 15000), "reservation not cancelled");
+                Assert.True(TestDatabase.waitFor(() => _conn.SelectInt(sqlResa) == 0, 15000), "reservation not cancelled");
 
                 // reserved again, the form closed, the next reservation deleted
                 resaForm.Invoke(new MethodInvoker(() => jours().First(c => (DateTime)c.Tag == date).Checked = true));
                 click(valider);
-                Assert.True(SerialStandIn.waitFor(() => _conn.SelectInt(sqlResa) == 1, 15000));
+                Assert.True(TestDatabase.waitFor(() => _conn.SelectInt(sqlResa) == 1, 15000));
                 click(waitControl<Button>("Fermer"));
-                Assert.True(SerialStandIn.waitFor(() => resaForm.IsDisposed, 10000));
+                Assert.True(TestDatabase.waitFor(() => resaForm.IsDisposed, 10000));
                 ResaDeletedInfos deleted = tc.deleteNextResa(101);
                 Assert.Equal(ResaDeletedInfos.Result.OK, deleted.result);
                 Assert.Equal(date, deleted.date_repas_resa.Date);
@@ -351,7 +351,7 @@ namespace MIVENIX.Tests
                 click(waitControl<Button>("Je suis d'accord"));
                 waitControl<Label>("Déposer votre carte KorriGo sur le lecteur");
                 type(form, korrigo);
-                Assert.True(SerialStandIn.waitFor(() => Application.OpenForms.Cast<Form>().ToArray().SelectMany(f => all(f))
+                Assert.True(TestDatabase.waitFor(() => Application.OpenForms.Cast<Form>().ToArray().SelectMany(f => all(f))
                     .Any(c => c.Visible && c.Text.StartsWith("Merci de votre inscription")), 15000), "no enrolment shown");
                 Assert.Equal(1, _conn.SelectInt("select count(*) from BADGE where INDIVIDU = 101 and KORRIGO = 1 and BADGE_NUM = '" + korrigo + "'"));
                 Assert.Equal(1, _conn.SelectInt("select count(*) from KORRIGO_ENROL where INDIVIDU = 101 and CARTE_KORRIGO = '" + korrigo + "'"));
@@ -411,7 +411,7 @@ namespace MIVENIX.Tests
                             Assert.Equal(codeAcces.Passage_Autorise, ca.codeRetour);
                             Assert.True(ca.boissonAdd);
                             string ticket = "Self MIVENIX\n-----------------------\nDUPONT Jean\n";
-                            Assert.True(SerialStandIn.waitFor(() => com.received(62).Contains(ticket) && com.received(62).EndsWith("\x1C\xC0\x34"), 10000), com.received(62));
+                            Assert.True(TestDatabase.waitFor(() => com.received(62).Contains(ticket) && com.received(62).EndsWith("\x1C\xC0\x34"), 10000), com.received(62));
                             string printed = com.received(62);
                             Assert.Contains("Bon pour une BOISSON", printed);
                             Assert.Contains("Pour : DUPONT Jean", printed);

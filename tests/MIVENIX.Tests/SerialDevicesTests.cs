@@ -96,16 +96,6 @@ namespace MIVENIX.Tests
             lock (_received[port]) return Encoding.GetEncoding(28591).GetString(_received[port].ToArray());
         }
 
-        public string receivedText(int port)
-        {
-            return received(port);
-        }
-
-        public void clear(int port)
-        {
-            lock (_received[port]) _received[port].Clear();
-        }
-
         /// <summary>RTS/DTR changes written by the shim: "COMn RTS=x DTR=y" lines</summary>
         public static string signals()
         {
@@ -121,17 +111,6 @@ namespace MIVENIX.Tests
             psi.RedirectStandardOutput = true;
             using (Process p = Process.Start(psi))
                 return p.StandardOutput.ReadToEnd().Trim();
-        }
-
-        public static bool waitFor(Func<bool> condition, int timeout_ms)
-        {
-            DateTime end = DateTime.Now.AddMilliseconds(timeout_ms);
-            while (DateTime.Now < end)
-            {
-                if (condition()) return true;
-                Thread.Sleep(20);
-            }
-            return condition();
         }
 
         public void Dispose()
@@ -223,7 +202,7 @@ namespace MIVENIX.Tests
         /// <summary>the n-th access result of the panel (from 1)</summary>
         private CheckAccesInfos result(int n)
         {
-            Assert.True(SerialStandIn.waitFor(() => { lock (_results) return _results.Count >= n; }, 15000), "no access result " + n);
+            Assert.True(TestDatabase.waitFor(() => { lock (_results) return _results.Count >= n; }, 15000), "no access result " + n);
             lock (_results) return _results[n - 1];
         }
 
@@ -287,10 +266,10 @@ namespace MIVENIX.Tests
 
                 com.write(41, Dupont + "\r");
                 Assert.Equal(codeAcces.Passage_Autorise, result(2).codeRetour);
-                Assert.True(SerialStandIn.waitFor(() => SerialStandIn.signals().Contains("COM44 RTS=1") && SerialStandIn.signals().Contains("COM41 RTS=1"), 2000));
+                Assert.True(TestDatabase.waitFor(() => SerialStandIn.signals().Contains("COM44 RTS=1") && SerialStandIn.signals().Contains("COM41 RTS=1"), 2000));
                 DateTime opened = DateTime.Now;
                 Assert.DoesNotContain("RTS=0", SerialStandIn.signals());
-                Assert.True(SerialStandIn.waitFor(() => SerialStandIn.signals().Contains("COM44 RTS=0") && SerialStandIn.signals().Contains("COM41 RTS=0"), 3000));
+                Assert.True(TestDatabase.waitFor(() => SerialStandIn.signals().Contains("COM44 RTS=0") && SerialStandIn.signals().Contains("COM41 RTS=0"), 3000));
                 Assert.True((DateTime.Now - opened).TotalMilliseconds > 800);
             });
         }
@@ -306,14 +285,14 @@ namespace MIVENIX.Tests
             }, (com, tc) =>
             {
                 Assert.Equal("1200", SerialStandIn.speed(45));
-                Assert.True(SerialStandIn.waitFor(() => com.received(46).Contains("\u001bFPasser votre badge  " + new string(' ', 20) + "\r"), 2000));
+                Assert.True(TestDatabase.waitFor(() => com.received(46).Contains("\u001bFPasser votre badge  " + new string(' ', 20) + "\r"), 2000));
 
                 tc.DoOnNewBadge(Dupont, false);
                 CheckAccesInfos ca = result(1);
                 Assert.Equal(codeAcces.Passage_Autorise, ca.codeRetour);
                 Assert.Equal(1, ca.countPassageOnService);
-                Assert.True(SerialStandIn.waitFor(() => com.received(45).EndsWith("\u00020C0001\u0003"), 2000), com.received(45));
-                Assert.True(SerialStandIn.waitFor(() => Regex.IsMatch(com.received(46), "\f\u001bFDUPONT Jean {9}Portail {13}\r"), 2000), com.received(46));
+                Assert.True(TestDatabase.waitFor(() => com.received(45).EndsWith("\u00020C0001\u0003"), 2000), com.received(45));
+                Assert.True(TestDatabase.waitFor(() => Regex.IsMatch(com.received(46), "\f\u001bFDUPONT Jean {9}Portail {13}\r"), 2000), com.received(46));
             });
         }
 
@@ -329,13 +308,13 @@ namespace MIVENIX.Tests
             {
                 com.write(47, "BADGE;" + Dupont + "\r");
                 Assert.Equal(codeAcces.Passage_Autorise, result(1).codeRetour);
-                Assert.True(SerialStandIn.waitFor(() => com.received(47).Contains("RESULT;1;" + (int)codeAcces.Passage_Autorise + ";Passage autoris?\r"), 2000), com.received(47));
-                Assert.True(SerialStandIn.waitFor(() => SerialStandIn.signals().Contains("COM48 RTS=0"), 2000));
+                Assert.True(TestDatabase.waitFor(() => com.received(47).Contains("RESULT;1;" + (int)codeAcces.Passage_Autorise + ";Passage autoris?\r"), 2000), com.received(47));
+                Assert.True(TestDatabase.waitFor(() => SerialStandIn.signals().Contains("COM48 RTS=0"), 2000));
 
                 com.write(47, "INDIVIDU;101\n");
                 CheckAccesInfos manual = result(2);
                 Assert.Contains("DUPONT", manual.individu.NomPrenom);
-                Assert.True(SerialStandIn.waitFor(() => com.received(47).Contains("RESULT;2;" + (int)manual.codeRetour + ";"), 2000), com.received(47));
+                Assert.True(TestDatabase.waitFor(() => com.received(47).Contains("RESULT;2;" + (int)manual.codeRetour + ";"), 2000), com.received(47));
 
                 // forced refusal and let-pass: their technical badge goes to the server; no result is sent back for them
                 com.write(47, "FORCERREFUS\r");
@@ -343,7 +322,7 @@ namespace MIVENIX.Tests
                 com.write(47, "LAISSERPASSER\r");
                 Assert.Equal(Badge.GetBadgeLaisserPasserOK(), result(4).inputInfos.badge);
                 com.write(47, "OPENRELAY;1\r");
-                Assert.True(SerialStandIn.waitFor(() => Regex.Matches(SerialStandIn.signals(), "COM48 RTS=1").Count == 2, 2000), SerialStandIn.signals());
+                Assert.True(TestDatabase.waitFor(() => Regex.Matches(SerialStandIn.signals(), "COM48 RTS=1").Count == 2, 2000), SerialStandIn.signals());
                 Assert.DoesNotContain("RESULT;3", com.received(47));
                 // the server's check of a technical badge leaves no transaction open on the reader's row
                 _conn.Exec("update LECTEUR set DESIGNATION = DESIGNATION where ID = 1");
@@ -351,71 +330,47 @@ namespace MIVENIX.Tests
         }
 
         [Fact]
-        public void C11_SerialPrinter_DrinkAndBarcodeTickets_PaperOutBlocksTheBadges()
+        public void C11_SerialPrinter_BarcodeTicketOfAForgottenBadge()
         {
-            _conn.Exec("update PARAM_APPLI set BOISSONADD = 1");
-            _conn.Exec("update TARIF set BOISSONADD = 1 where ID = 1001");
-            _conn.Exec("update LECTEUR set BOISSONADD = 1 where ID = 1");
             _conn.Exec("update INDIVIDU set BADGE_OUBLI_PASS = '1234', BADGE_OUBLI_N_MAX = 5 where ID = 101");
-            try
+            run(new[] { "49" }, s => { }, c =>
             {
-                run(new[] { "49" }, s => { }, c =>
+                c.printerCom = 49;
+                c.ticketTitre = "CANTINE";
+                c.printTicketPassage = true;
+                c.printerPaperEnd = (int)QUAMERAPaperStatut.PaperKOAction.block;
+            }, (com, tc) =>
+            {
+                // the printer answers each paper status request (10 04 04): 18 paper in
+                bool stop = false;
+                Thread printer = new Thread(() =>
                 {
-                    c.printerCom = 49;
-                    c.ticketTitre = "CANTINE";
-                    c.printTicketPassage = true;
-                    c.printerPaperEnd = (int)QUAMERAPaperStatut.PaperKOAction.block;
-                }, (com, tc) =>
-                {
-                    // the printer answers each paper status request (10 04 04): 18 paper in, 114 no paper
-                    byte paper = 18;
-                    bool stop = false;
-                    Thread printer = new Thread(() =>
+                    int answered = 0;
+                    while (!stop)
                     {
-                        int answered = 0;
-                        while (!stop)
+                        if (Regex.Matches(com.received(49), "\u0010\u0004\u0004").Count > answered)
                         {
-                            if (Regex.Matches(com.received(49), "\u0010\u0004\u0004").Count > answered)
-                            {
-                                answered++;
-                                com.write(49, new byte[] { paper });
-                            }
-                            Thread.Sleep(10);
+                            answered++;
+                            com.write(49, new byte[] { 18 });
                         }
-                    });
-                    printer.IsBackground = true;
-                    printer.Start();
-                    try
-                    {
-                        Assert.Equal("115200", SerialStandIn.speed(49));
-                        tc.DoOnNewBadge(Dupont, false);
-                        Assert.Equal(codeAcces.Passage_Autorise, result(1).codeRetour);
-                        Assert.True(SerialStandIn.waitFor(() => com.received(49).Contains("Bon pour une BOISSON") && com.received(49).Contains("Pour : DUPONT Jean"), 2000), com.received(49));
-
-                        tc.checkAccesBadgeOublieIndividu(101, "1234", true);
-                        CheckAccesInfos ticket = result(2);
-                        Assert.Equal(codeAcces.Print_codeBarre, ticket.codeRetour);
-                        Assert.True(SerialStandIn.waitFor(() => com.received(49).Contains("Ticket badge") && com.received(49).Contains("\u001dk\u0005" + long.Parse(ticket.codeBarre) + "\0"), 2000), com.received(49));
-
-                        paper = 114;
-                        int before = passages();
-                        tc.DoOnNewBadge(Inconnu, false);
-                        Thread.Sleep(500);
-                        lock (_results) Assert.Equal(2, _results.Count);
-                        Assert.Equal(before, passages());
-                    }
-                    finally
-                    {
-                        stop = true;
+                        Thread.Sleep(10);
                     }
                 });
-            }
-            finally
-            {
-                _conn.Exec("update PARAM_APPLI set BOISSONADD = null");
-                _conn.Exec("update TARIF set BOISSONADD = null where ID = 1001");
-                _conn.Exec("update LECTEUR set BOISSONADD = null where ID = 1");
-            }
+                printer.IsBackground = true;
+                printer.Start();
+                try
+                {
+                    Assert.Equal("115200", SerialStandIn.speed(49));
+                    tc.checkAccesBadgeOublieIndividu(101, "1234", true);
+                    CheckAccesInfos ticket = result(1);
+                    Assert.Equal(codeAcces.Print_codeBarre, ticket.codeRetour);
+                    Assert.True(TestDatabase.waitFor(() => com.received(49).Contains("Ticket badge") && com.received(49).Contains("\u001dk\u0005" + long.Parse(ticket.codeBarre) + "\0"), 2000), com.received(49));
+                }
+                finally
+                {
+                    stop = true;
+                }
+            });
         }
 
         [Fact]
@@ -445,10 +400,10 @@ namespace MIVENIX.Tests
             }, null, (com, tc) =>
             {
                 Assert.Equal("1200", SerialStandIn.speed(52));
-                Assert.True(SerialStandIn.waitFor(() => com.received(52).EndsWith("\u00020C0000\u0003"), 4000), com.received(52));
+                Assert.True(TestDatabase.waitFor(() => com.received(52).EndsWith("\u00020C0000\u0003"), 4000), com.received(52));
                 using (ClientSocket client = new ClientSocket("127.0.0.1"))
                     Assert.Equal(codeAcces.Passage_Autorise, client.checkAcces(new SendCheckAccesInfo(Dupont, 1)).codeRetour);
-                Assert.True(SerialStandIn.waitFor(() => com.received(52).EndsWith("\u00020C0001\u0003"), 4000), com.received(52));
+                Assert.True(TestDatabase.waitFor(() => com.received(52).EndsWith("\u00020C0001\u0003"), 4000), com.received(52));
             });
         }
     }

@@ -1,9 +1,7 @@
 using System;
 using System.Data;
 using System.IO;
-using System.Reflection;
 using System.Text;
-using System.Threading;
 using QUAMERA;
 using TouchPanel;
 using Xunit;
@@ -47,14 +45,6 @@ namespace MIVENIX.Tests
                 _serveur.stop();
                 Db.Dispose();
             }
-        }
-
-        private static bool waitFor(Func<bool> condition, int timeout_ms)
-        {
-            DateTime end = DateTime.Now.AddMilliseconds(timeout_ms);
-            while (DateTime.Now < end && !condition())
-                Thread.Sleep(200);
-            return condition();
         }
 
         /// <summary>the panel's client, for the one command no panel code sends (GET_COUNT_PASSAGE, the reader known by the connection)</summary>
@@ -182,22 +172,16 @@ namespace MIVENIX.Tests
                     s.Conn.Exec("alter table BADGE add NUM_CRP varchar(50), add LU_CRP varchar(50)");
                     s.Conn.Exec("update BADGE set NUM_CRP = '" + CryptageTableBadge.crypt("101") + "', LU_CRP = '" + CryptageTableBadge.crypt("1234501017") + "' where INDIVIDU = 101");
                     s.Conn.Exec("update BADGE set NUM_CRP = '" + CryptageTableBadge.crypt("0") + "', LU_CRP = '" + CryptageTableBadge.crypt("999003") + "' where INDIVIDU is null");
-                    resetBadgeTable();
+                    BadgeResolutionTests.ResetBadgeTable();
                     s.Client.loadFichiersBadgesFromServeur();
                     Assert.Equal(new[] { "1234501017;101;0;", "999003;0;2;3" }, File.ReadAllLines(file));
                 }
                 finally
                 {
-                    resetBadgeTable();
+                    BadgeResolutionTests.ResetBadgeTable();
                     File.Delete(file);
                 }
             }
-        }
-
-        /// <summary>BadgeTable keeps whether the table is crypted for the process: forget it</summary>
-        private static void resetBadgeTable()
-        {
-            typeof(BadgeTable).GetField("_tableIsCrypted", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, QUAMERABool.notDefined);
         }
 
         [Fact]
@@ -256,7 +240,7 @@ namespace MIVENIX.Tests
                     s.Client.sendFile(other);
                     s.Client.sendFile(sec);
 
-                    Assert.True(waitFor(() => File.Exists(Path.Combine(received, "secours_traités", name)), 10000));
+                    Assert.True(TestDatabase.waitFor(() => File.Exists(Path.Combine(received, "secours_traités", name)), 10000));
                     Assert.Equal("journal du terminal", File.ReadAllText(Path.Combine(received, "journal.txt")));
                     DataRowCollection p = s.Conn.Select("select * from PASSAGE where INDIVIDU = 101 order by HEURE").Rows;
                     Assert.Equal(2, p.Count);
@@ -309,7 +293,7 @@ namespace MIVENIX.Tests
                 Assert.Equal(codeAcces.Passage_Autorise, s.Client.savePassageDone(p, true));
                 Assert.Equal(codeAcces.NotDefined, s.Client.savePassageDone(p, false));
                 Assert.True(s.Client.testConnexion());
-                Assert.True(waitFor(() => s.Conn.SelectInt("select count(*) from PASSAGE where INDIVIDU = 101 and LECTEUR = 1 and REFUS = 0") == 2, 5000));
+                Assert.True(TestDatabase.waitFor(() => s.Conn.SelectInt("select count(*) from PASSAGE where INDIVIDU = 101 and LECTEUR = 1 and REFUS = 0") == 2, 5000));
             }
         }
 

@@ -39,17 +39,6 @@ namespace MIVENIX.Tests
             }
         }
 
-        private static bool waitFor(Func<bool> condition, int timeout_ms)
-        {
-            DateTime end = DateTime.Now.AddMilliseconds(timeout_ms);
-            while (DateTime.Now < end)
-            {
-                if (condition()) return true;
-                Thread.Sleep(200);
-            }
-            return condition();
-        }
-
         private static Process startServeur(string args)
         {
             ProcessStartInfo psi = new ProcessStartInfo("mono", "ServeurSocket.exe " + args);
@@ -74,11 +63,11 @@ namespace MIVENIX.Tests
             Process second = null, withWindows = null;
             try
             {
-                Assert.True(waitFor(() => portOpen(SocketsParam.serverPort), 20000));
+                Assert.True(TestDatabase.waitFor(() => portOpen(SocketsParam.serverPort), 20000));
                 Assert.Contains("Démarrage de MIVENIXServeur", log());
 
                 second = startServeur("");
-                Assert.True(waitFor(() => log().Contains("est déjà lancée"), 20000));
+                Assert.True(TestDatabase.waitFor(() => log().Contains("est déjà lancée"), 20000));
                 Assert.False(second.HasExited && second.ExitCode != 0);
             }
             finally
@@ -91,7 +80,7 @@ namespace MIVENIX.Tests
             withWindows = startServeur("start_with_windows");
             try
             {
-                Assert.True(waitFor(() =>
+                Assert.True(TestDatabase.waitFor(() =>
                 {
                     using (RegistryKey k = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run"))
                         return k != null && k.GetValue("ServeurSocket") != null;
@@ -121,7 +110,7 @@ namespace MIVENIX.Tests
             {
                 form.Close();
             }
-            Assert.True(waitFor(() => !portOpen(SocketsParam.serverPort), 5000));
+            Assert.True(TestDatabase.waitFor(() => !portOpen(SocketsParam.serverPort), 5000));
         }
 
         [Fact]
@@ -165,7 +154,7 @@ namespace MIVENIX.Tests
                 {
                     Assert.True(client.testConnexion());
                     client.sendMessageToServeur("message du terminal");
-                    Assert.True(waitFor(() => logged.Contains("message du terminal"), 5000));
+                    Assert.True(TestDatabase.waitFor(() => logged.Contains("message du terminal"), 5000));
                 }
             }
             finally

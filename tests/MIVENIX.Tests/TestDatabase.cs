@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using FirebirdSql.Data.FirebirdClient;
 using QUAMERA;
 using Xunit;
@@ -146,6 +147,18 @@ namespace MIVENIX.Tests
                 dir = dir.Parent;
             }
             throw new DirectoryNotFoundException("database/schema.sql not found above " + AppDomain.CurrentDomain.BaseDirectory);
+        }
+
+        /// <summary>the condition, polled until it holds or timeout_ms has passed</summary>
+        public static bool waitFor(Func<bool> condition, int timeout_ms)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(timeout_ms);
+            while (!condition())
+            {
+                if (DateTime.Now > end) return false;
+                Thread.Sleep(100);
+            }
+            return true;
         }
 
         private static void createDatabase(string file, string script)

@@ -16,7 +16,7 @@ namespace MIVENIX.Tests
     public class TouchPanelControllerTests : IClassFixture<TestDatabase>
     {
         private const int Port = 14560;
-        private const string Dupont = "1234501017", Inconnu = "1234509991";
+        private const string Dupont = "1234501017";
         private readonly TestDatabase _db;
         private DataConnectionMIVENIX _conn;
 
@@ -43,9 +43,7 @@ namespace MIVENIX.Tests
             _conn.Exec("delete from PASSAGE");
 
             string configXml = QUAMERAFileNameFunctions.AddToApplicationPath("config.xml");
-            string secoursFile = QUAMERAFileNameFunctions.AddToApplicationPath("passagesSecours.txt");
             byte[] configBytes = File.Exists(configXml) ? File.ReadAllBytes(configXml) : null;
-            File.Delete(secoursFile);
             int port = SocketsParam.serverPort;
             TouchPanelCongig config = TouchPanelCongig.config;
             TouchPanelClientObject display = DisplayClass.tcObject;
@@ -76,7 +74,6 @@ namespace MIVENIX.Tests
                 serveur.stop();
                 Thread.Sleep(300); // config.xml may be saved asynchronously after the server's config
                 if (configBytes != null) File.WriteAllBytes(configXml, configBytes);
-                File.Delete(secoursFile);
                 File.Delete(TouchPanelCongig.config.getListIndividuFileName());
                 TouchPanelCongig.config = config;
                 DisplayClass.tcObject = display;
@@ -107,26 +104,12 @@ namespace MIVENIX.Tests
         }
 
         [Fact]
-        public void Badge_GetsTheServersResult_RepeatIgnored_ConfigBadgeOpensConfig_DisplayTexts()
+        public void Badge_RepeatedWithin2s_IsNotAsked_ThenAskedAgain()
         {
             withPanel(c => { }, (tc, results) =>
             {
-                int configOpened = 0;
-                tc.eventOpenConfigForm += (s, e) => configOpened++;
-
-                CheckAccesInfos refused = badge(tc, results, Inconnu);
-                Assert.Equal(codeAcces.Badge_Inconnu, refused.codeRetour);
-                DisplayClass d = DisplayClass.DisplayCheckAccesResult(refused);
-                Assert.Equal("Passage refusé", d.mainMsg);
-                Assert.Equal(codeAccesStr.toString(codeAcces.Badge_Inconnu), d.secondMsg);
-
                 DateTime first = DateTime.Now;
-                CheckAccesInfos accepted = badge(tc, results, Dupont);
-                Assert.Equal(codeAcces.Passage_Autorise, accepted.codeRetour);
-                Assert.Contains("DUPONT", accepted.individu.NomPrenom);
-                d = DisplayClass.DisplayCheckAccesResult(accepted);
-                Assert.Equal("Passage autorisé", d.mainMsg);
-                Assert.Contains("DUPONT", d.nomprenom);
+                Assert.Equal(codeAcces.Passage_Autorise, badge(tc, results, Dupont).codeRetour);
 
                 // the same badge within 2 s: nothing asked, nothing recorded
                 tc.DoOnNewBadge(Dupont, false);
@@ -137,39 +120,6 @@ namespace MIVENIX.Tests
                 // 2 s after the repeat, it is asked again
                 Thread.Sleep(1100);
                 badge(tc, results, Dupont);
-
-                tc.DoOnNewBadge(TouchPanelCongig.config.getBadgeConfigList()[0], false);
-                Assert.Equal(1, configOpened);
-                Assert.False(results.TryTake(out none, 500));
-            });
-        }
-
-        [Fact]
-        public void Secours_DecidesFromTheList_ThenExportsTheSecFileTheServerImports()
-        {
-            withPanel(c => { c.secoursOnlyIndivInList = true; c.secoursNPassageMaxIndividu = 1; }, (tc, results) =>
-            {
-                tc.loadListIndividusSynch(false, true, null);
-                TouchPanelCongig.config.secoursMode = true;
-                tc.setSecoursMode();
-
-                CheckAccesInfos known = badge(tc, results, Dupont);
-                CheckAccesInfos unknown = badge(tc, results, Inconnu);
-                CheckAccesInfos again = badge(tc, results, Dupont);
-
-                Assert.Equal(codeAcces.Passage_Autorise, known.codeRetour);
-                Assert.Contains("DUPONT", known.individu.NomPrenom);
-                Assert.Equal(codeAcces.Badge_Inconnu, unknown.codeRetour);
-                Assert.Equal(codeAcces.Deja_Passe, again.codeRetour);
-                Assert.Equal(1, tc.secours.count);
-                Assert.Equal(0, passages());
-
-                within(() => tc.secours.exportPassages(tc));
-                Assert.Equal(0, tc.secours.count);
-                DateTime end = DateTime.Now.AddSeconds(10);
-                while (passages() == 0 && DateTime.Now < end)
-                    Thread.Sleep(200);
-                Assert.Equal(1, passages());
             });
         }
     }

@@ -114,19 +114,8 @@ namespace MIVENIX.Tests
             _tc.DoOnNewBadge(b, false);
             CheckAccesInfos ca;
             Assert.True(_results.TryTake(out ca, 15000), "no result for " + b);
-            Assert.True(waitFor(() => _tc.programState == TouchPanelClientObject.State.waitingBadge, 5000));
+            Assert.True(TestDatabase.waitFor(() => _tc.programState == TouchPanelClientObject.State.waitingBadge, 5000));
             return ca;
-        }
-
-        private static bool waitFor(Func<bool> condition, int timeout_ms)
-        {
-            DateTime end = DateTime.Now.AddMilliseconds(timeout_ms);
-            while (!condition())
-            {
-                if (DateTime.Now > end) return false;
-                Thread.Sleep(100);
-            }
-            return true;
         }
 
         private static object member(object o, string name, params object[] args)
@@ -156,7 +145,7 @@ namespace MIVENIX.Tests
         [Fact]
         public void C4_Secours_SwitchedOnWhileTheServerIsAway_CountedOnTheForm_ExportedFromTheFormOnceReconnected()
         {
-            start(c => c.secoursOnlyIndivInList = true);
+            start(c => { c.secoursOnlyIndivInList = true; c.secoursNPassageMaxIndividu = 1; });
             _tc.loadListIndividusSynch(true, true, null);
             BlockingCollection<bool> connected = new BlockingCollection<bool>();
             _tc.eventServerConnected += v => connected.Add(v);
@@ -172,6 +161,7 @@ namespace MIVENIX.Tests
             _tc.setSecoursMode();
             Assert.Equal(codeAcces.Passage_Autorise, badge(Dupont).codeRetour);
             Assert.Equal(codeAcces.Badge_Inconnu, badge(Inconnu).codeRetour);
+            Assert.Equal(codeAcces.Deja_Passe, badge(Dupont).codeRetour);
 
             // the server comes back: the panel finds it by itself (ConnectToServer, every 10 s)
             _serveur = new ServeurCheckAcces();
@@ -189,7 +179,7 @@ namespace MIVENIX.Tests
                 Assert.Equal("0", labelNSecours.Text);
                 Assert.Equal(ConfigForm.Action.secours, f.action);
             }
-            Assert.True(waitFor(() => _conn.SelectInt("select count(*) from PASSAGE where INDIVIDU = 101 and REFUS = 0") == 1, 10000),
+            Assert.True(TestDatabase.waitFor(() => _conn.SelectInt("select count(*) from PASSAGE where INDIVIDU = 101 and REFUS = 0") == 1, 10000),
                 "secours passage not imported");
         }
 
@@ -343,13 +333,13 @@ namespace MIVENIX.Tests
                     };
 
                     Assert.Equal(TreatCommandAction.quit, send(CheckAccesCommand.Command.RELAYS_ALWAYS_OPEN));
-                    Assert.True(SerialStandIn.waitFor(() => rts() == "1", 3000), SerialStandIn.signals());
+                    Assert.True(TestDatabase.waitFor(() => rts() == "1", 3000), SerialStandIn.signals());
                     Thread.Sleep(600); // longer than openRelayDelay_ms: still open
                     _tc.openRelay(); // forced: an opening does nothing
                     Assert.Equal("1", rts());
 
                     send(CheckAccesCommand.Command.RELAYS_ALWAYS_CLOSE);
-                    Assert.True(SerialStandIn.waitFor(() => rts() == "0", 3000), SerialStandIn.signals());
+                    Assert.True(TestDatabase.waitFor(() => rts() == "0", 3000), SerialStandIn.signals());
                     int changes = SerialStandIn.signals().Length;
                     _tc.openRelay();
                     Thread.Sleep(600);
@@ -357,7 +347,7 @@ namespace MIVENIX.Tests
 
                     send(CheckAccesCommand.Command.RELAYS_ACTIVE);
                     _tc.openRelay(); // normal again: opened, then closed after openRelayDelay_ms
-                    Assert.True(SerialStandIn.waitFor(() => SerialStandIn.signals().Substring(changes).Contains("RTS=1") && rts() == "0", 3000),
+                    Assert.True(TestDatabase.waitFor(() => SerialStandIn.signals().Substring(changes).Contains("RTS=1") && rts() == "0", 3000),
                         SerialStandIn.signals());
 
                     Assert.Equal(TreatCommandAction.stopServer, send(CheckAccesCommand.Command.STOP_SERVER));

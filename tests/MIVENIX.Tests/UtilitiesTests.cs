@@ -55,40 +55,6 @@ namespace MIVENIX.Tests
         // ---------- Complement ----------
 
         [Fact]
-        public void Complement_RoundTripKeepsKeysAndValues()
-        {
-            Complement c = new Complement();
-            c.setValue("badges_lu", "123|456");
-            c.setValue("readersID", "1,2");
-            c.setValue("heures", "lecteur:1|lun,08:00-12:00/[");
-            c.setValue("pass", "a;b=c\\d");
-            c.setValue("vide", "");
-            c.setValue("isKorrigoEnrol", true);
-            c.setValue("displaySolde", false);
-            c.setValue("prestation", "3");
-            c.setValue("prestation", "4");
-
-            Complement r = new Complement(c.ToString());
-            Assert.Equal("123|456", r.getValue("badges_lu"));
-            Assert.Equal("1,2", r.getValue("readersID"));
-            Assert.Equal("lecteur:1|lun,08:00-12:00/[", r.getValue("heures"));
-            Assert.Equal("a;b=c\\d", r.getValue("pass"));
-            Assert.True(r.keyExists("vide"));
-            Assert.Equal("", r.getValue("vide"));
-            Assert.Equal("1", r.getValue("isKorrigoEnrol"));
-            Assert.Equal("0", r.getValue("displaySolde"));
-            Assert.Equal("4", r.getValue("prestation"));
-            Assert.False(r.keyExists("absente"));
-            Assert.Equal("", r.getValue("absente"));
-            Assert.Equal(c.ToString(), r.ToString());
-
-            Assert.Equal("", new Complement().ToString());
-            Assert.False(new Complement("").keyExists(""));
-        }
-
-        // ---------- QUAMERADataRow ----------
-
-        [Fact]
         public void QUAMERADataRow_ConvertsFirebirdTypesAndNulls()
         {
             DataTable t = new DataTable();

@@ -6,7 +6,7 @@ namespace MIVENIX
     public class PrinterDriver
     {
         public int comNumber;
-        public int serialBaudRate = 9600;
+        public int serialBaudRate;
         public string[] mask;
         public string[] maskRecu;
     }

@@ -101,10 +101,10 @@ namespace TouchPanel
             _labels.display(d);
 
             timerRetourAttente.Enabled = false;
-            if (d.messageType == DisplayClass.MessageType.checkAccesResultOK || d.messageType == DisplayClass.MessageType.checkAccesResultError)
+            if ((d.messageType == DisplayClass.MessageType.checkAccesResultOK || d.messageType == DisplayClass.MessageType.checkAccesResultError)
+                && TouchPanelCongig.config.displayMsgAccesDelay_ms > 0)
             {
-                int delai_ms = TouchPanelCongig.config.displayMsgAccesDelay_ms;
-                timerRetourAttente.Interval = delai_ms > 0 ? delai_ms : 3000;
+                timerRetourAttente.Interval = TouchPanelCongig.config.displayMsgAccesDelay_ms;
                 timerRetourAttente.Enabled = true;
             }
             if (!this.Visible)

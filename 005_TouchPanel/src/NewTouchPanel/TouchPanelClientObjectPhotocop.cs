@@ -3,6 +3,7 @@ using System.Net.Sockets;
 
 using QUAMERA;
 using MIVENIX;
+using MIVENIX.Status;
 
 using TouchPanel;
 using DalraNor;

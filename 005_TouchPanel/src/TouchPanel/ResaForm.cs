@@ -99,8 +99,6 @@ namespace TouchPanel
             panelJours.Controls.Clear();
             DateTime maintenant = ServeurDateTime.getDateTime();
             int nJours = TouchPanelCongig.config.resaNJours;
-            if (nJours <= 0)
-                nJours = 14;
             Resa_jours_list joursList = TouchPanelCongig.config.resaJoursList();
             bool avecJoursList = joursList != null && joursList.list.Count > 0;
 
@@ -152,8 +150,6 @@ namespace TouchPanel
 
         private void buttonValider_Click(object sender, EventArgs e)
         {
-            if (_resaInfos == null)
-                return;
             listBoxResultats.Items.Clear();
             DateTime maintenant = ServeurDateTime.getDateTime();
             ArrayList modifiees = new ArrayList();

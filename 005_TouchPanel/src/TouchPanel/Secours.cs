@@ -198,10 +198,6 @@ namespace TouchPanel
                     string line;
                     while ((line = sr.ReadLine()) != null)
                     {
-                        if (line.Length < 3 || line[2] != ':')
-                        {
-                            continue;
-                        }
                         try
                         {
                             _passages.Add(fromLine(line));

@@ -245,12 +245,10 @@ namespace TouchPanel
                 using (StreamReader sr = new StreamReader(TouchPanelCongig.XMLFilename))
                 {
                     String line;
-                    System.Text.StringBuilder text = new System.Text.StringBuilder();
                     while ((line = sr.ReadLine()) != null)
                     {
-                        text.Append(line + "\r\n");
+                        textBoxXMLFile.Text = textBoxXMLFile.Text + line + "\r\n";
                     }
-                    textBoxXMLFile.Text = text.ToString();
                 }
             }
             catch

@@ -70,7 +70,6 @@ namespace TouchPanel
             string result = "RESULT" + _separator + _serialCommandNum.ToString()
                 + _separator + ((int)ca.codeRetour).ToString()
                 + _separator + codeAccesStr.toString(ca.codeRetour) + "\r";
-            open();
             _serialPort.Write(result);
         }
 

@@ -248,7 +248,7 @@ namespace MIVENIX
 
                     // récupération du nombre de badges d'oubli utilisés
                     if (this.getDataConnection().SelectInt("select NPASSAGE from BADGE_OUBLI_INDIVIDU " + badgeOubli_SQLWhere(individu)) > t_BadgeoubliN)
-                        throw new AccesException(codeAcces.Refus_Autorisation, "Vous avez atteint votre quota de 'Badge oublié'");
+                        throw new AccesException(codeAcces.NBadgeOubli, "Vous avez atteint votre quota de 'Badge oublié'");
                 }
             }
 

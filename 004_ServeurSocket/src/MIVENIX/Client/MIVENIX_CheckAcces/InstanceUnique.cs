@@ -40,16 +40,7 @@ namespace QUAMERA
 
         public void Dispose()
         {
-            if (_lockFile != null)
-            {
-                try
-                {
-                    _lockFile.Unlock(0, 1);
-                }
-                catch { }
-                _lockFile.Dispose();
-                _lockFile = null;
-            }
+            if (_lockFile != null) _lockFile.Dispose();
         }
     }
 }

@@ -10,8 +10,6 @@ namespace TouchPanel
     /// </summary>
     public class ServeurSocketForm : Form
     {
-        private const int maxLignes = 1000;
-
         private TextBox textBoxLog;
         private Timer timerRestart;
         private ServeurCheckAcces _serveur;
@@ -55,7 +53,6 @@ namespace TouchPanel
                 try { BeginInvoke(new EventMessage(displayLine), line); } catch { }
                 return;
             }
-            if (textBoxLog.Lines.Length > maxLignes) textBoxLog.Clear();
             textBoxLog.AppendText(line + Environment.NewLine);
         }
 

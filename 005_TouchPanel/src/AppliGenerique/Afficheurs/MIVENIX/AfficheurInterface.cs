@@ -5,9 +5,5 @@ namespace MIVENIX
     /// </summary>
     public interface AfficheurInterface
     {
-        bool start();
-        void stop();
-        void sendLignes(string[] lines);
-        void efface();
     }
 }

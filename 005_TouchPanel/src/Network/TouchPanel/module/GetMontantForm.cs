@@ -23,8 +23,6 @@ namespace TouchPanel
         {
             using (GetMontantForm f = new GetMontantForm())
             {
-                if (v_montant != 0)
-                    f.textBoxMontant.Text = v_montant.ToString("0.##", CultureInfo.InvariantCulture).Replace('.', ',');
                 DialogResult res = f.ShowDialog();
                 if (res == DialogResult.OK)
                     v_montant = f._montant;
