@@ -11,7 +11,7 @@
 -- amounts NUMERIC(15,2) (decimal), "float" columns FLOAT, dates DATE, times of day TIMESTAMP on
 -- 1899-12-30 (the code writes '12-30-1899 HH:mm:ss' and compares with cast(x as time)).
 -- Ids come from the generators named after their table (DataConnectionMIVENIX.getID runs
--- gen_id(<table>,1)); no triggers.
+-- gen_id(<table>,1)); one trigger, PASSAGE_PORTE_MONNAIE, keeps the wallets' consumption (end of file).
 -- Left out on purpose: BADGE.NUM_CRP / LU_CRP (their presence switches BadgeTable to the encrypted
 -- badge table).
 
@@ -772,6 +772,18 @@ BEGIN
         INTO :AIDES
     DO
         SUSPEND;
+END^
+
+-- ---------------------------------------------------------------- wallets' consumption
+-- as passages are written, changed or deleted: CONSOMME of each wallet is the sum of MONTANT of its accepted
+-- passages (REFUS = 0), REPAS_CONSOMMES their number (PorteMonnaiesIndiv reads both)
+CREATE TRIGGER PASSAGE_PORTE_MONNAIE FOR PASSAGE AFTER INSERT OR UPDATE OR DELETE
+AS
+BEGIN
+    UPDATE PORTE_MONNAIE pm
+    SET CONSOMME = (SELECT COALESCE(SUM(p.MONTANT), 0) FROM PASSAGE p WHERE p.PORTE_MONNAIE = pm.ID AND p.REFUS = 0),
+        REPAS_CONSOMMES = (SELECT COUNT(*) FROM PASSAGE p WHERE p.PORTE_MONNAIE = pm.ID AND p.REFUS = 0)
+    WHERE pm.ID = NEW.PORTE_MONNAIE OR pm.ID = OLD.PORTE_MONNAIE;
 END^
 
 SET TERM ; ^

@@ -320,20 +320,25 @@ namespace MIVENIX.Tests
         }
 
         [Fact]
-        public void Finance_DebtorTicketWalletRefused_PrepaidForfaitAllowedUntilItsEndOfRights()
+        public void Finance_TicketWalletDebitedUntilDebtor_PrepaidForfaitAllowedUntilItsEndOfRights()
         {
             using (Site s = new Site())
             {
-                string debtor = s.Individu(101, 1, 2m);
+                string debtor = s.Individu(101, 1, 8m);
                 s.Regime(2, "Forfait", forfaitTicket: 1);
                 string paid = s.Individu(102, 2, 0m);
                 long paidForfait = s.Wallet(102, 1, 90m);
                 string unpaid = s.Individu(103, 2, 0m);
                 s.Wallet(103, 1, 0m);
 
+                // room for two meals of 3.50: the wallet is debited by each paid passage
+                Assert.Equal(codeAcces.Passage_Autorise, s.Check(debtor, Self).codeRetour);
                 CheckAccesInfos r = s.Check(debtor, Self);
+                Assert.Equal(codeAcces.Passage_Autorise, r.codeRetour);
+                Assert.Equal(1m, r.soldeService);
+                r = s.Check(debtor, Self);
                 Assert.Equal(codeAcces.Droits_Epuises, r.codeRetour);
-                assertPassage(s.Passages(101)[0], codeAcces.Droits_Epuises, 0m);
+                assertPassage(s.Passages(101)[2], codeAcces.Droits_Epuises, 0m);
 
                 r = s.Check(paid, Self);
                 Assert.Equal(codeAcces.Passage_Autorise, r.codeRetour);
