@@ -116,10 +116,7 @@ namespace TouchPanel
                 + "  le code du badge de configuration). 'Enregistrer' sauvegarde et redémarre le programme." + nl
                 + "  L'onglet 'Fichier' modifie directement le fichier de configuration (administrateurs)." + nl
                 + "Onglet Autres : mises à jour, fichiers, photos, journal." + nl
-                + "Onglet Test : test du matériel, redémarrage du serveur." + nl
-                + nl
-                + "Badges de configuration : " + c.badgeConfig + nl
-                + "Badges forcer refus : " + c.badgeForcerRefus + nl;
+                + "Onglet Test : test du matériel, redémarrage du serveur." + nl;
         }
     }
 }
