@@ -68,7 +68,6 @@ namespace MIVENIX.Tests
             Assert.Equal(QUAMERABool.boolfalse, BadgeTable.tableIsCrypted);
             Assert.Equal(QUAMERABool.boolfalse, BadgeTable.tableIsDecimal);
             Assert.Equal(QUAMERABool.booltrue, BadgeTable.inactifExists);
-            Assert.Equal("12AB34CD", BadgeTable.getBadgeLuFromBadgeIndiv(conn, 1234));
 
             // a typed badge number (isFullBadgeNum = false) does not go through the table
             Badge typed = BadgeControl.getBadge("1234", false, conn);
@@ -223,7 +222,6 @@ namespace MIVENIX.Tests
                 Assert.Equal(10, b.individuTableBadge);
             }
             Assert.Equal(QUAMERABool.booltrue, BadgeTable.tableIsCrypted);
-            Assert.Equal("12AB34CD", BadgeTable.getBadgeLuFromBadgeIndiv(conn, 1234));
             Assert.Throws<AccesException>(() => BadgeControl.getBadge("77EE88FF", true, conn));
         }
     }

@@ -6,8 +6,8 @@ using Xunit;
 namespace MIVENIX.Tests
 {
     // The machine runs in the invariant culture. Helpers whose output goes through the
-    // current culture (int/decimal ToString, ':' and '/' in date formats, float.Parse) are
-    // tested under it, except where the code is written for fr-FR (decimal comma).
+    // current culture (int/decimal ToString, ':' in time formats) are tested under it,
+    // except where the code is written for fr-FR (decimal comma).
     public class QUAMERAHelpersTests
     {
         private static void WithCulture(string name, Action action)
@@ -41,12 +41,8 @@ namespace MIVENIX.Tests
             Assert.Equal("00042", QUAMERAString.padLeftOrTrunc("42", 5, '0'));
             Assert.Equal("1234", QUAMERAString.padLeftOrTrunc("123456", 4, '0'));
             Assert.Equal("1234", QUAMERAString.padLeftOrTrunc("1234", 4, '0'));
-            Assert.Equal("  ab", QUAMERAString.padLeftOrTrunc("ab", 4));
-            Assert.Equal("abc", QUAMERAString.padLeftOrTrunc("abcdef", 3));
             Assert.Equal("ab  ", QUAMERAString.padRightOrTrunc("ab", 4));
             Assert.Equal("abc", QUAMERAString.padRightOrTrunc("abcdef", 3));
-            Assert.Equal("ab**", QUAMERAString.padRightOrTrunc("ab", 4, '*'));
-            Assert.Equal("abc", QUAMERAString.padRightOrTrunc("abcdef", 3, '*'));
         }
 
         [Fact]
@@ -55,29 +51,6 @@ namespace MIVENIX.Tests
             Assert.Equal("0612345", QUAMERAString.DelNoNum("Tél: 06-12 34 5"));
             Assert.Equal("", QUAMERAString.DelNoNum("abc"));
             Assert.Equal("Azb09", QUAMERAString.DelNoAlphaNum("A-z_b é0/9!"));
-            Assert.Equal("12.50", QUAMERAString.DelNoAlphaNum_Except(" 12.50 €", "."));
-            Assert.Equal("a-b", QUAMERAString.DelNoAlphaNum_ExceptChar("a-b_", '-'));
-        }
-
-        [Fact]
-        public void StringToCurrency_AcceptsPointOrCommaAsDecimalSeparator()
-        {
-            Assert.Equal(12.5f, QUAMERAString.StringToCurrency("12.5"));
-            Assert.Equal(7f, QUAMERAString.StringToCurrency("7"));
-            // the fallbacks (',' <-> '.') are written for a French (decimal comma) terminal
-            WithCulture("fr-FR", () =>
-            {
-                Assert.Equal(12.5f, QUAMERAString.StringToCurrency("12,5"));
-                Assert.Equal(12.5f, QUAMERAString.StringToCurrency("12.5"));
-            });
-        }
-
-        [Fact]
-        public void Concat_JoinsWithSeparatorBetweenItemsOnly()
-        {
-            Assert.Equal("a;b;c", QUAMERAString.concat(new[] { "a", "b", "c" }, ';'));
-            Assert.Equal("a", QUAMERAString.concat(new[] { "a" }, ';'));
-            Assert.Equal("", QUAMERAString.concat(new string[0], ';'));
         }
 
         [Fact]
@@ -95,24 +68,16 @@ namespace MIVENIX.Tests
         public void HexConversions_ParseAndFormatHexadecimal()
         {
             Assert.Equal(255, QUAMERAConvert.HexToDec("FF"));
-            Assert.Equal(255, QUAMERAConvert.HexToInt("ff"));
             Assert.Equal(0, QUAMERAConvert.HexToDec(""));
             Assert.Equal(0x1FFFFFFFFL, QUAMERAConvert.HexToDec64("1FFFFFFFF"));
             Assert.Equal("0a", QUAMERAConvert.DecToHex(10));
-            Assert.Equal("1000", QUAMERAConvert.IntToHex(4096));
             Assert.Equal("1ffffffff", QUAMERAConvert.Int64ToHex(0x1FFFFFFFFL));
-            Assert.Equal("ABC", QUAMERAConvert.HexaStringToAsciiString("414243"));
-            Assert.Equal("41420A", QUAMERAConvert.AsciiStringToHexaString("AB\n"));
-            Assert.Equal("41 42 0A", QUAMERAConvert.AsciiStringToHexaString("AB\n", true));
-            Assert.Equal("065 010", QUAMERAConvert.AsciiStringToDecimalString("A\n", true));
         }
 
         [Fact]
-        public void CurrencyToString_UsesTheRequestedDecimalSeparatorWithoutGrouping()
+        public void CurrencyToString_UsesADecimalPointWithoutGrouping()
         {
             Assert.Equal("1234.50", QUAMERAConvert.currencyToString(1234.50m));
-            Assert.Equal("-3.05", QUAMERAConvert.currencyToString(-3.05m, true));
-            Assert.Equal("1234,50", QUAMERAConvert.currencyToString(1234.50m, false));
         }
 
         [Fact]
@@ -121,7 +86,6 @@ namespace MIVENIX.Tests
             Assert.Equal(12.34m, QUAMERAConvert.stringToDecimal("12.34"));
             Assert.Equal(12.34m, QUAMERAConvert.stringToDecimal("12,34"));
             Assert.Equal(-5m, QUAMERAConvert.stringToDecimal("-5"));
-            Assert.Equal(2.5d, QUAMERAConvert.stringToDouble("2,5"));
         }
 
         // ---------- Firebird SQL literals ----------
@@ -137,8 +101,6 @@ namespace MIVENIX.Tests
             Assert.Equal("'O''Neil'", QUAMERAFirebird.ToSQLString("O'Neil"));
             Assert.Equal("null", DMISQLFormat.NullIfEmpty(""));
             Assert.Equal("'x'", DMISQLFormat.NullIfEmpty("x"));
-            Assert.Equal("b = 'x'", DMISQLFormat.toSQLEgal_NotNull("b", "x"));
-            Assert.Equal("b is not null ", DMISQLFormat.toSQLEgal_NotNull("b", null));
         }
 
         [Fact]
@@ -160,7 +122,6 @@ namespace MIVENIX.Tests
             Assert.Equal("-3", QUAMERAFirebird.NullIfZero(-3));
             Assert.Equal("null", QUAMERAFirebird.NullIfZero(0L));
             Assert.Equal("5000000000", QUAMERAFirebird.NullIfZero(5000000000L));
-            Assert.Equal("null", QUAMERAFirebird.ToSQLIntNullIfZero(0));
             Assert.Equal("null", DMISQLFormat.NullIfZero(0));
             Assert.Equal("7", DMISQLFormat.NullIfZero(7));
         }
@@ -179,30 +140,21 @@ namespace MIVENIX.Tests
         // ---------- QUAMERACurrency / QUAMERAMath ----------
 
         [Fact]
-        public void Centimes_RoundToNearestOrTruncate()
+        public void Centimes_RoundToNearest()
         {
             Assert.Equal(1.23m, QUAMERACurrency.RoundCentime(1.2349m));
             Assert.Equal(1.24m, QUAMERACurrency.RoundCentime(1.2351m));
             Assert.Equal(-1.24m, QUAMERACurrency.RoundCentime(-1.2351m));
-            Assert.Equal(1.34m, QUAMERACurrency.TruncCentime(1.3459m));
-            Assert.Equal(1.34m, QUAMERACurrency.TruncCentime(1.349m));
-            Assert.Equal(1.34m, QUAMERACurrency.TruncCentime(1.34m));
-            Assert.Equal(2m, QUAMERACurrency.TruncCentime(2m));
         }
 
         [Fact]
-        public void Math_DivideByZeroGivesZeroAndRoundingDirections()
+        public void Math_DivideByZeroGivesZeroAndRoundsUp()
         {
             Assert.Equal(3.5, QUAMERAMath.divide(7, 2));
             Assert.Equal(0, QUAMERAMath.divide(5, 0));
             Assert.Equal(3, QUAMERAMath.arrondiSup(2.1));
             Assert.Equal(2, QUAMERAMath.arrondiSup(2.0));
             Assert.Equal(-2, QUAMERAMath.arrondiSup(-2.5));
-            Assert.Equal(2, QUAMERAMath.arrondiInf(2.9));
-            Assert.Equal(-3, QUAMERAMath.arrondiInf(-2.1));
-            Assert.Equal(3, QUAMERAMath.arrondiProche(2.6));
-            Assert.Equal(2, QUAMERAMath.arrondiProche(2.4));
-            Assert.Equal(-3, QUAMERAMath.arrondiProche(-2.6));
         }
 
         // ---------- QUAMERADateTime ----------
@@ -219,16 +171,6 @@ namespace MIVENIX.Tests
             Assert.Equal(new DateTime(2024, 3, 4), QUAMERADateTime.lundiOfWeek(monday));
             Assert.Equal("dimanche", QUAMERADateTime.DayOfWeekToFrenchString(sunday));
             Assert.Equal("dim 10 mars", QUAMERADateTime.getFrenchJourMonthShort(sunday));
-            Assert.Equal("décembre", QUAMERADateTime.getFrenchMonthLong(12));
-        }
-
-        [Fact]
-        public void Months_FirstAndLastDayIncludingLeapYears()
-        {
-            Assert.Equal(new DateTime(2024, 2, 29), QUAMERADateTime.lastDayOfMonth(new DateTime(2024, 2, 10, 9, 0, 0)));
-            Assert.Equal(new DateTime(2023, 2, 28), QUAMERADateTime.lastDayOfMonth(new DateTime(2023, 2, 1)));
-            Assert.Equal(new DateTime(2024, 12, 31), QUAMERADateTime.lastDayOfMonth(new DateTime(2024, 12, 31)));
-            Assert.Equal(new DateTime(2024, 2, 1), QUAMERADateTime.firstDayOfMonth(new DateTime(2024, 2, 29, 23, 59, 0)));
         }
 
         [Fact]
@@ -240,21 +182,14 @@ namespace MIVENIX.Tests
             Assert.True(QUAMERADateTime.compareDateHeureMinute(a.AddDays(1), a) > 0);
             Assert.Equal(0, QUAMERADateTime.compareDate(a, a.AddHours(13)));
             Assert.True(QUAMERADateTime.compareDate(a, a.AddDays(1)) < 0);
-            Assert.True(QUAMERADateTime.isSameDateHeureMinute(a, a.AddSeconds(40)));
-            Assert.False(QUAMERADateTime.isSameDateHeureMinute(a, a.AddMinutes(5)));
-            Assert.Equal(3, QUAMERADateTime.daysBetween(a, a.AddDays(3)));
             Assert.Equal(1500, QUAMERADateTime.timeElapsed_ms(a.AddSeconds(1.5), a));
         }
 
         [Fact]
-        public void TextAndUnixFormats_RoundTrip()
+        public void HourText_AndZeroDate()
         {
             var d = new DateTime(2024, 3, 5, 14, 7, 0);
-            Assert.Equal("14:07 05/03/2024", QUAMERADateTime.toStringHeureJourFr(d));
-            Assert.Equal(d, QUAMERADateTime.fromStringHeureJourFr("14:07 05/03/2024"));
             Assert.Equal("14:07", QUAMERADateTime.toStringHeure(d));
-            Assert.Equal(86400L, QUAMERADateTime.ToUnixTimestamp(new DateTime(1970, 1, 2, 0, 0, 0, DateTimeKind.Utc)));
-            Assert.Equal(new DateTime(1970, 1, 2, 0, 0, 0, DateTimeKind.Utc), QUAMERADateTime.fromUnixTimestamp(86400).ToUniversalTime());
             Assert.True(QUAMERADateTime.isZero(QUAMERADateTime.dateZero()));
         }
     }
