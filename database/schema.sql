@@ -776,7 +776,10 @@ END^
 
 -- ---------------------------------------------------------------- wallets' consumption
 -- as passages are written, changed or deleted: CONSOMME of each wallet is the sum of MONTANT of its accepted
--- passages (REFUS = 0), REPAS_CONSOMMES their number (PorteMonnaiesIndiv reads both)
+-- passages (REFUS = 0), REPAS_CONSOMMES their number (PorteMonnaiesIndiv reads both); the index keeps the sums
+-- to the wallet's own passages rather than a scan of every passage at each badge read
+CREATE INDEX PASSAGE_PORTE_MONNAIE_IDX ON PASSAGE (PORTE_MONNAIE)^
+
 CREATE TRIGGER PASSAGE_PORTE_MONNAIE FOR PASSAGE AFTER INSERT OR UPDATE OR DELETE
 AS
 BEGIN
