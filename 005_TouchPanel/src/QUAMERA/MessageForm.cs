@@ -24,7 +24,7 @@ namespace QUAMERA
             if (main != null && main.InvokeRequired)
                 return (DialogResult)main.Invoke(new Func<DialogResult>(() => showMessage(msg, delay_ms, backColor, buttons)));
 
-            Form previous = Form.ActiveForm;
+            Form previous = Form.ActiveForm != null ? Form.ActiveForm : main; // sous Mono sans gestionnaire de fenêtres, aucune fenêtre n'est active
             using (Form form = new Form())
             {
                 form.Text = "";

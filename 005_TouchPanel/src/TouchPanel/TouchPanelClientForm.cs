@@ -422,6 +422,19 @@ namespace TouchPanel
                 _badgeClavier += c;
         }
 
+        /// <summary>
+        /// un bouton cliqué garde le focus : l'Entrée qui termine un badge clavier en cours le cliquerait
+        /// </summary>
+        protected override bool ProcessDialogKey(Keys keyData)
+        {
+            if (keyData == Keys.Enter && _badgeClavier != "")
+            {
+                TouchPanelClientForm_KeyPress(this, new KeyPressEventArgs('\r'));
+                return true;
+            }
+            return base.ProcessDialogKey(keyData);
+        }
+
         #endregion
     }
 }

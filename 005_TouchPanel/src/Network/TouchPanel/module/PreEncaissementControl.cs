@@ -102,6 +102,7 @@ namespace TouchPanel
             }
             // attend le retour utilisateur (trooooop long)
             endIndividu(null);
+            this.ParentForm.Focus(); // sous Mono sans gestionnaire de fenêtres, le bouton caché garderait le focus clavier (lecteur de badge)
         }
 
 
