@@ -100,6 +100,8 @@ namespace MIVENIX.Tests
             File.WriteAllText(Path.Combine(folder, "config.xml"), "<TouchPanelCongig><serverIP>127.0.0.1</serverIP><serverPort>" + Port
                 + "</serverPort><readerID>1</readerID><displayMsgAccesDelay_ms>1000</displayMsgAccesDelay_ms>" + settings + "</TouchPanelCongig>");
 
+            System.Windows.Forms.Application.DoEvents(); // the windows of this process's tests, closed before, leave the screen
+            Assert.True(gone("^TouchPanel$"), "a panel window is still shown");
             int port = SocketsParam.serverPort;
             ServeurConfig.createFromXMLFile(true);
             SocketsParam.serverPort = Port;
