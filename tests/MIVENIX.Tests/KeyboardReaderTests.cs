@@ -39,27 +39,23 @@ namespace MIVENIX.Tests
             }
         }
 
+        /// <summary>the shown windows whose text matches the pattern, one id a line</summary>
+        private static string shown(string pattern)
+        {
+            return xdotool("search --onlyvisible --name \"" + pattern + "\"");
+        }
+
         /// <summary>the first shown window whose text matches the pattern, within 20 s; null if none</summary>
         private static string window(string pattern)
         {
-            DateTime end = DateTime.Now.AddSeconds(20);
-            do
-            {
-                string found = xdotool("search --onlyvisible --name \"" + pattern + "\"");
-                if (found != "")
-                    return found.Split('\n')[0];
-                Thread.Sleep(200);
-            }
-            while (DateTime.Now < end);
-            return null;
+            string found = "";
+            TestDatabase.waitFor(() => (found = shown(pattern)) != "", 20000);
+            return found == "" ? null : found.Split('\n')[0];
         }
 
         private static bool gone(string pattern)
         {
-            DateTime end = DateTime.Now.AddSeconds(20);
-            while (xdotool("search --onlyvisible --name \"" + pattern + "\"") != "" && DateTime.Now < end)
-                Thread.Sleep(200);
-            return xdotool("search --onlyvisible --name \"" + pattern + "\"") == "";
+            return TestDatabase.waitFor(() => shown(pattern) == "", 20000);
         }
 
         private static void click(string pattern)
@@ -87,11 +83,7 @@ namespace MIVENIX.Tests
         /// </summary>
         private void withPanel(string settings, Action test)
         {
-            DataConnectionMIVENIX conn = _db.Connect();
-            if (conn.SelectInt("select count(*) from INDIVIDU where ID = 101") == 0)
-                foreach (string sql in TestDatabase.ReadScript("exemple.sql"))
-                    conn.Exec(sql);
-
+            _db.ConnectToExampleSite();
             string build = AppDomain.CurrentDomain.BaseDirectory.Replace(Path.Combine("tests", "MIVENIX.Tests"), "005_TouchPanel");
             string folder = Path.Combine(_db.Folder, "panel");
             Directory.CreateDirectory(folder);

@@ -35,10 +35,7 @@ namespace MIVENIX.Tests
         /// </summary>
         private void withKiosk(string configXml, string photocopieIni, string[] sql, Action<TouchPanelClientObject, TouchPanelClientForm> test)
         {
-            _conn = _db.Connect();
-            if (_conn.SelectInt("select count(*) from INDIVIDU where ID = 101") == 0)
-                foreach (string s in TestDatabase.ReadScript("exemple.sql"))
-                    _conn.Exec(s);
+            _conn = _db.ConnectToExampleSite();
             foreach (string s in sql)
                 _conn.Exec(s);
             _conn.Exec("delete from PASSAGE");

@@ -137,10 +137,7 @@ namespace MIVENIX.Tests
 
         public SerialDevicesTests(TestDatabase db)
         {
-            _conn = db.Connect();
-            if (_conn.SelectInt("select count(*) from INDIVIDU where ID = 101") == 0)
-                foreach (string sql in TestDatabase.ReadScript("exemple.sql"))
-                    _conn.Exec(sql);
+            _conn = db.ConnectToExampleSite();
         }
 
         /// <summary>

@@ -80,6 +80,18 @@ namespace MIVENIX.Tests
             return new DataConnectionMIVENIX();
         }
 
+        /// <summary>
+        /// connection as Connect(), the example site of database/exemple.sql loaded once
+        /// </summary>
+        public DataConnectionMIVENIX ConnectToExampleSite()
+        {
+            DataConnectionMIVENIX conn = Connect();
+            if (conn.SelectInt("select count(*) from INDIVIDU where ID = 101") == 0)
+                foreach (string sql in ReadScript("exemple.sql"))
+                    conn.Exec(sql);
+            return conn;
+        }
+
         public DataConnectionMIVENIXAndPhoto ConnectWithPhoto()
         {
             return new DataConnectionMIVENIXAndPhoto();

@@ -36,10 +36,7 @@ namespace MIVENIX.Tests
         /// </summary>
         private void withPanel(Action<TouchPanelCongig> configure, Action<TouchPanelClientObject, BlockingCollection<CheckAccesInfos>> test)
         {
-            _conn = _db.Connect();
-            if (_conn.SelectInt("select count(*) from INDIVIDU where ID = 101") == 0)
-                foreach (string sql in TestDatabase.ReadScript("exemple.sql"))
-                    _conn.Exec(sql);
+            _conn = _db.ConnectToExampleSite();
             _conn.Exec("delete from PASSAGE");
 
             string configXml = QUAMERAFileNameFunctions.AddToApplicationPath("config.xml");

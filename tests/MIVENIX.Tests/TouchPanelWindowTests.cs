@@ -36,10 +36,7 @@ namespace MIVENIX.Tests
         /// </summary>
         private void withWindow(Action<TouchPanelCongig> configure, Action<ServeurCheckAcces> test)
         {
-            _conn = _db.Connect();
-            if (_conn.SelectInt("select count(*) from INDIVIDU where ID = 101") == 0)
-                foreach (string sql in TestDatabase.ReadScript("exemple.sql"))
-                    _conn.Exec(sql);
+            _conn = _db.ConnectToExampleSite();
             _conn.Exec("delete from PASSAGE");
             _conn.Exec("update PORTE_MONNAIE set PAYE = 20 where INDIVIDU = 101");
 
