@@ -479,7 +479,7 @@ namespace QUAMERA
         }
         public static long ToUnixTimestamp(DateTime d)
         {
-            return (long)(d - new DateTime(1970, 1, 1, 0, 0, 0)).
+            return (long)(d.ToUniversalTime() - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).
             TotalSeconds;
         }
 
