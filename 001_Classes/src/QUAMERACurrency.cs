@@ -22,7 +22,7 @@ namespace QUAMERA
         /// <returns></returns>
         public static decimal TruncCentime(decimal val)
         {
-            return Math.Round((val * 100) - 0.499M) / 100;
+            return Math.Truncate(val * 100) / 100;
         }
     }
 

@@ -112,7 +112,7 @@ namespace MIVENIX
 
         static decimal TruncCentime(decimal val)
         {
-            return Math.Round((val * 100) - 0.499M) / 100;
+            return Math.Truncate(val * 100) / 100;
         }
 
         public decimal RoundCurrency(decimal val)
