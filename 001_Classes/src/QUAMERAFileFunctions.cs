@@ -101,7 +101,7 @@ namespace QUAMERA
             {
                 try
                 {
-                    string newFilePath = f.Substring(dirFrom.Length + 1, f.Length - dirFrom.Length - 1);
+                    string newFilePath = f.Substring(dirFrom.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar).Length + 1);
                     newFilePath = QUAMERAFileNameFunctions.Concat(DirTo, newFilePath);
                     copy(f, newFilePath);
                     res++;
@@ -190,7 +190,7 @@ namespace QUAMERA
                 {
                     line = QUAMERAString.RemoveGuillemets(line);
                     string[] linevals = line.Split(separator);
-                    if (linevals.Length < 2)
+                    if (linevals.Length < 2 && line.IndexOf(',') >= 0)
                     {
                         separator = ',';
                         linevals = line.Split(separator);
