@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 
 namespace QUAMERA
@@ -300,7 +301,7 @@ namespace QUAMERA
             {
                 try
                 {
-                    valFloat = float.Parse(val);
+                    valFloat = float.Parse(val, NumberStyles.Float);
                 }
                 catch
                 {
