@@ -308,7 +308,7 @@ namespace MIVENIX
                 Badge = ident;
                 if (CheckAccesGeneralParams.generalParams.badgeTempoActif)
                     LoadIndiv(dataConnection, 
-                              getSQLClause(withMessage, throxExceptionOnNotarif) + " where (i.badge=" + long.Parse(Badge).ToString() + " and (i.badge_tempo_actif = 0 or i.badge_tempo_actif is null)) or (i.badge_tempo_actif = 1 and i.badge_tempo = " + long.Parse(Badge).ToString() + ")", true);
+                              getSQLClause(withMessage, true) + " where (i.badge=" + long.Parse(Badge).ToString() + " and (i.badge_tempo_actif = 0 or i.badge_tempo_actif is null)) or (i.badge_tempo_actif = 1 and i.badge_tempo = " + long.Parse(Badge).ToString() + ")", throxExceptionOnNotarif);
                 else
                     LoadIndiv(dataConnection, getSQLClause(withMessage, true) + " where i.badge=" + long.Parse(Badge).ToString(), throxExceptionOnNotarif);
 
