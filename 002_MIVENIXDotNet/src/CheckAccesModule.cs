@@ -467,7 +467,7 @@ namespace MIVENIX
 							{
 								sousService = 1;
 							}
-							SoldeService ss = iis.soldeService( Service.C_Acces , sousService);
+							SoldeService ss = iis.soldeService( Service.C_Restauration , sousService);
 							if( ss != null )
 							{
 								retour.soldeService = ss.solde;

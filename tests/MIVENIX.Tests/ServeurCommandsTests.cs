@@ -403,6 +403,7 @@ namespace MIVENIX.Tests
                 ResaDeletedInfos deleted = s.Client.deleteNextResa(101, 4);
                 Assert.Equal(ResaDeletedInfos.Result.OK, deleted.result);
                 Assert.Equal(tomorrow, deleted.date_repas_resa);
+                Assert.Equal(20m, deleted.soldeService); // the restaurant wallet, without the deleted reservation
                 Assert.Equal(0, s.Conn.SelectInt("select count(*) from PASSAGE where DATE_REPAS_RESA is not null"));
                 Assert.Equal(ResaDeletedInfos.Result.resa_not_found, s.Client.deleteNextResa(101, 4).result);
             }
