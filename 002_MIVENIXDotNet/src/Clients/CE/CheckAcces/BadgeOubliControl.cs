@@ -162,7 +162,7 @@ namespace MIVENIX
 
             //Limite d'utilisation du badge oublie dans le mois => calculé à partir du mois ou du trim == on aurait pu mettre année aussi
             int t_BadgeoubliN = 0;
-            DataTable dt = _dataConnection.Select("select i.BADGE_OUBLI_N_MAX as max_Individu, r.BADGE_OUBLI_N_MAX as max_regime from INDIVIDU i join REGIME r on i.REGIME=r.ID where i.id=" + t_individu.ToString());
+            DataTable dt = _dataConnection.Select("select i.BADGE_OUBLI_N_MAX as max_Individu, r.BADGE_OUBLI_N_MAX as max_regime from INDIVIDU i left join REGIME r on i.REGIME=r.ID where i.id=" + t_individu.ToString());
             if (dt.Rows[0][0] != DBNull.Value)
             {
                 t_BadgeoubliN = (int)dt.Rows[0][0];
@@ -233,7 +233,7 @@ namespace MIVENIX
             int t_BadgeoubliN = 0;
             if (!this.noLimitTicket)
             {
-                DataTable dt = getDataConnection().Select("select i.BADGE_OUBLI_N_MAX as max_Individu, r.BADGE_OUBLI_N_MAX as max_regime  from INDIVIDU i join REGIME r on i.REGIME=r.ID where i.id=" + individu.ToString());
+                DataTable dt = getDataConnection().Select("select i.BADGE_OUBLI_N_MAX as max_Individu, r.BADGE_OUBLI_N_MAX as max_regime  from INDIVIDU i left join REGIME r on i.REGIME=r.ID where i.id=" + individu.ToString());
                 DataRow t_dataRow = null;
                 if (dt.Rows.Count > 0)
                 {
@@ -247,9 +247,11 @@ namespace MIVENIX
                         throw new AccesException(codeAcces.Refus_Autorisation, "Badge oublié non autorisé");
 
                     // récupération du nombre de badges d'oubli utilisés
-                    if (this.getDataConnection().SelectInt("select NPASSAGE from BADGE_OUBLI_INDIVIDU " + badgeOubli_SQLWhere(individu)) > t_BadgeoubliN)
+                    if (this.getDataConnection().SelectInt("select NPASSAGE from BADGE_OUBLI_INDIVIDU " + badgeOubli_SQLWhere(individu)) >= t_BadgeoubliN)
                         throw new AccesException(codeAcces.NBadgeOubli, "Vous avez atteint votre quota de 'Badge oublié'");
                 }
+                else
+                    throw new AccesException(codeAcces.Refus_Autorisation, "Badge oublié non autorisé");
             }
 
             string t_badgeLu = insertbadgeOubliPassage(individu);
