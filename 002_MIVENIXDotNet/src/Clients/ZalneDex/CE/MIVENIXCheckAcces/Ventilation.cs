@@ -62,13 +62,13 @@ namespace MIVENIX
         //SoldeForfait nouveau 
         public decimal getNewSoldeForfait()
         {
-            return SoldeForfait + VentilOnForfait + AidesOnForfait;
+            return SoldeForfait + VentilOnForfait;
         }
 
         //SoldeTicket nouveau
         public decimal getnewSoldeTicket()
         {
-            return Soldeticket + VentilOnTicket + AidesOnTicket;
+            return Soldeticket + VentilOnTicket;
         }
 
         //SoldeFrais nouveau
@@ -180,9 +180,9 @@ namespace MIVENIX
             {
                 if(DeductionForced - DejaDeduit > 0.00M && PayerExcedant && ResteBourseDeduit > 0.00M)
                 {
-                    if(ResteBourseDeduit > DeductionForced - TotalDeduit())//Il y à un excèdent
+                    if(ResteBourseDeduit > DeductionForced - DejaDeduit - TotalDeduit())//Il y à un excèdent
                     {
-                        t_toPay = DeductionForced - DejaDeduit - TotalDeduit();
+                        t_toPay = Math.Max(0.00M, DeductionForced - DejaDeduit - TotalDeduit());
                         ExcedentPayable = ResteBourseDeduit - t_toPay;
                     }
                     else//il n'y pas d'excédent
