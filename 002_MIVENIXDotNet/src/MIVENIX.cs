@@ -52,7 +52,7 @@ namespace MIVENIX
             // sortie : la ref du compte correspondant aux caractéristiques de l'individu, 0 si aucun compte trouvé
             bool found = false;
             DataRow[] dataRows = null;
-            TrimestrePos trimestrePos = TrimestrePos.Trimestre_courant;
+            TrimestrePos trimestrePos = TrimestrePos.Trimestre_nondefini;
             int statut = 0;
             int etablissement = 0;
 
@@ -264,7 +264,7 @@ namespace MIVENIX
 
                 try
                 {
-                    funcSelect(true);
+                    funcSelect(comptes.Columns.Contains("etablissement"));
                     if (!found)
                         funcSelect(false);
                 }
@@ -556,10 +556,12 @@ namespace MIVENIX
 
             if (useQuotientFamilialDateValidation)
             {
-                sql = "select qfi.quotient as QUOTIENT_FAMILIAL, qf.montant_ticket, qf.montant " +
+                sql = "select qfi.quotient as qfi, qfi.quotient as QFID_TICKET, qf.montant_ticket as qfimontant_ticket, qf.montant as qfimontant, " +
+                       " qf.montant_ticket as qftMONTANT_TICKET, qf.montant as qffMONTANT " +
                        " from QUOTIENT_FAMILIAL_INDIVIDU qfi " +
                        " join individu i on i.id = qfi.individu " 
-                       + " join QUOTIENT_FAMILIAL qf on qf.id = qfi.QUOTIENT " 
+                       + " join QUOTIENT_FAMILIAL qf on qf.id = qfi.QUOTIENT and qf.annee = (select anneecourante from parametres_generaux) " 
+                       + " where qfi.individu = " + _individu.ToString()
                        ;
 
            }
@@ -707,8 +709,9 @@ namespace MIVENIX
             {
                 int forfaitID = 0;
                 DataTable programs = getDataConnection().Select("select qfid_Forfait as qfid from GET_TRANCHE_OGILINDIVIDU(" + _individu.ToString() + ") ");
-                if (programs.Rows.Count > 0)
-                    forfaitID = QUAMERADataRow.getInt(programs.Rows[0], "qfid");
+                if (programs.Rows.Count == 0)
+                    return;
+                forfaitID = QUAMERADataRow.getInt(programs.Rows[0], "qfid");
 
                 QFIndiv = getDataConnection().SelectInt("select i.QUOTIENT_FAMILIAL from INDIVIDU i where i.id = " + _individu.ToString());
 
