@@ -338,6 +338,7 @@ namespace MIVENIX
                 DataMIVENIXLoader.LoadReader(getDataConnection(), _reader);
                 if (vLecteurID != 0)
                     _service = _reader.service;
+                badge = null;
                 //
                 if (_service == Service.C_Restauration)
                 {
@@ -376,6 +377,7 @@ namespace MIVENIX
                 //petit check
                 resaInfos = v_resa;
                 _lastCheck = DateTime.Now;
+                badge = null;
                 codeRetour = codeAcces.Non_traiter;
                 ErrorMsg = "";
 
@@ -1195,7 +1197,7 @@ namespace MIVENIX
             if (getDataConnectionPhoto() != null && _reader != null && _reader.display_photo)
                 individu.photoDate = DataMIVENIXLoader.havePhoto(getDataConnectionPhoto(), individu.ID);
             //vérification de la prsence de fonction dans p_coment
-            if (Badge.badgeTechniqueFromNomIndividu(individu.NomPrenom) != BadgeFonction.FB_PassageClient)
+            if (badge != null && Badge.badgeTechniqueFromNomIndividu(individu.NomPrenom) != BadgeFonction.FB_PassageClient)
             {
                 badge.Type = BadgeType.BadgeTechnique;
                 badge.Fonction = Badge.badgeTechniqueFromNomIndividu(individu.NomPrenom);
