@@ -47,7 +47,8 @@ namespace MIVENIX
 		}
 		public decimal calculRO_FromNJoursEncaissements(int pmid, decimal mtForfait)
 		{
-			return (decimal)this.getDataConnection().SelectValue(" select sum(cast(f.NB_JOURS as numeric(10, 3)) / cast(f.JOURS_THEO as numeric(10, 3) ))   from VENTILATION v join FINANCES f on v.ENCAISSEMENT = f.id and f.TYPE_ENREG = 2  where v.PORTE_MONNAIE = " + pmid + "") * mtForfait;
+			object obj = this.getDataConnection().SelectValue(" select sum(cast(f.NB_JOURS as numeric(10, 3)) / cast(f.JOURS_THEO as numeric(10, 3) ))   from VENTILATION v join FINANCES f on v.ENCAISSEMENT = f.id and f.TYPE_ENREG = 2  where v.PORTE_MONNAIE = " + pmid + "");
+			return (obj == null || obj == DBNull.Value) ? decimal.Zero : (decimal)obj * mtForfait;
 		}
 		public void CalculSolde(int vindividu)
 		{
