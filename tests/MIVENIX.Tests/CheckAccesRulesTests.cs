@@ -369,6 +369,9 @@ namespace MIVENIX.Tests
                 CheckAccesInfos resa = s.Check(badge, BorneResa);
                 Assert.Equal(codeAcces.Passage_Autorise, resa.codeRetour);
                 Assert.Equal(Service.C_Reservation, resa.service);
+                // one reservation a day allowed for the prestation: the next individual is refused
+                s.Exec("update PRESTATION set NB_RESERVATION = 1 where ID = 10");
+                Assert.Equal(codeAcces.Resa_max_Atteind, s.Check(s.Individu(102), BorneResa).codeRetour);
 
                 CheckAccesInfos meal = s.Check(badge, Self);
                 Assert.Equal(codeAcces.Passage_Autorise, meal.codeRetour);

@@ -362,7 +362,7 @@ namespace MIVENIX
                 + " and service = 4"
                 + " and (refus = 0 or forced = 1)"
                 + " and prestation = " + _resa.prestation.ToString()
-                ) > nmax)
+                ) >= nmax)
                 {
                     throw new AccesException(codeAcces.Resa_max_Atteind);
                 }
