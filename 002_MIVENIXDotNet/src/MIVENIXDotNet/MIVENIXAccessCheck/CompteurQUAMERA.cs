@@ -126,7 +126,7 @@ namespace MIVENIX
 
         public bool start()
         {
-            if (_displayCompteur.start())
+            if (_displayCompteur != null && _displayCompteur.start())
             {
                 state = States.Reponse_OK;
                 return true;
@@ -140,13 +140,14 @@ namespace MIVENIX
 
         public void stop()
         {
-            _displayCompteur.stop();
+            if (_displayCompteur != null)
+                _displayCompteur.stop();
         }
 
         public override bool test()
         {
 
-            return _displayCompteur.test();
+            return _displayCompteur != null && _displayCompteur.test();
 
         }
 
