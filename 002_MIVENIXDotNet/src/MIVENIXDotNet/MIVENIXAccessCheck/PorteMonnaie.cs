@@ -43,10 +43,10 @@ namespace MIVENIX
 
         public abstract bool IsActif();
 
-        protected decimal getmontant()
+        protected virtual decimal getmontant()
         { return Fmontant; }
 
-        protected void SetMontant(decimal value)
+        protected virtual void SetMontant(decimal value)
         { Fmontant = value; }
 
         protected decimal getconsomme()
@@ -225,7 +225,7 @@ namespace MIVENIX
 		
         protected decimal FMontantRemisePrincipe;
 
-        protected decimal getmontant()
+        protected override decimal getmontant()
         {
             if (IsCurrentPorteMonnaie == true)
                 return Fmontant;
@@ -295,7 +295,7 @@ namespace MIVENIX
 
         public decimal montantUnitaire;
 
-        protected new void SetMontant(decimal value) //value is the montant of one ticket by repas
+        protected override void SetMontant(decimal value) //value is the montant of one ticket by repas
         {
             
              montantUnitaire = value;
