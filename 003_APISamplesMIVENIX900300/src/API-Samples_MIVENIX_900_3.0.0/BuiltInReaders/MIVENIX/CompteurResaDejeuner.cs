@@ -38,7 +38,7 @@ namespace MIVENIX
         /// <returns></returns>
         DateTime currentDateRepasResa(DataConnectionMIVENIX connection)
         {
-            if (this._currentDateRepasResa.DayOfYear <= DateTime.Now.DayOfYear) //pour changer le jour, il faut avoir passé le midi. Utilisé heure_fin du repas
+            if (this._currentDateRepasResa.Date <= DateTime.Now.Date) //pour changer le jour, il faut avoir passé le midi. Utilisé heure_fin du repas
             {
                 if (this._endDejeunerTime < DateTime.Now.TimeOfDay)
                 {
