@@ -34,7 +34,7 @@ namespace MIVENIX
 			}
 			public DateTime getDebutJourAReserver(DateTime jourAReserver)
 			{
-				DateTime debutJourReservation = currentLundi(jourAReserver).Add(TimeSpan.FromTicks(debut.Ticks));
+				DateTime debutJourReservation = currentLundi(jourAReserver).AddDays((int)debut.DayOfWeek).Add(debut.TimeOfDay);
 				return(debutJourReservation);
 			}
 
@@ -222,7 +222,6 @@ namespace MIVENIX
 		public void Serialize(Stream stream)
 		{
 			BinaryWriter writer = new BinaryWriter(stream);
-			writer.Write(_versionClass);
 			Serialize(writer);
 			writer.Flush();	// nécessaire pour forcer l'écriture dans le buffer avant de faire l'encryptage sur ce buffer.
 		}
