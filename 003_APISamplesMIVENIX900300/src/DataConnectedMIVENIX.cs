@@ -347,6 +347,7 @@ namespace MIVENIX
 			}
 			
 			this.Connection = null;
+			this.Transaction = null;
 
 			SetConnection();
 		}
