@@ -128,7 +128,7 @@ namespace MIVENIX
             }
 
 
-            if (mail.ssl == Mail.SSlType.SSL)
+            if (mail.ssl == Mail.SSlType.SSL || mail.ssl == Mail.SSlType.TLS)
             {
                 smtpServer.EnableSsl = true;
             }
