@@ -120,7 +120,7 @@ namespace MIVENIX
 						}
 					}
 				}
-				return(memoryStream.GetBuffer());
+				return(memoryStream.ToArray());
 			}
 			finally
 			{
@@ -236,8 +236,13 @@ namespace MIVENIX
 				int taille;
 				byte[] tailleB = new byte[4];
 				byte[] charACK = {ACK};
+				DateTime dtTaille = DateTime.Now;
 				while(BytesToRead<4)
+				{
+					if(dtTaille.AddMilliseconds(timeout_ms).CompareTo(DateTime.Now)<0)
+						throw(new MIVENIXSerialTimeOutException("Erreur de communication avec le serveur"));
 					Thread.Sleep(20);
+				}
 				Read(tailleB, 0, 4);
 				taille = tailleB[3]*0x1000000 + tailleB[2]*0x10000 + tailleB[1]*0x100 + tailleB[0];
 				Write(tailleB, 0, 4);
@@ -294,8 +299,13 @@ namespace MIVENIX
 				tailleB[2] = (byte)((fs.Length / 0x10000) & 0xFF);
 				tailleB[3] = (byte)((fs.Length / 0x1000000) & 0xFF);
 				Write(tailleB, 0, tailleB.Length);
+				DateTime dtTaille = DateTime.Now;
 				while(BytesToRead<4)
+				{
+					if(dtTaille.AddMilliseconds(_timeOut_ms).CompareTo(DateTime.Now)<0)
+						throw(new MIVENIXSerialTimeOutException("Erreur de communication avec le serveur"));
 					Thread.Sleep(20);
+				}
 				Read(tailleB, 0, 4);
 				int nChar;
 				do
@@ -322,12 +332,14 @@ namespace MIVENIX
 				int taille;
 				byte[] tailleB = new byte[4];
 				int nLu = Read(tailleB, 0, tailleB.Length);
+				while(nLu < tailleB.Length)
+					nLu += Read(tailleB, nLu, tailleB.Length - nLu);
 				taille = tailleB[3]*0x1000000 + tailleB[2]*0x10000 + tailleB[1]*0x100 + tailleB[0];
 				Write(tailleB, 0, tailleB.Length);
 				int nTaille = 0;
 				int nData;
 				DateTime dtStart = DateTime.Now;
-				while(nTaille < taille-1)
+				while(nTaille < taille)
 				{
 					nData = BytesToRead;
 					if(nData>0)
