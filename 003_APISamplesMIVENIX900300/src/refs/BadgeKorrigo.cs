@@ -12,7 +12,7 @@ namespace MIVENIX
 		{
 			try
 			{
-				if (badgelu.Substring(0,4) != "02 00 00 05")
+				if (!badgelu.StartsWith("02 00 00 05"))
 					return 0;
 				return QUAMERAConvert.HexToDec(badgelu.Substring(6,4));
 			}
