@@ -417,7 +417,8 @@ namespace MIVENIX
 	     else
 	       useCheckBadgeValidOnTouchPanel=false;
             
-            setSitesID(Badge.badgeParams.sitesID);
+            if (Badge.badgeParams != null)
+                setSitesID(Badge.badgeParams.sitesID);
 
             try
             {
@@ -936,7 +937,7 @@ namespace MIVENIX
                 if (isThisBadgeCodeBarreOrProx(fr, v_badge))
                     return true;
 
-                if (v_badge.IndexOf(fr) > 0 && v_badge.Length > 5)
+                if (fr.Length >= 6 && v_badge.IndexOf(fr) > 0 && v_badge.Length > 5)
                     return true;
             }
 
@@ -1600,7 +1601,7 @@ namespace MIVENIX
         }
         public void Serialize(BinaryWriter writer)
         {
-            writer.Write(_versionClass);
+            writer.Write(_versionSerialisation);
             writer.Write(_readerID);
             writer.Write((byte)_serverAccesType);
             writer.Write(_serverIP);
