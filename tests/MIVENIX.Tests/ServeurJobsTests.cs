@@ -228,7 +228,6 @@ namespace MIVENIX.Tests
             wait4556();
             List<byte> received = new List<byte>();
             TcpListener panel = new TcpListener(IPAddress.Loopback, 4556);
-            panel.Start();
             Thread panelThread = new Thread(() =>
             {
                 try
@@ -245,13 +244,20 @@ namespace MIVENIX.Tests
                 catch (SocketException) { }
             });
             panelThread.IsBackground = true;
-            panelThread.Start();
 
             ServeurCheckAcces serveur = startServeur(c => c.checkActions = true);
             try
             {
                 checkAcces("1234501017", 1); // the panel of reader 1 is now known, from 127.0.0.1
-                _conn.Exec("insert into TOUCHPANEL_ACTION (ID, \"ACTION\", LECTEUR, \"dateheure_ask\") values (1, 5, 1, current_timestamp)");
+                using (LogCapture log = new LogCapture())
+                {
+                    _conn.Exec("insert into TOUCHPANEL_ACTION (ID, \"ACTION\", LECTEUR, \"dateheure_ask\") values (1, 5, 1, current_timestamp)");
+                    // the panel does not listen yet: its action stays to do, and is pushed once it listens
+                    Assert.True(waitFor(() => log.text.Contains("Erreur Envoi de la commande RELAYS_ALWAYS_OPEN"), 15000), log.text);
+                    Assert.True(waitFor(() => _conn.SelectInt("select count(*) from TOUCHPANEL_ACTION_DONE where ID = 1") == 0, 2000));
+                }
+                panel.Start();
+                panelThread.Start();
 
                 byte[] open = { (byte)CheckAccesCommand.Command.RELAYS_ALWAYS_OPEN, (byte)CheckAccesCommand.Command.QUIT };
                 Func<byte[], bool> got = cmds => { lock (received) return string.Join(",", received).Contains(string.Join(",", cmds)); };

@@ -12,6 +12,7 @@ namespace TouchPanel
     {
         public static int delayMs = 5000;
         private Timer _timerCheckAction = null;
+        private Dictionary<MIVENIX.CheckAccesCommand.Command, List<Int32>> _actionIds = new Dictionary<MIVENIX.CheckAccesCommand.Command, List<Int32>>();
 
         public TouchPanel_action(MIVENIX.DataConnectionMIVENIX v_dataConnection)
             : base(v_dataConnection)
@@ -23,6 +24,7 @@ namespace TouchPanel
         public List<MIVENIX.CheckAccesCommand.Command> getTouchPanelAction(Int32 _readerID)
         {
             List<MIVENIX.CheckAccesCommand.Command> lcmd = new List<MIVENIX.CheckAccesCommand.Command>();
+            _actionIds.Clear();
 
             // normalement on ne charge qu'un enregistrement
             string str = "select distinct todo.\"ACTION\" , todo.id from TOUCHPANEL_ACTION todo " +
@@ -73,6 +75,10 @@ namespace TouchPanel
 
                 if (existDeja == false)
                     lcmd.Add(cmd);
+
+                if (!_actionIds.ContainsKey(cmd))
+                    _actionIds[cmd] = new List<Int32>();
+                _actionIds[cmd].Add(id);
 
                 _dataConnection.Exec("insert into TOUCHPANEL_ACTION_DONE (id,lecteur,\"dateheure\") values (" + id.ToString() + "," + QUAMERAFirebird.NullIfZero(_readerID) + ", current_timestamp)");
             }
@@ -140,6 +146,10 @@ namespace TouchPanel
                                     catch (Exception e)
                                     {
                                         QUAMERA.QUAMERAConsole.WriteLine("Erreur Envoi de la commande " + cmd.ToString() + " à " + t.ToString() + " : " + e.Message);
+                                        // la commande n'a pas été envoyée : on la laisse à faire pour le prochain passage
+                                        if (_actionIds.ContainsKey(cmd))
+                                            foreach (Int32 actionId in _actionIds[cmd])
+                                                _dataConnection.Exec("delete from TOUCHPANEL_ACTION_DONE where id = " + actionId.ToString() + " and lecteur " + (t.Id == 0 ? "is null" : "= " + t.Id.ToString()));
                                     }
                                 }
                             }
