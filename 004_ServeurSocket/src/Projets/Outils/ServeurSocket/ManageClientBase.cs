@@ -530,7 +530,7 @@ namespace TouchPanel
             {
                 int timeout_ms = 120000;
                 byte[] buffer = waitReceiveBuffer();
-                string filename = QUAMERAString.delNoPrintChar(Encoding.UTF8.GetString(buffer, 0, buffer.Length));
+                string filename = Path.GetFileName(QUAMERAString.delNoPrintChar(Encoding.UTF8.GetString(buffer, 0, buffer.Length)));
                 DisplayMsg("-> fichier en cours de reception ..........  : " + filename, QUAMERAConsole.LogLevel.Warning);
                 string filepath = QUAMERAFileNameFunctions.AddToApplicationPath(QUAMERAFileNameFunctions.Concat("fichiers_envoyés_par_touchpanel", filename));
                 if (!Directory.Exists(Path.GetDirectoryName(filepath))) Directory.CreateDirectory(Path.GetDirectoryName(filepath));
