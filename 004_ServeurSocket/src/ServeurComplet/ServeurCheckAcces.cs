@@ -14,6 +14,7 @@ namespace TouchPanel
     internal class ServeurCheckAcces
     {
         private bool _stopCalled;
+        private System.Threading.Timer _restartTimer;
 
         private ServeurSocket _serveurSocket;
         private MorphoQUAMERA.MorphoTCPServer _MorphoServeur;
@@ -108,7 +109,7 @@ namespace TouchPanel
                 if(QUAMERADebug.executionFromEDI)
                     wait_sec = 2;
 
-                System.Threading.Timer stateTimer = new System.Threading.Timer
+                _restartTimer = new System.Threading.Timer
                 (startServeurSocket, null, wait_sec * 1000,
                  -1);
             }
