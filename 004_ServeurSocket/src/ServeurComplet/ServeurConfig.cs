@@ -405,7 +405,7 @@ namespace TouchPanel
         static public void saveToXMLFile()
         {
             save_a_copy_of_XMLFile();
-            string XMLFile = "";
+            string XMLFile = _XMLFileName;
             if ((XMLFile == null) || (XMLFile == ""))
                 XMLFile = Directory.GetCurrentDirectory() + @"\config.xml"; // 0.5.6
 
