@@ -201,6 +201,7 @@ namespace TouchPanel
                     catch (System.Exception ex)
                     {
                         DisplayMsg("Arrêt " + getClientInfos() + " - Erreur : " + ex.Message, QUAMERAConsole.LogLevel.log);
+                        break;
                     }
                 }
             }
