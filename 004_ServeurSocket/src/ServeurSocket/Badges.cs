@@ -265,7 +265,7 @@ namespace MIVENIX
             if (!_singleton.badgesTable.ContainsKey(badgeLu))
                 _singleton.badgesTable.Add(badgeLu, badge);
             else
-                _singleton.badgesJetable[badgeLu] = badge;
+                _singleton.badgesTable[badgeLu] = badge;
         }
 
         public static int GetBadgeNumFromTableBadge(string badgeLu)
@@ -317,6 +317,13 @@ namespace MIVENIX
         {
             string filename = "";
             filename = QUAMERAFileNameFunctions.AddToApplicationPath("badges.txt");
+
+            if (badgesTable == null)
+            {
+                badgesTable = new Hashtable();
+                badgesJetable = new Hashtable();
+                badgesTech = new Hashtable();
+            }
 
             if (!File.Exists(filename)) return;
 
@@ -534,7 +541,13 @@ namespace MIVENIX
 
             buffer = new byte[sizevalue];
             // get the Serialized value
-            s.Receive(buffer);
+            int received = 0;
+            while (received < sizevalue)
+            {
+                int n = s.Receive(buffer, received, sizevalue - received, System.Net.Sockets.SocketFlags.None);
+                if (n == 0) break;
+                received += n;
+            }
             return buffer;
         }
         /// <summary>
@@ -606,7 +619,7 @@ namespace MIVENIX
                     byte[] bufferpart = new byte[4096];
                     if (s.Available > 0)
                     {
-                        bufferread = s.Receive(bufferpart);
+                        bufferread = s.Receive(bufferpart, 0, Math.Min(bufferpart.Length, sizevalue - buffertotal), System.Net.Sockets.SocketFlags.None);
                         buffertotal += bufferread;
                         retMemoryStream.Write(bufferpart, 0, bufferread);
                     }
@@ -696,7 +709,7 @@ namespace MIVENIX
                     if (NTStream.DataAvailable)
                     {
                         byte[] bufferpart = new byte[4096];
-                        bufferread = NTStream.Read(bufferpart, 0, bufferpart.Length);
+                        bufferread = NTStream.Read(bufferpart, 0, Math.Min(bufferpart.Length, sizevalue - buffertotal));
                         retMemoryStream.Write(bufferpart, 0, bufferread);
 
                         buffertotal += bufferread;
@@ -807,7 +820,7 @@ namespace MIVENIX
                     if (NTStream.DataAvailable)
                     {
                         byte[] bufferpart = new byte[4096];
-                        bufferread = NTStream.Read(bufferpart, 0, bufferpart.Length);
+                        bufferread = NTStream.Read(bufferpart, 0, Math.Min(bufferpart.Length, sizevalue - buffertotal));
                         fs.Write(bufferpart, 0, bufferread);
                         fs.Flush();
                         buffertotal += bufferread;
