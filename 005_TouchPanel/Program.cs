@@ -79,7 +79,12 @@ namespace TouchPanel
                 foreach (string file in Directory.GetFiles(majDir))
                 {
                     string dest = QUAMERAFileNameFunctions.AddToApplicationPath(Path.GetFileName(file));
-                    File.Delete(dest); // le processus en cours garde l'ancien fichier
+                    if (File.Exists(dest))
+                    {
+                        string old = dest + ".old";
+                        File.Delete(old);
+                        File.Move(dest, old); // le processus en cours garde l'ancien fichier
+                    }
                     File.Copy(file, dest);
                 }
             }
