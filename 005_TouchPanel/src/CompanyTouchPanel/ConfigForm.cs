@@ -667,7 +667,10 @@ namespace TouchPanel
                         progressCallback(filesToCopy.Length, i++, string.Empty);
                         string fileNameCopy = Path.GetFileName(fileToCopy);
                         // photo <ID>.<date>.jpg : dans le dossier de son lot d'individus, où elle est cherchée (PhotosPath)
-                        string fileNameDest = QUAMERAFileNameFunctions.Concat(PhotosPath.dir(int.Parse(fileNameCopy.Split('.')[0])), fileNameCopy);
+                        int id;
+                        if (!int.TryParse(fileNameCopy.Split('.')[0], out id))
+                            continue;
+                        string fileNameDest = QUAMERAFileNameFunctions.Concat(PhotosPath.dir(id), fileNameCopy);
                         Directory.CreateDirectory(Path.GetDirectoryName(fileNameDest));
                         File.Copy(fileToCopy, fileNameDest, true);
                     }
