@@ -115,7 +115,7 @@ namespace MIVENIX
                         }
                     }
 
-                    if (!isOk)
+                    if (!isOk && string.IsNullOrEmpty(_BadgeDecrypt))
                     {
                         if (controleParameters)
                         {
@@ -207,7 +207,8 @@ namespace MIVENIX
                         }
                         else
                         {
-                            checkbadge(Cryptage.Decrypte(v_badgeLu), isNum);
+                            _BadgeDecrypt = Cryptage.Decrypte(v_badgeLu);
+                            checkbadge(_BadgeDecrypt, isNum);
                         }
                         break;
 
@@ -584,6 +585,10 @@ namespace MIVENIX
 			{
 				r = v_badgeLu.Substring(v_badgeLu.Length - 6);
             }
+			else
+			{
+				throw new AccesException(codeAcces.Badge_Invalide);
+			}
 			if(r[0] != '6')
 			{
                 checkbadge(v_badgeLu, false);
