@@ -6,7 +6,7 @@ namespace MIVENIX
         {
             try
             {
-                string idCapteur = badgelu.Substring(0, 4);
+                string idCapteur = badgelu.Substring(0, 11);
                 if (idCapteur != "02 00 00 05")
                 {
                     return 0;
