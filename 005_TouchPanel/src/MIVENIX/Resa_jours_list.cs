@@ -38,7 +38,7 @@ namespace MIVENIX
 
             public DateTime getDebutJourAReserver(DateTime jourAReserver)
             {
-                return currentLundi(jourAReserver).Add(TimeSpan.FromTicks(this.debut.Ticks));
+                return currentLundi(jourAReserver).AddDays((int)debut.DayOfWeek).Add(debut.TimeOfDay);
             }
             public DateTime getFinJourAReserver(DateTime jourAReserver)
             {
@@ -242,7 +242,6 @@ namespace MIVENIX
         public void Serialize(System.IO.Stream stream)
         {
             System.IO.BinaryWriter writer = new System.IO.BinaryWriter(stream);
-            writer.Write(_versionClass);
             Serialize(writer);
             writer.Flush();
         }
