@@ -128,6 +128,9 @@ namespace MIVENIX
 
                     ret = ret.padLeftOrTrunc(modulo, '0');
                     break;
+                case TypeCB.ITF:
+                    ret = ret.padLeftOrTrunc(ret.Length + (ret.Length % 2), '0');
+                    break;
                 case TypeCB.EAN8:
                     ret = ret.padLeftOrTrunc(8, '0');
                     break;
