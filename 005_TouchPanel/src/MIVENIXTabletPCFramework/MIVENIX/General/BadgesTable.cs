@@ -30,10 +30,12 @@ namespace MIVENIX
 		{
 			if(_singleton == null)
 				_singleton = new BadgesTable();
+			if(_singleton.badgesTable == null)
+				_singleton = new BadgesTable(true);
 			if(!_singleton.badgesTable.ContainsKey(badgeLu))
 				_singleton.badgesTable.Add(badgeLu, badge); 
 			else
-				_singleton.badgesJetable[badgeLu] = badge; 
+				_singleton.badgesTable[badgeLu] = badge; 
 		}
 
 
