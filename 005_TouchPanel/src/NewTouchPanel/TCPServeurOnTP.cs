@@ -86,14 +86,21 @@ namespace TouchPanel
 				{
 					tmpclient = listener.AcceptTcpClient();
 
-					// Création d'une communication client
-					ManageClient manageClient = new ManageClient(tmpclient, _TCObject);
-
-					// Attente d'un commande
-					if (manageClient.waitCommand() == TreatCommandAction.stopServer)
+					try
 					{
-						QUAMERAConsoleCE.addLine("Arrêt du serveur : manageClient.waitCommand() == TreatCommandAction.stopServer"); 
-						run = false;
+						// Création d'une communication client
+						ManageClient manageClient = new ManageClient(tmpclient, _TCObject);
+
+						// Attente d'un commande
+						if (manageClient.waitCommand() == TreatCommandAction.stopServer)
+						{
+							QUAMERAConsoleCE.addLine("Arrêt du serveur : manageClient.waitCommand() == TreatCommandAction.stopServer"); 
+							run = false;
+						}
+					}
+					catch (Exception ex)
+					{
+						QUAMERAConsoleCE.addLine("erreur client " + ex.Message);
 					}
 				}
 			}
