@@ -29,7 +29,14 @@ namespace MIVENIX
             s.Send(buf);
 
             byte[] buf2 = new byte[bufLength];
-            s.Receive(buf2);
+            int received = 0;
+            while (received < bufLength)
+            {
+                int n = s.Receive(buf2, received, bufLength - received, SocketFlags.None);
+                if (n == 0)
+                    throw new MIVENIXSocketException("Connexion fermée");
+                received += n;
+            }
             return buf2;
         }
 
@@ -82,7 +89,7 @@ namespace MIVENIX
                     byte[] buf2 = new byte[4096];
                     if (s.Available > 0)
                     {
-                        n = s.Receive(buf2);
+                        n = s.Receive(buf2, 0, Math.Min(buf2.Length, bufLength - nread), SocketFlags.None);
                         nread += n;
                         returnStream.Write(buf2, 0, n);
                     }
