@@ -246,6 +246,9 @@ namespace MIVENIX.Tests
                 Assert.True(pump(() => passages("REFUS = 0 and TYPE_PASSAGE = 1") == 1), shown());
 
                 _conn.Exec("update PORTE_MONNAIE set PAYE = 0 where INDIVIDU = 101");
+                // the forced-refusal list of the config form's default values: a badge holding a 0 is checked as usual
+                TouchPanelCongig.config.badgeForcerRefus = "0";
+                Assert.False(TouchPanelCongig.config.isBadgeForcerRefus(Dupont));
                 type(Dupont);
                 Assert.True(shows(codeAccesStr.toString(codeAcces.Droits_Epuises)), shown());
                 Assert.True(pump(() => _tc.programState == TouchPanelClientObject.State.waitingBadge));

@@ -403,7 +403,8 @@ namespace MIVENIX
 			}
 			catch{this.useCheckBadgeValidOnTouchPanel=false;}
 
-			setSitesID(Badge.badgeParams.sitesID);
+			if (Badge.badgeParams!=null)
+				setSitesID(Badge.badgeParams.sitesID);
 			try
 			{
 				table=SQL.Select("select * from PARAM_RESA");
@@ -1341,7 +1342,7 @@ namespace MIVENIX
 			{
 				if (this.isThisBadgeCodeBarreOrProx(badp, v_badge))
 					return true;
-				if (v_badge.IndexOf(badp)>0 && v_badge.Length > 5)
+				if (v_badge.IndexOf(badp)>0 && badp.Length > 5)
 					return true;
 			}
 			return false;
@@ -2590,7 +2591,7 @@ namespace MIVENIX
 		}
 		public void Serialize(System.IO.BinaryWriter writer)
 		{
-			writer.Write(_versionClass);
+			writer.Write(this._versionSerialisation);
 			writer.Write(this._readerID);
 			writer.Write((byte)((int)this._serverAccesType));
 			writer.Write(this._serverIP);
