@@ -344,8 +344,13 @@ public class MIVENIXSerialPort : SerialPort
             byte[] ack = new byte[1];
             ack[0] = this.ACK;
 
+            DateTime sizeBeginTime = DateTime.Now;
             while (this.BytesToRead < 4)
             {
+                if (sizeBeginTime.AddMilliseconds(timeout_ms).CompareTo(DateTime.Now) < 0 )
+                {
+                    throw new MIVENIXSerialTimeOutException("Erreur de communication avec le serveur");
+                }
                 Thread.Sleep(20);
             }
 
@@ -425,8 +430,13 @@ public class MIVENIXSerialPort : SerialPort
             this.Write(lengtBuffer, 0, lengtBuffer.Length);
 
             // Attend la réception
+            DateTime sizeBeginTime = DateTime.Now;
             while (this.BytesToRead < 4)
             {
+                if (sizeBeginTime.AddMilliseconds(_timeOut_ms).CompareTo(DateTime.Now) < 0 )
+                {
+                    throw new MIVENIXSerialTimeOutException("Erreur de communication avec le serveur");
+                }
                 Thread.Sleep(20);
             }
             this.Read(lengtBuffer, 0 ,4);
@@ -469,7 +479,11 @@ public class MIVENIXSerialPort : SerialPort
         {
             // Réception de la taille du fichier
             byte[] lengtBuffer    = new byte[4];
-            this.Read(lengtBuffer, 0 ,lengtBuffer.Length);
+            int lenRead = 0;
+            while (lenRead < lengtBuffer.Length)
+            {
+                lenRead += this.Read(lengtBuffer, lenRead, lengtBuffer.Length - lenRead);
+            }
 
             // Taille du fichier
             int fileLength = (lengtBuffer[3] * 16777216 )
@@ -485,7 +499,7 @@ public class MIVENIXSerialPort : SerialPort
             DateTime beginTime = DateTime.Now;
 
             // Réception du fichier
-            while (cumul < fileLength - 1)
+            while (cumul < fileLength)
             {
                 int toRead = this.BytesToRead;
                 if (toRead > 0)
@@ -1465,6 +1479,7 @@ public class ListIndividuInfo : SerializableQUAMERA
         _Names.Clear();
         _individusID.Clear();
         _Badges.Clear();
+        _badgesLu.Clear();
         _divisions.Clear();
     }  
 
