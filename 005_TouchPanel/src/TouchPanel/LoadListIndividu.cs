@@ -66,7 +66,7 @@ namespace TouchPanel
 			{
 				if (progress != null) progress(0,0, "Chargement des individus à partir du fichier local ...");
 				loadListIndividusFromFile(progress);
-				if (listIndividus == null || (listIndividus.count == 0 && clientAcces != null && ! TouchPanelCongig.config.neverLoadListIndividusFromServeur))
+				if ((listIndividus == null || listIndividus.count == 0) && clientAcces != null && ! TouchPanelCongig.config.neverLoadListIndividusFromServeur)
 				{
 					// on n'a pas trouvé le fichier local
 					if (progress != null) progress(0,0, "Chargement des individus à partir du serveur ...");
