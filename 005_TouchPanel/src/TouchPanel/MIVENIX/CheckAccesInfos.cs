@@ -307,7 +307,7 @@ namespace MIVENIX
             System.IO.BinaryWriter w = new System.IO.BinaryWriter(stream);
 
             
-            w.Write(MIVENIX.CheckAccesInfos._versionClassCheckAcces);
+            w.Write(this._versionSerialisation);
             w.Write((int)_codeRetour);
             w.Write(_displaySolde);
             w.Write((double)_soldeService);
