@@ -104,8 +104,8 @@ namespace MIVENIX
 
         public bool isSecours
         {
-            get { return _isManuel; }
-            set { _isManuel = value; }
+            get { return _isSecours; }
+            set { _isSecours = value; }
         }
 
         public bool isFullBadgeNum
