@@ -96,7 +96,7 @@ namespace MIVENIX
                         throw new AccesException(codeAcces.Badge_Invalide, "Site 0 non accepté");
                     }
 
-                    if ((isDecrypted == false) && (isCanControlCrypt && _Type == BadgeType.BadgeClient))
+                    if ((isDecrypted == false) && string.IsNullOrEmpty(_BadgeDecrypt) && (isCanControlCrypt && _Type == BadgeType.BadgeClient))
                     {
                         if (!isProx && badgeParams.codeBarreCrypted_only)
                             throw new AccesException(codeAcces.Badge_Invalide, "Badge code barre client non crypté interdit");
@@ -163,7 +163,8 @@ namespace MIVENIX
                     case MIVENIX.ModeleBadge.ModeleCodeBarreQUAMERA12:
                         if (badgeParams == null || badgeParams.sitesID == null || badgeParams.sitesID.Length == 0)
                         {
-                            checkbadge(Cryptage.Decrypte(v_badgeLu), false);
+                            _BadgeDecrypt = Cryptage.Decrypte(v_badgeLu);
+                            checkbadge(_BadgeDecrypt, false);
                         }
                         else
                         {
