@@ -11,7 +11,7 @@ using Xunit;
 namespace MIVENIX.Tests
 {
     /// <summary>
-    /// The panel's kiosk modes (C14-C18) and its tickets and sounds (C11), each started as the panel program starts:
+    /// The panel's kiosk modes and its tickets and sounds, each started as the panel program starts:
     /// config.xml (and photocopie.ini) read by TouchPanelCongig.loadFromFile, the controller Program.Main picks for it,
     /// the window TouchPanelClientForm on its own UI thread (Xvfb), against the server object on loopback and the
     /// example site. Badges are typed as the keyboard reader types them; dialogs are answered with their buttons.
@@ -185,7 +185,7 @@ namespace MIVENIX.Tests
         }
 
         [Fact]
-        public void C14_Photocopie_BadgeChoosesColour_CopiesCounted_SessionEndsOnSameBadgeOrTimeout_SavedWithCount()
+        public void Photocopie_BadgeChoosesColour_CopiesCounted_SessionEndsOnSameBadgeOrTimeout_SavedWithCount()
         {
             string[] sql =
             {
@@ -248,7 +248,7 @@ namespace MIVENIX.Tests
         }
 
         [Fact]
-        public void C15_PreEncaissement_BadgeShowsBalances_ChequeAmountConfirmed_SavedAndRelayOpened()
+        public void PreEncaissement_BadgeShowsBalances_ChequeAmountConfirmed_SavedAndRelayOpened()
         {
             using (SerialStandIn com = new SerialStandIn(61))
             {
@@ -270,7 +270,7 @@ namespace MIVENIX.Tests
         }
 
         [Fact]
-        public void C16_Consultation_BadgeShowsTheBalances_NoPassage()
+        public void Consultation_BadgeShowsTheBalances_NoPassage()
         {
             withKiosk("  <readerID>1</readerID>\n  <borneConsultation>true</borneConsultation>\n", null, new string[0], (tc, form) =>
             {
@@ -288,7 +288,7 @@ namespace MIVENIX.Tests
         }
 
         [Fact]
-        public void C17_Reservation_ResaFormShowsDays_ReserveAndCancelSaved_NextResaDeleted()
+        public void Reservation_ResaFormShowsDays_ReserveAndCancelSaved_NextResaDeleted()
         {
             string[] sql =
             {
@@ -335,7 +335,7 @@ namespace MIVENIX.Tests
         }
 
         [Fact]
-        public void C18_KorrigoEnrolment_FirstBadgeShowsIndividual_AgreedCardEnrolled_KorrigoCardRefusedAsLyceeCard()
+        public void KorrigoEnrolment_FirstBadgeShowsIndividual_AgreedCardEnrolled_KorrigoCardRefusedAsLyceeCard()
         {
             const string korrigo = "04A1B2C3D4E5";
             withKiosk("  <readerID>1</readerID>\n  <borneEnrollement>true</borneEnrollement>\n", null,
@@ -362,7 +362,7 @@ namespace MIVENIX.Tests
         }
 
         [Fact]
-        public void C11_Tickets_PassageAndDrinkTicketsPrinted_PaperOutBlocks_SoundsWithoutDevice()
+        public void Tickets_PassageAndDrinkTicketsPrinted_PaperOutBlocks_SoundsWithoutDevice()
         {
             string[] sql =
             {

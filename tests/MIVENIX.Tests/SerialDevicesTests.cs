@@ -209,7 +209,7 @@ namespace MIVENIX.Tests
         }
 
         [Fact]
-        public void C2_SerialBadgeReaders_SendTheBadgeToTheServer_AnInvalidBadgeIsNotSent()
+        public void SerialBadgeReaders_SendTheBadgeToTheServer_AnInvalidBadgeIsNotSent()
         {
             run(new[] { "41", "42", "43" }, s => { }, c =>
             {
@@ -245,7 +245,7 @@ namespace MIVENIX.Tests
         }
 
         [Fact]
-        public void C12_SerialRelays_OpenOnAnAcceptedPassage_ForTheirDelay_NotOnARefusal()
+        public void SerialRelays_OpenOnAnAcceptedPassage_ForTheirDelay_NotOnARefusal()
         {
             run(new[] { "41", "44" }, s => { }, c =>
             {
@@ -272,7 +272,7 @@ namespace MIVENIX.Tests
         }
 
         [Fact]
-        public void C9_C10_SerialCounter_AndPosDisplay_ReceiveTheCountAndTheResult()
+        public void SerialCounter_AndPosDisplay_ReceiveTheCountAndTheResult()
         {
             run(new[] { "45", "46" }, s => { }, c =>
             {
@@ -294,7 +294,7 @@ namespace MIVENIX.Tests
         }
 
         [Fact]
-        public void C13_SerialCommand_Commands_Act_AndTheResultIsSentBack()
+        public void SerialCommand_Commands_Act_AndTheResultIsSentBack()
         {
             run(new[] { "47", "48" }, s => { }, c =>
             {
@@ -327,7 +327,7 @@ namespace MIVENIX.Tests
         }
 
         [Fact]
-        public void C11_SerialPrinter_BarcodeTicketOfAForgottenBadge()
+        public void SerialPrinter_BarcodeTicketOfAForgottenBadge()
         {
             _conn.Exec("update INDIVIDU set BADGE_OUBLI_PASS = '1234', BADGE_OUBLI_N_MAX = 5 where ID = 101");
             run(new[] { "49" }, s => { }, c =>
@@ -371,7 +371,7 @@ namespace MIVENIX.Tests
         }
 
         [Fact]
-        public void S17_PanelOnASerialLine_ItsAccessCheckGoesThroughTheServersSerialPort()
+        public void PanelOnASerialLine_ItsAccessCheckGoesThroughTheServersSerialPort()
         {
             run(new[] { "50=51" }, s => s.serialReaderComNumberList = "50", c =>
             {
@@ -388,7 +388,7 @@ namespace MIVENIX.Tests
         }
 
         [Fact]
-        public void S18_ServerCounter_OnASerialDisplay_ShowsThePassagesOfItsReaders()
+        public void ServerCounter_OnASerialDisplay_ShowsThePassagesOfItsReaders()
         {
             run(new[] { "52" }, s =>
             {

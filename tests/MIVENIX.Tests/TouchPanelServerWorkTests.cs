@@ -143,7 +143,7 @@ namespace MIVENIX.Tests
         }
 
         [Fact]
-        public void C4_Secours_SwitchedOnWhileTheServerIsAway_CountedOnTheForm_ExportedFromTheFormOnceReconnected()
+        public void Secours_SwitchedOnWhileTheServerIsAway_CountedOnTheForm_ExportedFromTheFormOnceReconnected()
         {
             start(c => { c.secoursOnlyIndivInList = true; c.secoursNPassageMaxIndividu = 1; });
             _tc.loadListIndividusSynch(true, true, null);
@@ -184,7 +184,7 @@ namespace MIVENIX.Tests
         }
 
         [Fact]
-        public void C5_Photo_FetchedWithTheResult_CachedWhileItsDateHolds_BulkLoadCancellable_OrphansDeleted()
+        public void Photo_FetchedWithTheResult_CachedWhileItsDateHolds_BulkLoadCancellable_OrphansDeleted()
         {
             start(c => { });
             CheckAccesInfos ca = badge(Dupont);
@@ -223,7 +223,7 @@ namespace MIVENIX.Tests
         }
 
         [Fact]
-        public void C6_Individus_FromTheServer_WithOrWithoutPhotoFlag_ByTheTextFile_FromTheCacheWhenTheServerIsAway_BadgesFile()
+        public void Individus_FromTheServer_WithOrWithoutPhotoFlag_ByTheTextFile_FromTheCacheWhenTheServerIsAway_BadgesFile()
         {
             _conn.Exec("insert into BADGE (BADGE, BADGE_NUM, INDIVIDU, TYPE_BADGE) values (101, '04A1B2C3', 101, 0)");
             try
@@ -264,10 +264,10 @@ namespace MIVENIX.Tests
         }
 
         [Fact]
-        public void C7_ServerActions_AskedEvery10s_ActedOn_UpdateFilesFromTheServer_RestartSignalled()
+        public void ServerActions_AskedEvery10s_ActedOn_UpdateFilesFromTheServer_RestartSignalled()
         {
             _conn.Exec("insert into TOUCHPANEL_ACTION (ID, \"ACTION\", LECTEUR, \"dateheure_ask\") values (1, 2, 1, current_timestamp)");
-            string majFile = QUAMERAFileNameFunctions.AddToApplicationPath("MAJ/h10_maj.txt");
+            string majFile = QUAMERAFileNameFunctions.AddToApplicationPath("MAJ/maj_test.txt");
             try
             {
                 AutoResetEvent listLoaded = new AutoResetEvent(false);
@@ -301,7 +301,7 @@ namespace MIVENIX.Tests
                 // files of the server's MAJ folder, loaded into download (config form "Charger les fichiers du serveur")
                 File.WriteAllText(majFile, "mise à jour");
                 Assert.True(_tc.loadFilesFromServeur());
-                Assert.Equal("mise à jour", File.ReadAllText(QUAMERAFileNameFunctions.AddToApplicationPath("download/h10_maj.txt")));
+                Assert.Equal("mise à jour", File.ReadAllText(QUAMERAFileNameFunctions.AddToApplicationPath("download/maj_test.txt")));
             }
             finally
             {
@@ -310,7 +310,7 @@ namespace MIVENIX.Tests
         }
 
         [Fact]
-        public void C8_Listener_RelaysForcedOpenThenClosed_ActiveAgain_StopServerEndsIt()
+        public void Listener_RelaysForcedOpenThenClosed_ActiveAgain_StopServerEndsIt()
         {
             using (SerialStandIn com = new SerialStandIn(43))
             {
@@ -363,10 +363,10 @@ namespace MIVENIX.Tests
         }
 
         [Fact]
-        public void C22_FileFromTheConfigForm_ReachesTheServer_MessageReachesItsLog()
+        public void FileFromTheConfigForm_ReachesTheServer_MessageReachesItsLog()
         {
-            string file = QUAMERAFileNameFunctions.AddToApplicationPath("h10_envoi.txt");
-            string received = QUAMERAFileNameFunctions.AddToApplicationPath("fichiers_envoyés_par_touchpanel/h10_envoi.txt");
+            string file = QUAMERAFileNameFunctions.AddToApplicationPath("envoi_test.txt");
+            string received = QUAMERAFileNameFunctions.AddToApplicationPath("fichiers_envoyés_par_touchpanel/envoi_test.txt");
             BlockingCollection<string> log = new BlockingCollection<string>();
             EventMessage onLine = line => log.Add(line);
             QUAMERAConsole.onNewLine += onLine;
@@ -383,12 +383,12 @@ namespace MIVENIX.Tests
                 Assert.True(result.endedOK(), result.erreur);
                 Assert.Equal("fichier du panel", File.ReadAllText(received));
 
-                _tc.sendMessageToServeur("message du panel h10");
+                _tc.sendMessageToServeur("message du panel de test");
                 string line;
                 do
                 {
                     Assert.True(log.TryTake(out line, 10000), "message not in the server's log");
-                } while (!line.Contains("message du panel h10"));
+                } while (!line.Contains("message du panel de test"));
             }
             finally
             {
