@@ -47,8 +47,8 @@ namespace MIVENIX
 		}
 		public decimal calculRO_FromNJoursEncaissements(int pmid, decimal mtForfait)
 		{
-			object obj = this.getDataConnection().SelectValue(" select sum(cast(f.NB_JOURS as numeric(10, 3)) / cast(f.JOURS_THEO as numeric(10, 3) ))   from VENTILATION v join FINANCES f on v.ENCAISSEMENT = f.id and f.TYPE_ENREG = 2  where v.PORTE_MONNAIE = " + pmid + "");
-			return (obj == null || obj == DBNull.Value) ? decimal.Zero : (decimal)obj * mtForfait;
+			object ratioJours = this.getDataConnection().SelectValue(" select sum(cast(f.NB_JOURS as numeric(10, 3)) / cast(f.JOURS_THEO as numeric(10, 3) ))   from VENTILATION v join FINANCES f on v.ENCAISSEMENT = f.id and f.TYPE_ENREG = 2  where v.PORTE_MONNAIE = " + pmid + "");
+			return (ratioJours == null || ratioJours == DBNull.Value) ? decimal.Zero : (decimal)ratioJours * mtForfait;
 		}
 		public void CalculSolde(int vindividu)
 		{
@@ -64,7 +64,7 @@ namespace MIVENIX
 				ParamBourses.paramBourses = new ParamBourses(this.getDataConnection(), true);
 			}
 			string trimestre = TrimestreInfo.trimestreInfo.trimestre.ToString();
-			string text = TrimestreInfo.trimestreInfo.annee.ToString();
+			string annee = TrimestreInfo.trimestreInfo.annee.ToString();
 			this.PMForfait.trimestre = TrimestreInfo.trimestreInfo.trimestre;
 			this.PMForfait.Annee = TrimestreInfo.trimestreInfo.annee;
 			this.PMTicket.trimestre = TrimestreInfo.trimestreInfo.trimestre;
@@ -120,7 +120,7 @@ namespace MIVENIX
 						",",
 						trimestre,
 						",",
-						text,
+						annee,
 						")"
 					}));
 				}
@@ -133,7 +133,7 @@ namespace MIVENIX
 						",",
 						trimestre,
 						",",
-						text,
+						annee,
 						")"
 					}));
 				}
@@ -203,10 +203,10 @@ namespace MIVENIX
 					return;
 				}
 			}
-			decimal num;
-			decimal num2;
-			decimal num3 = num2 = (num = default(decimal));
-			DataTable dataTable2 = this.getDataConnection().Select("select * from BOURSE_INDIV where individu=" + this.FIndividu);
+			decimal bourseADeduire;
+			decimal bourseAPayer;
+			decimal sommeBourse = bourseAPayer = (bourseADeduire = default(decimal));
+			DataTable dataTableBourseIndiv = this.getDataConnection().Select("select * from BOURSE_INDIV where individu=" + this.FIndividu);
 			dataTable = this.getDataConnection().Select("select BOURSE from BOURSES where TRAITER=1 and individu=" + this.FIndividu);
 			this.ListBoursesTreated = new int[dataTable.Rows.Count];
 			for (int i = 0; i < dataTable.Rows.Count; i++)
@@ -214,17 +214,17 @@ namespace MIVENIX
 				this.ListBoursesTreated[i] = (int)dataTable.Rows[i][0];
 			}
 			dataTable = this.getDataConnection().Select("select paye, montant, TYPE_BOURSE " + " from MONTANT_BOURSES_ONE_INDIV(" + this.FIndividu + ",0) where actif=1 and traiter=0");
-			foreach (DataRow dataRow2 in dataTable.Rows)
+			foreach (DataRow dataRowBourse in dataTable.Rows)
 			{
-				if ((int)dataRow2[0] == 0)
+				if ((int)dataRowBourse[0] == 0)
 				{
-					num = num + (decimal)dataRow2[1];
+					bourseADeduire = bourseADeduire + (decimal)dataRowBourse[1];
 				}
 				else
 				{
-					num2 = num2 + (decimal)dataRow2[1];
+					bourseAPayer = bourseAPayer + (decimal)dataRowBourse[1];
 				}
-				if (dataRow2[2].In(new object[]
+				if (dataRowBourse[2].In(new object[]
 				{
 					1,
 					3,
@@ -233,26 +233,26 @@ namespace MIVENIX
 					7
 				}))
 				{
-					num3 += (decimal)dataRow2[1];
+					sommeBourse += (decimal)dataRowBourse[1];
 				}
 			}
 			PorteMonnaiesIndiv.AidesTotal aidesTotal = this.CalculAidesTotal(this.PMForfait.montant - this.PMForfait.RemiseOrdre);
-			int num4 = 0;
+			int tauxRemisePrincipe = 0;
 			Ventilation ventilation = new Ventilation();
 			try
 			{
-				ventilation.PayerExcedant = ((int)dataTable2.Rows[0]["PAYE_EXCEDANT"] == 1);
-				num4 = (int)dataTable2.Rows[0]["REMISE_PRINCIPE"];
+				ventilation.PayerExcedant = ((int)dataTableBourseIndiv.Rows[0]["PAYE_EXCEDANT"] == 1);
+				tauxRemisePrincipe = (int)dataTableBourseIndiv.Rows[0]["REMISE_PRINCIPE"];
 			}
 			catch
 			{
-				num4 = 0;
+				tauxRemisePrincipe = 0;
 			}
 			RemisePrincipe remisePrincipe = new RemisePrincipe();
-			if (num4 > 0 && !this.IsBourseTreated(TypeBourse.RemisePrincipe))
+			if (tauxRemisePrincipe > 0 && !this.IsBourseTreated(TypeBourse.RemisePrincipe))
 			{
 				remisePrincipe.Payer = ParamBourses.paramBourses.REMISEPRINCIPEPAYE;
-				remisePrincipe.SommeBourse = num3;
+				remisePrincipe.SommeBourse = sommeBourse;
 				remisePrincipe.ConsommeTicket = this.PMTicket.ConsommeRemisePrincipe;
 				remisePrincipe.MontantForfait = this.PMForfait.MontantRemisePrincipe;
 				if (QuotientFamilial.useQuotientFamilial && this.quotientFamilial != null && this.quotientFamilial.individuHasQuotient)
@@ -266,14 +266,14 @@ namespace MIVENIX
 						remisePrincipe.ConsommeTicket = QUAMERACurrency.RoundCentime(this.PMTicket.ConsommeRemisePrincipe / this.quotientFamilial.montantRepasTicket * this.quotientFamilial.montantBaseTicket);
 					}
 				}
-				remisePrincipe.TauxRemise = num4;
+				remisePrincipe.TauxRemise = tauxRemisePrincipe;
 				if (remisePrincipe.Payer)
 				{
-					num2 += remisePrincipe.getRemise();
+					bourseAPayer += remisePrincipe.getRemise();
 				}
 				else
 				{
-					num += remisePrincipe.getRemise();
+					bourseADeduire += remisePrincipe.getRemise();
 				}
 			}
 			try
@@ -289,11 +289,11 @@ namespace MIVENIX
 						quotientBourse.Payer = false;
 						if (remisePrincipe != null)
 						{
-							quotientBourse.SommeBourse = num3 + remisePrincipe.getRemise();
+							quotientBourse.SommeBourse = sommeBourse + remisePrincipe.getRemise();
 						}
 						else
 						{
-							quotientBourse.SommeBourse = num3;
+							quotientBourse.SommeBourse = sommeBourse;
 						}
 						quotientBourse.ConsommeTicket = this.PMTicket.ConsommeRemisePrincipe;
 						quotientBourse.MontantForfait = this.PMForfait.MontantRemisePrincipe;
@@ -316,25 +316,24 @@ namespace MIVENIX
 						quotientBourse.CalculMontants();
 						if (quotientBourse.Payer)
 						{
-							num2 += quotientBourse.getMontantTotal();
+							bourseAPayer += quotientBourse.getMontantTotal();
 						}
 						else
 						{
-							num += quotientBourse.getMontantTotal();
+							bourseADeduire += quotientBourse.getMontantTotal();
 						}
 					}
 				}
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
-				string message = ex.Message;
 			}
 			if (ParamBourses.paramBourses.USE_REDUCTION)
 			{
 				try
 				{
 					ReductionBourses reductionBourses = new ReductionBourses();
-					reductionBourses.ReductionID = (int)dataTable2.Rows[0]["REDUCTION_BOURSES_DEF"];
+					reductionBourses.ReductionID = (int)dataTableBourseIndiv.Rows[0]["REDUCTION_BOURSES_DEF"];
 					if (!this.IsBourseTreated(reductionBourses.ReductionID))
 					{
 						dataTable = this.getDataConnection().Select("select * from BOURSES_DEF where id=" + reductionBourses.ReductionID);
@@ -348,11 +347,11 @@ namespace MIVENIX
 							}
 							if (remisePrincipe != null)
 							{
-								reductionBourses.SommeBourse = num3 + remisePrincipe.getRemise();
+								reductionBourses.SommeBourse = sommeBourse + remisePrincipe.getRemise();
 							}
 							else
 							{
-								reductionBourses.SommeBourse = num3;
+								reductionBourses.SommeBourse = sommeBourse;
 							}
 							reductionBourses.ConsommeTicket = this.PMTicket.ConsommeRemisePrincipe;
 							reductionBourses.MontantForfait = this.PMForfait.MontantRemisePrincipe;
@@ -360,18 +359,17 @@ namespace MIVENIX
 							reductionBourses.CalculMontant();
 							if (reductionBourses.Payer)
 							{
-								num2 += reductionBourses.GetMontant();
+								bourseAPayer += reductionBourses.GetMontant();
 							}
 							else
 							{
-								num += reductionBourses.GetMontant();
+								bourseADeduire += reductionBourses.GetMontant();
 							}
 						}
 					}
 				}
-				catch (Exception ex2)
+				catch (Exception)
 				{
-					string message2 = ex2.Message;
 				}
 			}
 			ventilation.SoldeForfait = this.PMForfait.getSolde();
@@ -382,19 +380,19 @@ namespace MIVENIX
 			{
 				ventilation.TicketActif = true;
 			}
-			ventilation.BourseADeduire = num;
-			ventilation.BourseAPayer = num2;
+			ventilation.BourseADeduire = bourseADeduire;
+			ventilation.BourseAPayer = bourseAPayer;
 			try
 			{
-				if (!dataTable2.Rows[0].IsNull("DEDUCTION_TYPE") && !dataTable2.Rows[0].IsNull("DEDUCTION_MONTANT"))
+				if (!dataTableBourseIndiv.Rows[0].IsNull("DEDUCTION_TYPE") && !dataTableBourseIndiv.Rows[0].IsNull("DEDUCTION_MONTANT"))
 				{
-					if ((int)dataTable2.Rows[0]["DEDUCTION_TYPE"] == 1)
+					if ((int)dataTableBourseIndiv.Rows[0]["DEDUCTION_TYPE"] == 1)
 					{
-						ventilation.DeductionLimit = (decimal)dataTable2.Rows[0]["DEDUCTION_MONTANT"];
+						ventilation.DeductionLimit = (decimal)dataTableBourseIndiv.Rows[0]["DEDUCTION_MONTANT"];
 					}
-					else if ((int)dataTable2.Rows[0]["DEDUCTION_TYPE"] == 2)
+					else if ((int)dataTableBourseIndiv.Rows[0]["DEDUCTION_TYPE"] == 2)
 					{
-						ventilation.DeductionForced = (decimal)dataTable2.Rows[0]["DEDUCTION_MONTANT"];
+						ventilation.DeductionForced = (decimal)dataTableBourseIndiv.Rows[0]["DEDUCTION_MONTANT"];
 					}
 				}
 			}
@@ -434,57 +432,57 @@ namespace MIVENIX
 		private PorteMonnaiesIndiv.AidesTotal CalculAidesTotal(decimal MontantNetForfait)
 		{
 			PorteMonnaiesIndiv.AidesTotal aidesTotal = new PorteMonnaiesIndiv.AidesTotal();
-			decimal d = default(decimal);
-			decimal d2 = default(decimal);
-			string text = "";
+			decimal montantAidePourcent = default(decimal);
+			decimal resteForfait = default(decimal);
+			string filtreQuotientFamilial = "";
 			try
 			{
 				if (QuotientFamilial.useQuotientFamilialAide)
 				{
-					text = " and ai.PRESTATION_QUOTIENT_F is null ";
+					filtreQuotientFamilial = " and ai.PRESTATION_QUOTIENT_F is null ";
 				}
 				if (ParamBourses.paramBourses.USE_AIDES_POURCENT)
 				{
-					object obj = this.getDataConnection().SelectValue(" select sum(MONTANT) as SumMontant from AIDE_INDIV  ai  join AIDES a on ai.AIDE=a.id  where (pourcent=0 or pourcent is null)  and  trimestre = " + TrimestreInfo.trimestreInfo.trimestre + " and annee = " + TrimestreInfo.trimestreInfo.annee + text + " and individu = " + this.FIndividu);
-					if (obj != null)
+					object sumMontant = this.getDataConnection().SelectValue(" select sum(MONTANT) as SumMontant from AIDE_INDIV  ai  join AIDES a on ai.AIDE=a.id  where (pourcent=0 or pourcent is null)  and  trimestre = " + TrimestreInfo.trimestreInfo.trimestre + " and annee = " + TrimestreInfo.trimestreInfo.annee + filtreQuotientFamilial + " and individu = " + this.FIndividu);
+					if (sumMontant != null)
 					{
-						aidesTotal.TotalAidesDirect = (decimal)obj;
+						aidesTotal.TotalAidesDirect = (decimal)sumMontant;
 					}
-					foreach (DataRow dataRow in this.getDataConnection().Select(" select a.pourcent, ai.id from AIDE_INDIV ai " + " join AIDES a on ai.AIDE=a.id  where " + " pourcent<>0 and pourcent is not null and trimestre = " + TrimestreInfo.trimestreInfo.trimestre + " and annee = " + TrimestreInfo.trimestreInfo.annee + " and individu = " + this.FIndividu + text + " order by DATE_ATTRIBUTION, ai.id").Rows)
+					foreach (DataRow dataRow in this.getDataConnection().Select(" select a.pourcent, ai.id from AIDE_INDIV ai " + " join AIDES a on ai.AIDE=a.id  where " + " pourcent<>0 and pourcent is not null and trimestre = " + TrimestreInfo.trimestreInfo.trimestre + " and annee = " + TrimestreInfo.trimestreInfo.annee + " and individu = " + this.FIndividu + filtreQuotientFamilial + " order by DATE_ATTRIBUTION, ai.id").Rows)
 					{
-						d2 = MontantNetForfait - aidesTotal.TotalAidesDirect - aidesTotal.TotalAidesPourcent;
-						if (d2 > decimal.Zero)
+						resteForfait = MontantNetForfait - aidesTotal.TotalAidesDirect - aidesTotal.TotalAidesPourcent;
+						if (resteForfait > decimal.Zero)
 						{
-							d = (decimal)dataRow[0] / new decimal(100) * d2;
-							aidesTotal.TotalAidesPourcent += d;
+							montantAidePourcent = (decimal)dataRow[0] / new decimal(100) * resteForfait;
+							aidesTotal.TotalAidesPourcent += montantAidePourcent;
 						}
 					}
 				}
 				else
 				{
-					object obj = this.getDataConnection().SelectValue(string.Concat(new object[]
+					object sumMontant = this.getDataConnection().SelectValue(string.Concat(new object[]
 					{
 						" select sum(MONTANT) as SumMontant from AIDE_INDIV ai ",
 						" where  trimestre = ",
 						TrimestreInfo.trimestreInfo.trimestre,
 						" and annee = ",
 						TrimestreInfo.trimestreInfo.annee,
-						text,
+						filtreQuotientFamilial,
 						" and individu = ",
 						this.FIndividu
 					}));
-					if (obj != null)
+					if (sumMontant != null)
 					{
-						aidesTotal.TotalAidesDirect = (decimal)obj;
+						aidesTotal.TotalAidesDirect = (decimal)sumMontant;
 					}
 				}
 				if (ParamBourses.paramBourses.USE_AIDE_TICKET_REPAS)
 				{
-					object obj = this.getDataConnection().SelectValue(" select " + " sum(a.MONTANT_TICKET_REPAS) as SumMontant " + " from AIDE_INDIV  ai  join AIDES a on ai.AIDE=a.id " + " where a.TICKET_REPAS = 1 and a.MONTANT_TICKET_REPAS > 0 " + " and  trimestre = " + TrimestreInfo.trimestreInfo.trimestre + " and annee = " + TrimestreInfo.trimestreInfo.annee + text + " and individu = " + this.FIndividu);
-					if (obj != null)
+					object sumMontant = this.getDataConnection().SelectValue(" select " + " sum(a.MONTANT_TICKET_REPAS) as SumMontant " + " from AIDE_INDIV  ai  join AIDES a on ai.AIDE=a.id " + " where a.TICKET_REPAS = 1 and a.MONTANT_TICKET_REPAS > 0 " + " and  trimestre = " + TrimestreInfo.trimestreInfo.trimestre + " and annee = " + TrimestreInfo.trimestreInfo.annee + filtreQuotientFamilial + " and individu = " + this.FIndividu);
+					if (sumMontant != null)
 					{
-						decimal d3 = (decimal)obj;
-						int num = this.getDataConnection().SelectInt(string.Concat(new object[]
+						decimal montantTicketRepas = (decimal)sumMontant;
+						int repasConsommes = this.getDataConnection().SelectInt(string.Concat(new object[]
 						{
 							"select REPAS_CONSOMMES from PORTE_MONNAIE ",
 							" where TRIMESTRE=",
@@ -494,15 +492,15 @@ namespace MIVENIX
 							" and service=1 and sous_service=2 and individu=",
 							this.FIndividu
 						}));
-						aidesTotal.TotalAidesTicketRepas = (decimal)num * d3;
+						aidesTotal.TotalAidesTicketRepas = (decimal)repasConsommes * montantTicketRepas;
 					}
 				}
-				decimal d4 = default(decimal);
+				decimal aidesTicketQF = default(decimal);
 				if (QuotientFamilial.useQuotientFamilialAide && (this._tarif == null || this._tarif.useQuotientfamilial))
 				{
-					d4 = this.quotientFamilial.CalculAidesTicket();
+					aidesTicketQF = this.quotientFamilial.CalculAidesTicket();
 				}
-				aidesTotal.TotalAidesTicketRepas += d4;
+				aidesTotal.TotalAidesTicketRepas += aidesTicketQF;
 			}
 			catch
 			{
