@@ -176,7 +176,7 @@ namespace TouchPanel
 
         private void buttonserverPortDefault_Click(object sender, EventArgs e)
         {
-            this.textBoxserverPort.Text = 4555.ToString();
+            this.textBoxserverPort.Text = TouchPanelCongig.serverPort_defaut.ToString();
         }
 
         private void buttonDeleteAllPhotosWithoutIndividus_Click(object sender, EventArgs e)

@@ -13,7 +13,7 @@ namespace MIVENIX
 
         public void loadFromBase(int vIndividu, DataConnectionMIVENIX dataConnection)
         {
-            string service = 7.ToString();
+            string service = ((int)Service.C_Photocopie).ToString();
             DataTable table = dataConnection.Select(" select ID,PREPAIEMENT"
                 + ",RESPECT_REGIME,SOLDECLOTURER"
                 + " from PORTE_MONNAIE where "

@@ -520,7 +520,7 @@ namespace MIVENIX
 				" individu = ",
 				this.FIndividu.ToString(),
 				" and service = ",
-				5.ToString(),
+				((int)Service.C_Cafeteria).ToString(),
 				" and annee = (select anneecourante from parametres_generaux) "
 			}));
 			if (dataTable.Rows.Count > 0)
@@ -563,7 +563,7 @@ namespace MIVENIX
 				" individu = ",
 				this.FIndividu.ToString(),
 				" and service = ",
-				2.ToString(),
+				((int)Service.C_Frais).ToString(),
 				" and annee = (select anneecourante from parametres_generaux) "
 			}));
 			if (dataTable.Rows.Count > 0)

@@ -52,7 +52,7 @@ namespace MIVENIX
                 }
                 else if (Badge.isInferieurToMinNumBadge(badgeLu))
                 {
-                    QUAMERA.QUAMERAConsoleCE.addLine("Badge invalide (err 103) :  Le badge lu est inférieur à " + 99900.ToString() + " : " + badgeLu);
+                    QUAMERA.QUAMERAConsoleCE.addLine("Badge invalide (err 103) :  Le badge lu est inférieur à " + Badge.MIN_BADGE_NUM.ToString() + " : " + badgeLu);
                     newbadge = addInvalidToken(badgeLu);
                 }
             }
