@@ -660,7 +660,7 @@ namespace MIVENIX
 				{}
 				try
 				{
-					loadParam.otherWhereClause = ((object)this.getDataConnection().SelectValue("select LIST_INDIVIDU_WHERE from TOUCHPANEL_PARAMS")).ToString();
+					loadParam.otherWhereClause = this.getDataConnection().SelectValue("select LIST_INDIVIDU_WHERE from TOUCHPANEL_PARAMS").ToString();
 				}
 				catch
 				{}

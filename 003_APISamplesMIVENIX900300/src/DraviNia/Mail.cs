@@ -154,7 +154,7 @@ namespace MIVENIX
         public static void sendAsynck(Mail mail)
         {
             Thread MailThread = new Thread(sendMail);
-            MailThread.Start((object)mail);
+            MailThread.Start(mail);
         }
 
         private static void sendMail(object newmail)

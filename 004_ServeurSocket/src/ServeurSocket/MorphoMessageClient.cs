@@ -117,8 +117,7 @@ namespace MorphoQUAMERA
             MemoryStream mem = new MemoryStream();
             mem.Write(header_Control_message, 0, header_Control_message.Length);
             mem.Write(param_1, 0, param_1.Length);
-            byte[] array = mem.ToArray();
-            return array;
+            return mem.ToArray();
         }
 
         static public byte[] getMsgControlKO(ErrorCode v_errorCode, int v_userID)
@@ -133,8 +132,7 @@ namespace MorphoQUAMERA
             mem.Write(header_Control_message, 0, header_Control_message.Length);
             mem.Write(param_0x02, 0, 1);
             mem.Write(param_1, 0, param_1.Length);
-            byte[] array = mem.ToArray();
-            return array;
+            return mem.ToArray();
         }
     }
 }

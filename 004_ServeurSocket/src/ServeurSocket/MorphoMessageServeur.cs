@@ -106,9 +106,7 @@ namespace MorphoQUAMERA
             mem.Write(test_parameter_0x0A_user_define_data, 0, test_parameter_0x0A_user_define_data.Length);
 
 
-            byte[] array = mem.ToArray();
-
-            return array;
+            return mem.ToArray();
         }
         public static byte[] formatMessage(string line1, string line2, string line3)
         {
@@ -176,9 +174,7 @@ namespace MorphoQUAMERA
             mem.Write(test_parameter_0x03, 0, test_parameter_0x03.Length);
             mem.Write(test_parameter_0x09_message_use_rtf, 0, test_parameter_0x09_message_use_rtf.Length);
 
-            byte[] array = mem.ToArray();
-
-            return array;
+            return mem.ToArray();
         }
     }
 }

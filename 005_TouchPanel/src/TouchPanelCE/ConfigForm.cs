@@ -112,22 +112,22 @@ namespace TouchPanel
             catch { }
             try
             {
-                comboBox_comNumberBadgeReaderSerial.SelectedIndex = (int)TouchPanelCongig.config.comNumberSerialBadgeReader;
+                comboBox_comNumberBadgeReaderSerial.SelectedIndex = TouchPanelCongig.config.comNumberSerialBadgeReader;
             }
             catch { }
             try
             {
-                comboBox_comNumberBadgeReaderSerial2.SelectedIndex = (int)TouchPanelCongig.config.comNumberSerialBadgeReader2;
+                comboBox_comNumberBadgeReaderSerial2.SelectedIndex = TouchPanelCongig.config.comNumberSerialBadgeReader2;
             }
             catch { }
            try
             {
-                comboBox_comNumberBadgeReaderSerial3.SelectedIndex = (int)TouchPanelCongig.config.comNumberSerialBadgeReader3;
+                comboBox_comNumberBadgeReaderSerial3.SelectedIndex = TouchPanelCongig.config.comNumberSerialBadgeReader3;
             }
             catch { }
             try
             {
-                comboBox_comNumberBadgeReaderSerial4.SelectedIndex = (int)TouchPanelCongig.config.comNumberSerialBadgeReader4;
+                comboBox_comNumberBadgeReaderSerial4.SelectedIndex = TouchPanelCongig.config.comNumberSerialBadgeReader4;
             }
             catch { }
             checkBoxModeCompteur.Checked = TouchPanelCongig.config.modeCompteur;
@@ -136,7 +136,7 @@ namespace TouchPanel
                 comboBoxLogLevel.SelectedIndex = TouchPanelCongig.config.logLevel;
             }
             catch { }
-            textBox_serverIP.Text = (string)TouchPanelCongig.config.serverIP;
+            textBox_serverIP.Text = TouchPanelCongig.config.serverIP;
             checkBox_showDivision.Checked = TouchPanelCongig.config.showDivision;
             checkBox_showValiderFermer.Checked = TouchPanelCongig.config.showValiderFermer;
             checkBox_showMessage.Checked = TouchPanelCongig.config.showMessage;

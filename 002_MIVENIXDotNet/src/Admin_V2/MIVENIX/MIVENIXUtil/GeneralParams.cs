@@ -682,7 +682,7 @@ namespace MIVENIX
                                                       "  join repas r " +
                                                       "  on (((h." + HeureAcces.heureDebut + " >= r." + Repas.HeureDebutColumn + ") and (h." + HeureAcces.heureDebut + " < r." + Repas.HeureFinColumn + "))" +
                                                       "    or ((h." + HeureAcces.heureDebut + " <= r." + Repas.HeureDebutColumn + ") and (h." + HeureAcces.heureFin + " > r." + Repas.HeureDebutColumn + "))) " +
-                                                     " where r.id = " + (int)repas + " and p.service = 1").Rows)
+                                                     " where r.id = " + repas + " and p.service = 1").Rows)
             {
                 aListOfPrestation.Add(prestationFromRow(aRow));
             }
@@ -710,7 +710,7 @@ namespace MIVENIX
                                                       "  join repas r " +
                                                       "  on (((h." + HeureAcces.heureDebut + " >= r." + Repas.HeureDebutColumn + ") and (h." + HeureAcces.heureDebut + " < r." + Repas.HeureFinColumn + "))" +
                                                       "    or ((h." + HeureAcces.heureDebut + " <= r." + Repas.HeureDebutColumn + ") and (h." + HeureAcces.heureFin + " > r." + Repas.HeureDebutColumn + "))) " +
-                                                     " where r.id = " + (int)repas + " and p.service = 1").Rows)
+                                                     " where r.id = " + repas + " and p.service = 1").Rows)
             {
 
                 
@@ -737,7 +737,7 @@ namespace MIVENIX
                                                      "  join repas r " +
                                                      "  on (((h." + HeureAcces.heureDebut + " >= r." + Repas.HeureDebutColumn + ") and (h." + HeureAcces.heureDebut + " < r." + Repas.HeureFinColumn + "))" +
                                                      "    or ((h." + HeureAcces.heureDebut + " <= r." + Repas.HeureDebutColumn + ") and (h." + HeureAcces.heureFin + " > r." + Repas.HeureDebutColumn + "))) " +
-                                                      " where r.id = " + (int)repas + " and p.service = 1").Rows)
+                                                      " where r.id = " + repas + " and p.service = 1").Rows)
             {
 
 

@@ -2451,7 +2451,7 @@ namespace MIVENIX
 		/// </summary>
 		public static void loadFromFile()
 		{
-			loadFromFile((string)null);
+			loadFromFile(null);
 		}
 		static string _XMLFilename;
 		/// <summary>
@@ -2505,11 +2505,11 @@ namespace MIVENIX
 		}
 		public static void saveToFile()
 		{
-			saveToFile((string)null,true);
+			saveToFile(null,true);
 		}
 		public static void saveToFile(bool makeACopyOfPreviousFile)
 		{
-			saveToFile((string)null,makeACopyOfPreviousFile);
+			saveToFile(null,makeACopyOfPreviousFile);
 		}
 		public void saveToFileAsynch()
 		{
