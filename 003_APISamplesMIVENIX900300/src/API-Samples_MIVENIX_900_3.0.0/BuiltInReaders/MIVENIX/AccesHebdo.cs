@@ -70,41 +70,40 @@ namespace MIVENIX
 		}
 		public void parse(string s)
 		{
-			string[] array = s.Split(new char[]
+			string[] jours = s.Split(new char[]
 			{
 				'/'
 			});
-			string[] array2 = array;
-			for (int j = 0; j < array2.Length; j++)
+			for (int j = 0; j < jours.Length; j++)
 			{
-				string text = array2[j];
-				string[] array3 = text.Split(new char[]
+				string jourStr = jours[j];
+				string[] champs = jourStr.Split(new char[]
 				{
 					','
 				});
-				if (array3.Length != 0 && array3.Length > 1)
+				if (champs.Length != 0 && champs.Length > 1)
 				{
 					List<AccesJour> list = new List<AccesJour>();
-					string text2 = array3[0];
-					if (text2 != null)
+					string codeJour = champs[0];
+					if (codeJour != null)
 					{
-						if (!(text2 == "lun"))
+						if (!(codeJour == "lun"))
 						{
-							if (!(text2 == "mar"))
+							if (!(codeJour == "mar"))
 							{
-								if (!(text2 == "mer"))
+								if (!(codeJour == "mer"))
 								{
-									if (!(text2 == "jeu"))
+									if (!(codeJour == "jeu"))
 									{
-										if (!(text2 == "ven"))
+										if (!(codeJour == "ven"))
 										{
-											if (!(text2 == "sam"))
+											if (!(codeJour == "sam"))
 											{
-												if (!(text2 == "dim"))
+												if (!(codeJour == "dim"))
 												{
-													if (text2 == "ferie")
+													if (codeJour == "ferie")
 													{
-														list = (this.ferie = list);
+														this.ferie = list;
 													}
 												}
 												else
@@ -142,16 +141,16 @@ namespace MIVENIX
 							this.lundi = list;
 						}
 					}
-					for (int k = 1; k < array3.Length; k++)
+					for (int k = 1; k < champs.Length; k++)
 					{
-						string mot = array3[k];
-						string[] array4 = mot.Split(new char[]
+						string mot = champs[k];
+						string[] heures = mot.Split(new char[]
 						{
 							'-'
 						});
 						AccesJour item = new AccesJour();
-						item.debut = QUAMERADateTime.fromHeureStr(array4[0]);
-						item.fin = QUAMERADateTime.fromHeureStr(array4[1]);
+						item.debut = QUAMERADateTime.fromHeureStr(heures[0]);
+						item.fin = QUAMERADateTime.fromHeureStr(heures[1]);
 						list.Add(item);
 					}
 				}
@@ -159,88 +158,88 @@ namespace MIVENIX
 		}
 		public override string ToString()
 		{
-			string text = "";
+			string str = "";
 			if (this.lundi != null)
 			{
 				List<AccesJour> list = this.lundi;
-				text += "lun";
+				str += "lun";
 				foreach (AccesJour current in list)
 				{
-					text = text + "," + QUAMERADateTime.toStringHeure(current.debut) + "-" + QUAMERADateTime.toStringHeure(current.fin);
+					str = str + "," + QUAMERADateTime.toStringHeure(current.debut) + "-" + QUAMERADateTime.toStringHeure(current.fin);
 				}
-				text += "/";
+				str += "/";
 			}
 			if (this.mardi != null)
 			{
 				List<AccesJour> list2 = this.mardi;
-				text += "mar";
+				str += "mar";
 				foreach (AccesJour current2 in list2)
 				{
-					text = text + "," + QUAMERADateTime.toStringHeure(current2.debut) + "-" + QUAMERADateTime.toStringHeure(current2.fin);
+					str = str + "," + QUAMERADateTime.toStringHeure(current2.debut) + "-" + QUAMERADateTime.toStringHeure(current2.fin);
 				}
-				text += "/";
+				str += "/";
 			}
 			if (this.mercredi != null)
 			{
 				List<AccesJour> list3 = this.mercredi;
-				text += "mer";
+				str += "mer";
 				foreach (AccesJour current3 in list3)
 				{
-					text = text + "," + QUAMERADateTime.toStringHeure(current3.debut) + "-" + QUAMERADateTime.toStringHeure(current3.fin);
+					str = str + "," + QUAMERADateTime.toStringHeure(current3.debut) + "-" + QUAMERADateTime.toStringHeure(current3.fin);
 				}
-				text += "/";
+				str += "/";
 			}
 			if (this.jeudi != null)
 			{
 				List<AccesJour> list4 = this.jeudi;
-				text += "jeu";
+				str += "jeu";
 				foreach (AccesJour current4 in list4)
 				{
-					text = text + "," + QUAMERADateTime.toStringHeure(current4.debut) + "-" + QUAMERADateTime.toStringHeure(current4.fin);
+					str = str + "," + QUAMERADateTime.toStringHeure(current4.debut) + "-" + QUAMERADateTime.toStringHeure(current4.fin);
 				}
-				text += "/";
+				str += "/";
 			}
 			if (this.vendredi != null)
 			{
 				List<AccesJour> list5 = this.vendredi;
-				text += "ven";
+				str += "ven";
 				foreach (AccesJour current5 in list5)
 				{
-					text = text + "," + QUAMERADateTime.toStringHeure(current5.debut) + "-" + QUAMERADateTime.toStringHeure(current5.fin);
+					str = str + "," + QUAMERADateTime.toStringHeure(current5.debut) + "-" + QUAMERADateTime.toStringHeure(current5.fin);
 				}
-				text += "/";
+				str += "/";
 			}
 			if (this.samedi != null)
 			{
 				List<AccesJour> list6 = this.samedi;
-				text += "sam";
+				str += "sam";
 				foreach (AccesJour current6 in list6)
 				{
-					text = text + "," + QUAMERADateTime.toStringHeure(current6.debut) + "-" + QUAMERADateTime.toStringHeure(current6.fin);
+					str = str + "," + QUAMERADateTime.toStringHeure(current6.debut) + "-" + QUAMERADateTime.toStringHeure(current6.fin);
 				}
-				text += "/";
+				str += "/";
 			}
 			if (this.dimanche != null)
 			{
 				List<AccesJour> list7 = this.dimanche;
-				text += "dim";
+				str += "dim";
 				foreach (AccesJour current7 in list7)
 				{
-					text = text + "," + QUAMERADateTime.toStringHeure(current7.debut) + "-" + QUAMERADateTime.toStringHeure(current7.fin);
+					str = str + "," + QUAMERADateTime.toStringHeure(current7.debut) + "-" + QUAMERADateTime.toStringHeure(current7.fin);
 				}
-				text += "/";
+				str += "/";
 			}
 			if (this.ferie != null)
 			{
 				List<AccesJour> list8 = this.ferie;
-				text += "ferie";
+				str += "ferie";
 				foreach (AccesJour current8 in list8)
 				{
-					text = text + "," + QUAMERADateTime.toStringHeure(current8.debut) + "-" + QUAMERADateTime.toStringHeure(current8.fin);
+					str = str + "," + QUAMERADateTime.toStringHeure(current8.debut) + "-" + QUAMERADateTime.toStringHeure(current8.fin);
 				}
-				text += "/";
+				str += "/";
 			}
-			return text;
+			return str;
 		}
 	}
 }

@@ -9,20 +9,20 @@ namespace MIVENIX
 		}
 		public AccesHebdoLecteur(string s)
 		{
-			string[] array = s.Split(new char[]
+			string[] parts = s.Split(new char[]
 			{
 				'|'
 			});
-			if (array.Length < 2)
+			if (parts.Length < 2)
 			{
 				return;
 			}
-			string[] array2 = array[0].Split(new char[]
+			string[] lecteurInfo = parts[0].Split(new char[]
 			{
 				':'
 			});
-			this.idlecteur = int.Parse(array2[1]);
-			this.parse(array[1]);
+			this.idlecteur = int.Parse(lecteurInfo[1]);
+			this.parse(parts[1]);
 		}
 
 		public override string ToString()

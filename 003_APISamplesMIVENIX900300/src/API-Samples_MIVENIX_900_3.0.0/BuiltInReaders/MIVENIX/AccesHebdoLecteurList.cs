@@ -25,16 +25,16 @@ namespace MIVENIX
 		}
 		public void parse(string s)
 		{
-			string[] array = s.Split(new char[]
+			string[] elements = s.Split(new char[]
 			{
 				'['
 			});
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < elements.Length; i++)
 			{
-				string text = array[i];
-				if (text != string.Empty)
+				string lecteurStr = elements[i];
+				if (lecteurStr != string.Empty)
 				{
-					AccesHebdoLecteur item = new AccesHebdoLecteur(text);
+					AccesHebdoLecteur item = new AccesHebdoLecteur(lecteurStr);
 					this.list.Add(item);
 				}
 			}
@@ -42,16 +42,16 @@ namespace MIVENIX
 
 		public override string ToString()
 		{
-			string text = "";
+			string str = "";
 			for (int i = 0; i < this.list.Count; i++)
 			{
 				if (this.list[i] != null)
 				{
-					text += this.list[i].ToString();
-					text += "[";
+					str += this.list[i].ToString();
+					str += "[";
 				}
 			}
-			return text;
+			return str;
 		}
 	}
 }

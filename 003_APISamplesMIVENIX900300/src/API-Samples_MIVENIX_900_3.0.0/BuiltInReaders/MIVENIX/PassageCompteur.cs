@@ -58,44 +58,44 @@ namespace MIVENIX
 		}
 		public PassageCompteurOnreaderList getCountPassage(DateTime jourheure)
 		{
-			bool flag = false;
+			bool doCountDB = false;
 			if (this._passageOnreaderList == null)
 			{
 				this._passageOnreaderList = new PassageCompteurOnreaderList();
-				flag = true;
+				doCountDB = true;
 			}
 			else
 			{
-				flag = this.newPassageAdded();
+				doCountDB = this.newPassageAdded();
 			}
-			if (!flag && this._service == Service.C_Restauration && QUAMERADateTime.timeElapsedSec(this._lastCheckCount) > 60L)
+			if (!doCountDB && this._service == Service.C_Restauration && QUAMERADateTime.timeElapsedSec(this._lastCheckCount) > 60L)
 			{
 				int currentRepasWithCompte = DataMIVENIXLoader.getCurrentRepasWithCompte(this._dataconnection, jourheure, true);
-				flag = (this._currentRepas != currentRepasWithCompte);
+				doCountDB = (this._currentRepas != currentRepasWithCompte);
 				this._currentRepas = currentRepasWithCompte;
 			}
-			if (!flag && PassageCompteur.forceDoCountDB)
+			if (!doCountDB && PassageCompteur.forceDoCountDB)
 			{
-				flag = true;
+				doCountDB = true;
 				PassageCompteur.forceDoCountDB = false;
 			}
-			if (flag)
+			if (doCountDB)
 			{
 				this._passageOnreaderList.clear();
 				int[,] countPassageByReader = DataMIVENIXLoader.getCountPassageByReader(this._dataconnection, this._service, jourheure, ref this._currentRepas);
 				for (int i = countPassageByReader.GetLowerBound(0); i <= countPassageByReader.GetUpperBound(0); i++)
 				{
-					int num = countPassageByReader[i, 0]; //ID du Lecteur
-					int num2 = countPassageByReader[i, 1];//Nb passage à partir du pointeur
+					int readerID = countPassageByReader[i, 0]; //ID du Lecteur
+					int countPassage = countPassageByReader[i, 1];//Nb passage à partir du pointeur
 					if (this._lecteursIDInCount == null || this._lecteursIDInCount.Count == 0)
 					{
-						this._passageOnreaderList.setValue(num, num2);
+						this._passageOnreaderList.setValue(readerID, countPassage);
 					}
 					else
 					{
-						if (this._lecteursIDInCount.Contains(num))
+						if (this._lecteursIDInCount.Contains(readerID))
 						{
-							this._passageOnreaderList.setValue(num, num2);
+							this._passageOnreaderList.setValue(readerID, countPassage);
 						}
 					}
 				}
@@ -104,10 +104,10 @@ namespace MIVENIX
 		}
 		private bool newPassageAdded()
 		{
-			long num = DataMIVENIXLoader.lastPassageAdded(this._dataconnection);
-			if (num > this._lastPassageID)
+			long lastPassageID = DataMIVENIXLoader.lastPassageAdded(this._dataconnection);
+			if (lastPassageID > this._lastPassageID)
 			{
-				this._lastPassageID = num;
+				this._lastPassageID = lastPassageID;
 				return true;
 			}
 			return false;

@@ -7,12 +7,12 @@ namespace MIVENIX
 
 		public int getCount()
 		{
-			int num = 0;
-			foreach (KeyValuePair<int, PassageCompteurOnreader> keyValuePair in this._passageOnreaderList)
+			int total = 0;
+			foreach (KeyValuePair<int, PassageCompteurOnreader> passageOnreader in this._passageOnreaderList)
 			{
-				num += keyValuePair.Value.count;
+				total += passageOnreader.Value.count;
 			}
-			return num;
+			return total;
 		}
 
 		public int getCount(int v_readerID)
@@ -26,12 +26,12 @@ namespace MIVENIX
 
 		public int getCount(List<int> v_readersID)
 		{
-			int num = 0;
-			foreach (int current in v_readersID)
+			int total = 0;
+			foreach (int readerID in v_readersID)
 			{
-				num += this.getCount(current);
+				total += this.getCount(readerID);
 			}
-			return num;
+			return total;
 		}
 
 		public void setValue(int v_readerID, int v_count)
@@ -50,16 +50,16 @@ namespace MIVENIX
 
 		public override string ToString()
 		{
-			string text = "";
-			foreach (PassageCompteurOnreader current in this._passageOnreaderList.Values)
+			string str = "";
+			foreach (PassageCompteurOnreader passageOnreader in this._passageOnreaderList.Values)
 			{
-				text += current.ToString();
+				str += passageOnreader.ToString();
 			}
-			if (text == "")
+			if (str == "")
 			{
-				text = "0";
+				str = "0";
 			}
-			return text;
+			return str;
 		}
 	}
 }
