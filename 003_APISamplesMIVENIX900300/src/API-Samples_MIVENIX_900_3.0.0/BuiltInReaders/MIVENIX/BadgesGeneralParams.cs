@@ -36,9 +36,9 @@ namespace MIVENIX
 			this._versionSerialisation = reader.ReadInt32();
 			if (this._versionSerialisation > 0)
 			{
-				int num = reader.ReadInt32();
-				this.sites = new int[num];
-				for (int i = 0; i < num; i++)
+				int nbSites = reader.ReadInt32();
+				this.sites = new int[nbSites];
+				for (int i = 0; i < nbSites; i++)
 				{
 					this.sites[i] = reader.ReadInt32();
 				}

@@ -16,9 +16,9 @@ namespace MIVENIX
 
 		public bool displayCount(int value)
 		{
-			string text = value.ToString().PadLeft(4,'0');            
-			text = "0C" + text;
-			return this.sendMessage(text);
+			string msg = value.ToString().PadLeft(4,'0');            
+			msg = "0C" + msg;
+			return this.sendMessage(msg);
 		}
 		public bool start()
 		{

@@ -23,10 +23,10 @@ namespace MIVENIX
 		private static string[] _code = new string[]
 		{
 			"",
-			"r\u00e9servation supprim\u00e9e",
-			"r\u00e9servation ferm\u00e9e",
-			"r\u00e9servation non trouv\u00e9e",
-			"Erreur non d\u00e9finie"
+			"réservation supprimée",
+			"réservation fermée",
+			"réservation non trouvée",
+			"Erreur non définie"
 		};
 		private int _versionSerialisation = 1;
 		private static int _versionClass = 1;
@@ -50,9 +50,9 @@ namespace MIVENIX
 		{
 			if (this.result == ResaDeletedInfos.Result.OK)
 			{
-				return "La r\u00e9servation " + QUAMERAFunctions.IfThen(this.nomprenom != "", " de " + this.nomprenom, "") + " du '" + QUAMERADateTime.getFrenchJourMonthShort(this.date_repas_resa) + "' a \u00e9t\u00e9 supprim\u00e9e" + QUAMERAFunctions.IfThen(this.displaySolde, "" + QUAMERAFunctions.newLine() + "Solde : " + QUAMERAConvert.currencyToString(this.soldeService) + " \u20ac", "") + "";
+				return "La réservation " + QUAMERAFunctions.IfThen(this.nomprenom != "", " de " + this.nomprenom, "") + " du '" + QUAMERADateTime.getFrenchJourMonthShort(this.date_repas_resa) + "' a été supprimée" + QUAMERAFunctions.IfThen(this.displaySolde, QUAMERAFunctions.newLine() + "Solde : " + QUAMERAConvert.currencyToString(this.soldeService) + " €", "");
 			}
-			return "R\u00e9servation " + QUAMERAFunctions.IfThen(this.nomprenom != "", " de " + this.nomprenom, "") + "non supprim\u00e9e " + QUAMERAFunctions.newLine() + this.resultToString() + QUAMERAFunctions.IfThen(this.displaySolde, "" + QUAMERAFunctions.newLine() + "Solde : " + QUAMERAConvert.currencyToString(this.soldeService) + " \u20ac", "") + "";
+			return "Réservation " + QUAMERAFunctions.IfThen(this.nomprenom != "", " de " + this.nomprenom, "") + "non supprimée " + QUAMERAFunctions.newLine() + this.resultToString() + QUAMERAFunctions.IfThen(this.displaySolde, QUAMERAFunctions.newLine() + "Solde : " + QUAMERAConvert.currencyToString(this.soldeService) + " €", "");
 		}
 
 		/// <summary>
