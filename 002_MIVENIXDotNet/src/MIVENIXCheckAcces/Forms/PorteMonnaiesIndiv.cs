@@ -280,8 +280,7 @@ namespace MIVENIX
 			{
 				if (ParamBourses.paramBourses.USE_QUOTIENT_BOURSE && !this.IsBourseTreated(TypeBourse.Quotient_Bourses1))
 				{
-					QuotientBourse quotientBourse = null;
-					quotientBourse = new QuotientBourse();
+					QuotientBourse quotientBourse = new QuotientBourse();
 					quotientBourse.QuotientBeforeDeductionBourse = ParamBourses.paramBourses.QUOTIENT_BEFORE_VENTIL;
 					dataTable = this.getDataConnection().Select("select id,quotient1,quotient2,quotient3,quotient4 from BOURSE_INDIV where individu=" + this.FIndividu);
 					if (dataTable.Rows.Count > 0)
@@ -453,7 +452,7 @@ namespace MIVENIX
 						resteForfait = MontantNetForfait - aidesTotal.TotalAidesDirect - aidesTotal.TotalAidesPourcent;
 						if (resteForfait > decimal.Zero)
 						{
-							montantAidePourcent = (decimal)dataRow[0] / new decimal(100) * resteForfait;
+							montantAidePourcent = (decimal)dataRow[0] / 100M * resteForfait;
 							aidesTotal.TotalAidesPourcent += montantAidePourcent;
 						}
 					}

@@ -103,25 +103,25 @@ namespace MIVENIX
 
             if (FSommeRestantDue > 0.00M && FQuotient1 > 0.00M)
             {
-                fMt1 = MIVENIXCommon.MIVENIX_Common.RoundCurrency(FQuotient1 / new decimal(100) * FSommeRestantDue);
+                fMt1 = MIVENIXCommon.MIVENIX_Common.RoundCurrency(FQuotient1 / 100M * FSommeRestantDue);
                 FSommeRestantDue -= fMt1;
             }
 
             if (FSommeRestantDue > 0.00M && FQuotient2 > 0.00M)
             {
-                fMt2 = MIVENIXCommon.MIVENIX_Common.RoundCurrency(FQuotient2 / new decimal(100) * FSommeRestantDue);
+                fMt2 = MIVENIXCommon.MIVENIX_Common.RoundCurrency(FQuotient2 / 100M * FSommeRestantDue);
                 FSommeRestantDue -= fMt2;
             }
 
             if (FSommeRestantDue > 0.00M && FQuotient3 > 0.00M)
             {
-                fMt3 = MIVENIXCommon.MIVENIX_Common.RoundCurrency(FQuotient3 / new decimal(100) * FSommeRestantDue);
+                fMt3 = MIVENIXCommon.MIVENIX_Common.RoundCurrency(FQuotient3 / 100M * FSommeRestantDue);
                 FSommeRestantDue -= fMt3;
             }
 
             if (FSommeRestantDue > 0.00M && FQuotient4 > 0.00M)
             {
-                fMt4 = MIVENIXCommon.MIVENIX_Common.RoundCurrency(FQuotient4 / new decimal(100) * FSommeRestantDue);
+                fMt4 = MIVENIXCommon.MIVENIX_Common.RoundCurrency(FQuotient4 / 100M * FSommeRestantDue);
                 FSommeRestantDue -= fMt4;
             }
         }
@@ -171,7 +171,7 @@ namespace MIVENIX
 
             if (FSommeRestantDue > 0.00M && FReductionPourcent > 0.00M)
             {
-                FReductionMontant = MIVENIXCommon.MIVENIX_Common.RoundCurrency(FReductionPourcent / new decimal(100) * FSommeRestantDue);
+                FReductionMontant = MIVENIXCommon.MIVENIX_Common.RoundCurrency(FReductionPourcent / 100M * FSommeRestantDue);
                 FSommeRestantDue -= FReductionMontant;
             }
         }

@@ -48,7 +48,7 @@ namespace MIVENIX
         {
             FSommeRestantDue = FMontantForfait + FConsommeTicket - FSommeBourse;
 
-            return FSommeRestantDue > 0.00M ? ((decimal)FTauxRemise / new decimal(100) * FSommeRestantDue) : 0.00M;
+            return FSommeRestantDue > 0.00M ? ((decimal)FTauxRemise / 100M * FSommeRestantDue) : 0.00M;
         }
     }
 }
