@@ -50,6 +50,8 @@ namespace MIVENIX.Tests
             IniFile = QUAMERAFileNameFunctions.AddToApplicationPath("PelmenoCSv2.ini");
             // the forgotten-badge singleton keeps the connection of the first database it met
             typeof(BadgeOubliControl).GetField("_singleton", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+            // the passage numbers of a new database start again: the counters forget the last one they saw
+            typeof(CompteurQUAMERA).GetField("_lastPassageID", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, 0L);
 
             try
             {
