@@ -23,6 +23,7 @@ namespace MIVENIX
 			set{ CheckAccesGeneralParams.generalParams.NotCheckResaObligatoire = value; }
 		}
 		private PassageCompteur _passageCompteur;
+		private System.Collections.Generic.List<int> _lecteursIDInCount;
 		private MIVENIXDataObjectList _repas;
 
 		#region Constructor et initialisation
@@ -737,6 +738,7 @@ namespace MIVENIX
 
 		public void initPassageCompteur( System.Collections.Generic.List<int> v_lecteursIDInCount )
 		{
+			_lecteursIDInCount = v_lecteursIDInCount;
 			_passageCompteur = new PassageCompteur( this.getDataConnection() , Service.C_Acces , v_lecteursIDInCount );
 		}
 
@@ -762,12 +764,14 @@ namespace MIVENIX
 					}
 				}
 
-				PassageCompteurOnreaderList plist = _passageCompteur.getCountPassage();
+				// compteur du service demandé, pour le jour demandé (le repas est celui de l'heure courante)
+				PassageCompteur compteur = ( service == Service.C_Acces ) ? _passageCompteur : new PassageCompteur( this.getDataConnection() , service , _lecteursIDInCount );
+				PassageCompteurOnreaderList plist = compteur.getCountPassage( jour.Date.Add( DateTime.Now.TimeOfDay ) );
 				countPassage.countPassageOnReader  = plist.getCount( v_readerID );
 				countPassage.countPassageOnService = plist.getCount();
 				if( _repas != null )
 				{
-					countPassage.repasDes = this._repas.getDesignation( _passageCompteur.currentRepas );
+					countPassage.repasDes = this._repas.getDesignation( compteur.currentRepas );
 				}
 			}
 			catch( Exception e)

@@ -159,6 +159,9 @@ namespace MIVENIX.Tests
                 Assert.Equal(Service.C_Restauration, r.service);
                 Assert.Equal("Déjeuner", r.prestationDes);
                 Assert.Equal(3.50m, r.montantPassage);
+                // the counters shown at the self are those of the restaurant, not of the gate
+                Assert.Equal(1, r.countPassageOnReader);
+                Assert.Equal(1, r.countPassageOnService);
                 DataRow p = s.Passages(101)[0];
                 assertPassage(p, codeAcces.Passage_Autorise, 3.50m);
                 Assert.Equal(Dejeuner, (int)p["PRESTATION"]);
