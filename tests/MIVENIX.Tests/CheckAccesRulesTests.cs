@@ -366,8 +366,12 @@ namespace MIVENIX.Tests
                     + QUAMERADateTime.DayOfWeek_Lundi1(DateTime.Today) + ", 10)");
                 s.Exec("update TARIF set DAYS_RESA_BLOQUANT = '1111111', DEBIT_RESA = 1 where ID = 1001");
                 string badge = s.Individu(101);
+                s.Exec("insert into HEURE_ACCES (ACCES, HEURE_DEBUT, HEURE_FIN) values (100, '12-30-1899 00:00:00', '12-30-1899 23:59:59')");
 
                 Assert.Equal(codeAcces.Resa_Obligatoire, s.Check(badge, Self).codeRetour);
+                ReservationControl.JourRepasResa jourRepas = ReservationControl.getJourRepasResa(s.Conn);
+                Assert.Equal(DateTime.Today, jourRepas.jour);
+                Assert.Equal(2, jourRepas.repas);
 
                 CheckAccesInfos resa = s.Check(badge, BorneResa);
                 Assert.Equal(codeAcces.Passage_Autorise, resa.codeRetour);

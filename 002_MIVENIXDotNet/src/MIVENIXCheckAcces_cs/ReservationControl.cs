@@ -210,6 +210,7 @@ namespace MIVENIX
             ri.lecteur = 0;
 
             rc.loadJourReserver_fromTableResaJours(ri);
+            ri.repas = Prestation.getRepasOfPrestation(v_data, ri.prestation);
 
             JourRepasResa retour;
             retour.jour = ri.jourReserved;
