@@ -909,8 +909,9 @@ namespace MIVENIX
         /// <returns></returns>
         public bool isBadgeConfig(string v_badge)
         {
-            if (v_badge == _badgeJokerConfig) return true;
-            if (v_badge.Length >= 6 && v_badge.IndexOf(_badgeJokerConfig) >= 0) return true;
+            // le joker ne vaut que tant que le site n'a pas donné ses propres badges de config
+            if (_badgeConfig == BADGE_config_defaut && v_badge == _badgeJokerConfig) return true;
+            if (_badgeConfig == BADGE_config_defaut && v_badge.Length >= 6 && v_badge.IndexOf(_badgeJokerConfig) >= 0) return true;
 
             string[] configArray = getBadgeConfigList();
 
